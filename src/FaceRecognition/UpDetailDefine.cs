@@ -1,0 +1,98 @@
+using System;
+using System.Linq;
+using System.Collections.Generic;
+using NXOpen;
+using MyNX.Numerics;
+using PK;
+using UF = NXOpen.UF;
+
+namespace OBRELIN.BOM.FaceRecognition
+{
+    /// <summary>
+    /// One recognized detail: its face set, classification, and hole data when the detail is a
+    /// hole.
+    /// </summary>
+    internal class UpDetailDefine
+    {
+        #region Properties
+
+        internal UpFaceRecognitionFactroy.DetailTypes Type { get; }
+
+        internal Face[] Faces { get; }
+
+        internal bool IsHole { get; }
+
+        internal bool IsPerforated { get; }
+
+        internal UpDetailDefineHole Hole { get; }
+
+        internal UpFeatureHole FeatureHole { get; }
+
+        #endregion
+    }
+
+    internal class UpDetailDefineHole
+    {
+        #region Properties
+
+        internal CSys Position { get; }
+
+        internal double TotalDepth { get; set; }
+
+        internal double SmallestRadius { get; }
+
+        internal double MaximumRadius { get; }
+
+        internal Tag Profile { get; }
+   
+        internal int UserData { get; }
+
+        internal UpHoleComponent[] Components
+        {
+            get { return _components.ToArray(); }
+            set { _components = value.ToList(); }
+        }
+        #endregion
+
+        #region Fields
+
+        private List<UpHoleComponent> _components;
+
+        #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Converts a Parasolid hole record into NX units; components keep the order the record
+        /// lists them in, from the open start onward.
+        /// </summary>
+        internal unsafe UpDetailDefineHole(detail_def_hole_t defHole)
+        {
+            _components = new List<UpHoleComponent>();
+            Position = UpFaceRecognitionFactroy.AskCsys(defHole.origin);
+            TotalDepth = PK.Math.AskUgDistance(defHole.total_depth);
+            SmallestRadius = PK.Math.AskUgDistance(defHole.smallest_radius);
+            UserData = defHole.cb_result;
+            for (int i = 0; i < defHole.n_components; i++)
+            {
+                _components.Add(new UpHoleComponent(defHole.components[i]));
+            }
+            try
+            {
+                // Profile is 0 when the record has no profile body or it cannot be mapped to an NX
+                // tag.
+                Profile = ((NXPK.Body)defHole.profile)?.NxTag ?? 0;
+            }
+            catch (Exception) { Profile = 0; }
+            try
+            {
+                // Max throws on an empty sequence, so a hole with no cylindrical component leaves
+                // MaximumRadius at 0.
+                MaximumRadius = _components.Where(obj => obj.Type == UpHoleComponent.Types.Cylindrical).Select(obj => obj.Data).Max();
+            }
+            catch (Exception exc) { exc.Data.Clear(); }
+        }
+
+        #endregion
+    }
+}
