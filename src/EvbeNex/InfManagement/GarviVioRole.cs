@@ -10,7 +10,7 @@ namespace EvbeNex.InfManagement
     //功能菜单: 打开项目配置文件管理器
     internal class GarviVioRole : BaseUserBlockForm
     {
-        private static UF.UFSession theUfSession;
+        private static NXOpen.UF.UFSession theUfSession;
         private static Session theSession;
         private static UI theUI;
 

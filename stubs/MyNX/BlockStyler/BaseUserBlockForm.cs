@@ -1,0 +1,76 @@
+// Replacement of the MyNX helper library: the base of the Block Styler forms. No .dlx is read: a block of the
+// declared type is made for each [BlockAttribute] field and handed to the stand-in dialog.
+using System;
+using System.Linq;
+using System.Reflection;
+using NXOpen.UF;
+
+namespace NXOpen.BlockStyler
+{
+    [AttributeUsage(AttributeTargets.Field)]
+    public class BlockAttribute : Attribute
+    {
+        public BlockAttribute(string blockName) { BlockName = blockName; }
+
+        public string BlockName { get; }
+    }
+
+    public abstract class BaseUserBlockForm
+    {
+        private const BindingFlags AllFields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
+
+        private readonly BlockDialog dialog;
+
+        protected BaseUserBlockForm(string dlxFileName)
+        {
+            dialog = UI.GetUI().CreateDialog(dlxFileName);
+            for (var type = GetType(); type != typeof(BaseUserBlockForm); type = type.BaseType)
+            {
+                foreach (var field in type.GetFields(AllFields | BindingFlags.DeclaredOnly))
+                {
+                    var name = field.GetCustomAttribute<BlockAttribute>()?.BlockName;
+                    if (name != null && !field.IsStatic)
+                        field.SetValue(this, AddBlock((UIBlock)Activator.CreateInstance(field.FieldType, true), name));
+                    // The static session fields the forms declare but never assign.
+                    else if (field.IsStatic && field.GetValue(null) == null)
+                    {
+                        if (field.FieldType == typeof(Session)) field.SetValue(null, Session.GetSession());
+                        else if (field.FieldType == typeof(UFSession)) field.SetValue(null, UFSession.GetUFSession());
+                        else if (field.FieldType == typeof(UI)) field.SetValue(null, UI.GetUI());
+                    }
+                }
+            }
+            dialog.AddInitializeHandler(OnInitialize);
+            dialog.AddDialogShownHandler(OnShown);
+            dialog.AddApplyHandler(OnApply);
+            dialog.AddUpdateHandler(block => { OnUpdate(block); return 0; });
+        }
+
+        private UIBlock AddBlock(UIBlock block, string name)
+        {
+            block.Name = name;
+            block.Label = block.Label ?? name;
+            dialog.Blocks.Add(block);
+            return block;
+        }
+
+        protected virtual void OnInitialize() { }
+        protected virtual void OnShown() { }
+        protected virtual int OnApply() => 0;
+        protected virtual void OnUpdate(UIBlock block) { }
+        protected virtual void OnDispose() { }
+
+        public BlockDialog.DialogResponse Show()
+        {
+            try
+            {
+                return dialog.Show();
+            }
+            finally
+            {
+                OnDispose();
+                dialog.Dispose();
+            }
+        }
+    }
+}

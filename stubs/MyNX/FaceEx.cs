@@ -1,0 +1,24 @@
+// Replacement of the MyNX helper library: face queries through UF.
+using MyNX.Numerics;
+
+namespace NXOpen
+{
+    /// <summary>UF_MODL_ask_face_data: the face type code, a point and the normal (plane) or axis direction.</summary>
+    public class FaceData
+    {
+        public int Type { get; internal set; }
+        public Point3 Point { get; internal set; }
+        public Vector3 Direction { get; internal set; }
+        public double Radius { get; internal set; }
+    }
+
+    public static class FaceEx
+    {
+        public static FaceData AskFaceData(this Face face)
+        {
+            double[] point = new double[3], dir = new double[3], box = new double[6];
+            SessionEx.GetUFSession().Modl.AskFaceData(face.Tag, out int type, point, dir, box, out double radius, out _, out _);
+            return new FaceData { Type = type, Point = new Point3(point), Direction = new Vector3(dir), Radius = radius };
+        }
+    }
+}

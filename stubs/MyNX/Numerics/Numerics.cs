@@ -1,0 +1,96 @@
+// Replacement of the MyNX helper library (MyNX.Numerics): points, vectors, orientation matrices, frames and planes.
+using System;
+using NXOpen;
+
+namespace MyNX.Numerics
+{
+    public class Point3
+    {
+        public Point3() { }
+        public Point3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Point3(double[] xyz) : this(xyz[0], xyz[1], xyz[2]) { }
+
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Z { get; set; }
+
+        public double[] GetData() => new[] { X, Y, Z };
+
+        public double AskDistance(Point3 other) => (this - other).Magnitude;
+
+        public static Vector3 operator -(Point3 a, Point3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+
+        public static implicit operator Point3(Point3d p) => new Point3(p.X, p.Y, p.Z);
+        public static implicit operator Point3d(Point3 p) => new Point3d(p.X, p.Y, p.Z);
+    }
+
+    public class Vector3
+    {
+        public Vector3(double x, double y, double z) { X = x; Y = y; Z = z; }
+        public Vector3(double[] xyz) : this(xyz[0], xyz[1], xyz[2]) { }
+        /// <summary>The vector from one point to another.</summary>
+        public Vector3(Point3 from, Point3 to) : this(to.X - from.X, to.Y - from.Y, to.Z - from.Z) { }
+
+        public double X { get; set; }
+        public double Y { get; set; }
+        public double Z { get; set; }
+
+        public double Magnitude => Math.Sqrt(Dot(this));
+
+        public double Dot(Vector3 v) => X * v.X + Y * v.Y + Z * v.Z;
+        public Vector3 Cross(Vector3 v) => new Vector3(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+        public Vector3 Scale(double s) => new Vector3(s * X, s * Y, s * Z);
+        public Vector3 Negated() => Scale(-1);
+        public Vector3 Unitize() => IsZero() ? new Vector3(0, 0, 0) : Scale(1 / Magnitude);
+        public bool IsZero() => Magnitude < 1e-10;
+        public double[] GetData() => new[] { X, Y, Z };
+
+        /// <summary>The cross product.</summary>
+        public static Vector3 operator *(Vector3 a, Vector3 b) => a.Cross(b);
+
+        public static explicit operator double[](Vector3 v) => v.GetData();
+        public static implicit operator Vector3(Vector3d v) => new Vector3(v.X, v.Y, v.Z);
+    }
+
+    /// <summary>An orientation: its rows are the X, Y and Z axes.</summary>
+    public class Matrix3
+    {
+        public Matrix3(double[] data)
+        {
+            XAxis = new Vector3(data[0], data[1], data[2]);
+            YAxis = new Vector3(data[3], data[4], data[5]);
+            ZAxis = new Vector3(data[6], data[7], data[8]);
+        }
+
+        public Vector3 XAxis { get; set; }
+        public Vector3 YAxis { get; set; }
+        public Vector3 ZAxis { get; set; }
+
+        public double[] GetData() => new[] { XAxis.X, XAxis.Y, XAxis.Z, YAxis.X, YAxis.Y, YAxis.Z, ZAxis.X, ZAxis.Y, ZAxis.Z };
+    }
+
+    /// <summary>A coordinate system: an origin and an orientation (absolute by default).</summary>
+    public class CSys
+    {
+        public CSys() : this(new Point3(), new Matrix3(new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 })) { }
+        public CSys(Point3 origin, Matrix3 orientation) { Origin = origin; Orientation = orientation; }
+
+        public Point3 Origin { get; set; }
+        public Matrix3 Orientation { get; set; }
+
+        public Vector3 XAxis => Orientation.XAxis;
+        public Vector3 YAxis => Orientation.YAxis;
+        public Vector3 ZAxis => Orientation.ZAxis;
+    }
+
+    /// <summary>A plane through a point: Normal·p + Distance·|Normal| = 0.</summary>
+    public class Plane3
+    {
+        public Plane3(Vector3 normal, Point3 point) { Normal = normal; Point = point; }
+
+        public Vector3 Normal { get; }
+        public Point3 Point { get; }
+
+        public double Distance => Normal == null || Point == null ? double.NaN : -Normal.Dot(new Vector3(Point.X, Point.Y, Point.Z)) / Normal.Magnitude;
+    }
+}

@@ -1,0 +1,145 @@
+// Stand-in for the NX host (NXOpen.dll): points, vectors and a small B-rep of bodies, faces and edges.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace NXOpen
+{
+    public struct Point3d
+    {
+        public double X, Y, Z;
+        public Point3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+        internal Vector3d Minus(Point3d b) => new Vector3d(X - b.X, Y - b.Y, Z - b.Z);
+        internal Point3d Plus(Vector3d v) => new Point3d(X + v.X, Y + v.Y, Z + v.Z);
+    }
+
+    public struct Vector3d
+    {
+        public double X, Y, Z;
+        public Vector3d(double x, double y, double z) { X = x; Y = y; Z = z; }
+
+        internal Vector3d Times(double s) => new Vector3d(s * X, s * Y, s * Z);
+        internal Vector3d Plus(Vector3d v) => new Vector3d(X + v.X, Y + v.Y, Z + v.Z);
+        internal double Dot(Vector3d v) => X * v.X + Y * v.Y + Z * v.Z;
+        internal Vector3d Cross(Vector3d v) => new Vector3d(Y * v.Z - Z * v.Y, Z * v.X - X * v.Z, X * v.Y - Y * v.X);
+        internal Vector3d Unit() => Times(1 / Math.Sqrt(Dot(this)));
+    }
+
+    public class Body : DisplayableObject
+    {
+        internal Body(BasePart owningPart) : base(owningPart) { }
+        internal override int UFType => UF.UFConstants.UF_solid_type;
+
+        internal readonly List<Face> Faces = new List<Face>();
+        internal readonly List<Edge> Edges = new List<Edge>();
+
+        public bool IsOccurrence => false;
+        public NXObject Prototype => this;
+
+        public Face[] GetFaces() => Faces.ToArray();
+        public Edge[] GetEdges() => Edges.ToArray();
+
+        /// <summary>A box from a corner and three edge vectors, with its six planar faces and twelve edges.</summary>
+        internal static Body Block(BasePart part, Point3d corner, Vector3d x, Vector3d y, Vector3d z)
+        {
+            var body = new Body(part);
+            var p = new Point3d[8];
+            for (int i = 0; i < 8; i++)
+                p[i] = corner.Plus(x.Times(i & 1).Plus(y.Times((i >> 1) & 1)).Plus(z.Times((i >> 2) & 1)));
+            // Each face as four corner indices going round it, counter-clockwise seen from outside.
+            int[][] quads = { new[] { 0, 2, 3, 1 }, new[] { 4, 5, 7, 6 }, new[] { 0, 1, 5, 4 }, new[] { 2, 6, 7, 3 }, new[] { 0, 4, 6, 2 }, new[] { 1, 3, 7, 5 } };
+            var edges = new Dictionary<int, Edge>();
+            foreach (var q in quads)
+            {
+                var normal = p[q[1]].Minus(p[q[0]]).Cross(p[q[3]].Minus(p[q[0]])).Unit();
+                var face = new Face(body, Face.FaceType.Planar, p[q[0]], normal, 0);
+                for (int k = 0; k < 4; k++)
+                {
+                    int a = q[k], b = q[(k + 1) % 4], key = Math.Min(a, b) * 8 + Math.Max(a, b);
+                    if (!edges.TryGetValue(key, out var edge))
+                        edges.Add(key, edge = new Edge(body, Edge.EdgeType.Linear, p[a], p[b]));
+                    edge.Faces.Add(face);
+                    face.Edges.Add(edge);
+                }
+            }
+            return body;
+        }
+    }
+
+    public class Face : DisplayableObject
+    {
+        public enum FaceType { Undefined, Planar, Cylindrical, Conical, Spherical, SurfaceOfRevolution, Parametric, Blending, Offset, Swept, Convergent }
+
+        internal Face(Body body, FaceType type, Point3d origin, Vector3d direction, double radius) : base(null)
+        {
+            Body = body;
+            SolidFaceType = type;
+            Origin = origin;
+            Direction = direction;
+            Radius = radius;
+            body.Faces.Add(this);
+        }
+
+        internal override int UFType => UF.UFConstants.UF_solid_type;
+        internal override int UFSubtype => UF.UFConstants.UF_solid_face_subtype;
+
+        internal readonly Body Body;
+        /// <summary>Plane: a point and the unit outward normal. Cylinder: a point on the axis, the axis and the radius.</summary>
+        internal readonly Point3d Origin;
+        internal readonly Vector3d Direction;
+        internal readonly double Radius;
+        internal readonly List<Edge> Edges = new List<Edge>();
+
+        public FaceType SolidFaceType { get; }
+
+        public Body GetBody() => Body;
+        public Edge[] GetEdges() => Edges.ToArray();
+
+        /// <summary>UF_MODL_ask_point_containment on a planar face: 1 inside, 2 outside, 3 on its boundary.</summary>
+        internal int Containment(Point3d point, double tol = 1e-6)
+        {
+            if (SolidFaceType != FaceType.Planar || Math.Abs(point.Minus(Origin).Dot(Direction)) > tol) return 2;
+            // The face is convex: its inside lies on the side of each edge that faces its centre.
+            var centre = Origin.Plus(Edges.Aggregate(new Vector3d(), (sum, e) => sum.Plus(e.Start.Minus(Origin))).Times(1.0 / Edges.Count));
+            int status = 1;
+            foreach (var edge in Edges)
+            {
+                var inward = Direction.Cross(edge.End.Minus(edge.Start));
+                double side = inward.Dot(point.Minus(edge.Start)), centreSide = inward.Dot(centre.Minus(edge.Start));
+                if (Math.Abs(side) <= tol) status = 3;
+                else if (side * centreSide < 0) return 2;
+            }
+            return status;
+        }
+    }
+
+    public class Edge : DisplayableObject
+    {
+        public enum EdgeType { Undefined, Linear, Circular, Elliptical, Intersection, Spline, SpCurve, Foreign, ConstantParameter, TrimmedCurve, Convergent }
+
+        internal Edge(Body body, EdgeType type, Point3d start, Point3d end) : base(null)
+        {
+            SolidEdgeType = type;
+            Start = start;
+            End = end;
+            body.Edges.Add(this);
+        }
+
+        internal override int UFType => UF.UFConstants.UF_solid_type;
+        internal override int UFSubtype => UF.UFConstants.UF_solid_edge_subtype;
+
+        internal readonly Point3d Start, End;
+        internal readonly List<Face> Faces = new List<Face>();
+
+        public EdgeType SolidEdgeType { get; }
+
+        public void GetVertices(out Point3d vertex1, out Point3d vertex2)
+        {
+            vertex1 = Start;
+            vertex2 = End;
+        }
+
+        public Face[] GetFaces() => Faces.ToArray();
+    }
+}
