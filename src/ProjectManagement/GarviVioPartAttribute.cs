@@ -8,7 +8,7 @@ namespace OBRELIN.BOM.ProjectManagement
     using System.Linq;
     using NXOpen;
     using NXOpen.BlockStyler;
-    using NXOpen.Selection;
+    using static NXOpen.Selection;
     using NXOpen.UF;
 
     /// <summary>

@@ -40,6 +40,24 @@ namespace NXOpen.BlockStyler
                     }
                 }
             }
+            AddHandlers();
+        }
+
+        /// <summary>A dialog described in code: each of its blocks is created and numbered per kind.</summary>
+        protected BaseUserBlockForm(MyNX.CreateDlx.UICompDialog compDialog)
+        {
+            dialog = UI.GetUI().CreateDialog(compDialog.Title);
+            foreach (var item in compDialog.GetAllBlocks())
+            {
+                var block = item.CreateBlock();
+                block.Label = item.Label;
+                item.Block = AddBlock(block, item.Kind + dialog.Blocks.Count(b => b.GetType() == block.GetType()));
+            }
+            AddHandlers();
+        }
+
+        private void AddHandlers()
+        {
             dialog.AddInitializeHandler(OnInitialize);
             dialog.AddDialogShownHandler(OnShown);
             dialog.AddApplyHandler(OnApply);

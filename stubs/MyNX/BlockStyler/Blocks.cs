@@ -33,3 +33,35 @@ namespace NXOpen.BlockStyler
         protected internal override string[] Choices => members;
     }
 }
+
+namespace NXOpen.BlockStyler
+{
+    public enum PresentationStyle { Text, File }
+
+    public class StringEx : UIBlock
+    {
+        public string Value { get; set; } = "";
+        public string Tooltip { get; set; }
+        public PresentationStyle PresentationStyle { get; set; }
+
+        protected internal override string ValueText { get => Value; set => Value = value; }
+    }
+
+    public enum StepStatus { Required, Optional, Satisfied }
+
+    public enum SelectMode { One, Multiple }
+
+    public enum MaximumScope { TopLevel, EntireAssembly }
+
+    public class SelectionEx : UIBlock
+    {
+        /// <summary>The object types the user may pick.</summary>
+        internal Selection.MaskTriple[] Filter { get; private set; } = new Selection.MaskTriple[0];
+
+        public StepStatus StepStatus { get; set; }
+        public SelectMode SelectMode { get; set; }
+        public MaximumScope MaximumScope { get; set; }
+
+        public void SetSelectionFilter(Selection.SelectionAction action, Selection.MaskTriple[] masks) => Filter = masks;
+    }
+}
