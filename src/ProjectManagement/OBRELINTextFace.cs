@@ -122,7 +122,7 @@ namespace OBRELIN.BOM.ProjectManagement
                 if (edge.SolidEdgeType == Edge.EdgeType.Linear)
                 {
                     var length = 0.0;
-                    theUfSession.Curve.AskArcLength(edge.Tag, 0.0, 1.0, NXOpen.UF.ModlUnits.ModlMmeter, ref length);
+                    theUfSession.Curve.AskArcLength(edge.Tag, 0.0, 1.0, NXOpen.UF.ModlUnits.ModlMmeter, out length);
                     // Only straight edges whose length lies between DepthMin and DepthMax, 0.05 to
                     // 0.6 by default, are kept as candidates.
                     if (length >= DepthMin && length <= DepthMax)

@@ -134,7 +134,7 @@ namespace OBRELIN.BOM.ProjectManagement
                         int workLayer;
                         ufSession.Layer.AskWorkLayer(out workLayer);
                         Tag theView = Tag.Null;
-                        ufSession.View.AskWorkView(ref theView);
+                        ufSession.View.AskWorkView(out theView);
                         UFObj.DispProps parameters = new UFObj.DispProps
                         {
                             color = 211,

@@ -1,4 +1,4 @@
-// Replacement of the MyNX helper library: face queries through UF.
+// Replacement of the MyNX helper library: face queries (data through UF, props at a point).
 using MyNX.Numerics;
 
 namespace NXOpen
@@ -12,8 +12,22 @@ namespace NXOpen
         public double Radius { get; internal set; }
     }
 
+    /// <summary>UF_MODL_ask_face_props at one point: the point and the unit outward normal.</summary>
+    public class FaceProps
+    {
+        public Point3 Point { get; internal set; }
+        public Vector3 UnitFaceNormal { get; internal set; }
+    }
+
     public static class FaceEx
     {
+        /// <summary>The face's point and normal at (u, v), each from 0 to 1 over the face's parameter range.</summary>
+        public static FaceProps AskFaceProps2(this Face face, double u, double v)
+        {
+            face.Props(u, v, out Point3d point, out Vector3d normal);
+            return new FaceProps { Point = point, UnitFaceNormal = normal };
+        }
+
         public static FaceData AskFaceData(this Face face)
         {
             double[] point = new double[3], dir = new double[3], box = new double[6];

@@ -26,7 +26,7 @@ namespace NXOpen
         internal Vector3d Unit() => Times(1 / Math.Sqrt(Dot(this)));
     }
 
-    public class Body : DisplayableObject
+    public partial class Body : DisplayableObject
     {
         internal Body(BasePart owningPart) : base(owningPart) { }
         internal override int UFType => UF.UFConstants.UF_solid_type;
@@ -67,7 +67,7 @@ namespace NXOpen
         }
     }
 
-    public class Face : DisplayableObject
+    public partial class Face : DisplayableObject
     {
         public enum FaceType { Undefined, Planar, Cylindrical, Conical, Spherical, SurfaceOfRevolution, Parametric, Blending, Offset, Swept, Convergent }
 
@@ -100,21 +100,15 @@ namespace NXOpen
         internal int Containment(Point3d point, double tol = 1e-6)
         {
             if (SolidFaceType != FaceType.Planar || Math.Abs(point.Minus(Origin).Dot(Direction)) > tol) return 2;
-            // The face is convex: its inside lies on the side of each edge that faces its centre.
-            var centre = Origin.Plus(Edges.Aggregate(new Vector3d(), (sum, e) => sum.Plus(e.Start.Minus(Origin))).Times(1.0 / Edges.Count));
-            int status = 1;
-            foreach (var edge in Edges)
-            {
-                var inward = Direction.Cross(edge.End.Minus(edge.Start));
-                double side = inward.Dot(point.Minus(edge.Start)), centreSide = inward.Dot(centre.Minus(edge.Start));
-                if (Math.Abs(side) <= tol) status = 3;
-                else if (side * centreSide < 0) return 2;
-            }
-            return status;
+            if (Edges.Any(e => e.Distance(point) <= tol)) return 3;
+            // A ray in the plane crosses the face's loops (outer and inner) an odd number of times from inside.
+            var u = Perpendicular(Direction);
+            var ray = u.Times(Math.Cos(0.3137)).Plus(Direction.Cross(u).Times(Math.Sin(0.3137)));
+            return Edges.Sum(e => e.Crossings(point, ray)) % 2 == 1 ? 1 : 2;
         }
     }
 
-    public class Edge : DisplayableObject
+    public partial class Edge : DisplayableObject
     {
         public enum EdgeType { Undefined, Linear, Circular, Elliptical, Intersection, Spline, SpCurve, Foreign, ConstantParameter, TrimmedCurve, Convergent }
 

@@ -8,3 +8,8 @@ namespace NXOpen.Annotations
 {
     public class Annotation { }
 }
+
+namespace NXOpen.Positioning
+{
+    public class Positioner { }
+}

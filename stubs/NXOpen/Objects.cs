@@ -56,6 +56,8 @@ namespace NXOpen
 
         public string Name { get; set; } = "";
 
+        public void SetName(string name) => Name = name;
+
         public BasePart OwningPart { get; }
 
         private int Find(string title, AttributeType type, int index) =>

@@ -41,8 +41,8 @@ namespace NXOpen
 
         /// <summary>
         /// Opens a part file as the display and work part. One statement a line:
-        /// <c>block NAME x y z lx ly lz [xx xy xz yx yy yz]</c> and <c>attr NAME TITLE VALUE</c>
-        /// (<c>part</c> names the part itself).
+        /// <c>block NAME x y z lx ly lz [xx xy xz yx yy yz]</c>, <c>shaft</c>, <c>hole</c> and <c>hexsocket</c>
+        /// (see Body.Read), and <c>attr NAME TITLE VALUE</c> (<c>part</c> names the part itself).
         /// </summary>
         public BasePart OpenDisplay(string fileName, out PartLoadStatus loadStatus)
         {
@@ -61,6 +61,11 @@ namespace NXOpen
                         var body = Body.Block(part, new Point3d(n[0], n[1], n[2]), x.Times(n[3]), y.Times(n[4]), x.Cross(y).Times(n[5]));
                         body.Name = words[1];
                         named[words[1]] = body;
+                        break;
+                    case "shaft":
+                    case "hole":
+                    case "hexsocket":
+                        Body.Read(part, named, words, n);
                         break;
                     case "attr":
                         named[words[1]].SetUserAttribute(words[2], -1, string.Join(" ", words.Skip(3)), Update.Option.Now);

@@ -6,7 +6,7 @@ using NXOpen.Utilities;
 
 namespace NXOpen.UF
 {
-    public static class UFConstants
+    public static partial class UFConstants
     {
         public const int UF_group_type = 15;
         public const int UF_component_type = 63;
@@ -18,7 +18,7 @@ namespace NXOpen.UF
         public const int UF_CSYS_WORK_COORDS = 2;
     }
 
-    public class UFSession
+    public partial class UFSession
     {
         private static readonly UFSession theUFSession = new UFSession();
 
@@ -32,7 +32,7 @@ namespace NXOpen.UF
         public UFGroup Group { get; } = new UFGroup();
     }
 
-    public class UFObj
+    public partial class UFObj
     {
         private static NXObject[] ObjectsOf(Tag part) => ((BasePart)NXObjectManager.Get(part)).Objects.ToArray();
 
@@ -78,19 +78,21 @@ namespace NXOpen.UF
         public void MapPoint(int inputCsys, double[] point, int outputCsys, double[] result) => Array.Copy(point, result, 3);
     }
 
-    public class UFModl
+    public partial class UFModl
     {
-        /// <summary>Type 22 plane (point, unit normal) or 16 cylinder (point on the axis, axis, radius); box of its edges.</summary>
+        /// <summary>Type 22 plane (point, unit normal) or 16 cylinder (point on the axis, axis, radius, normal sense); box of its edges.</summary>
         public void AskFaceData(Tag face, out int type, double[] point, double[] dir, double[] box, out double radius, out double radData, out int normDir)
         {
             var f = (Face)NXObjectManager.Get(face);
             type = f.SolidFaceType == Face.FaceType.Planar ? 22 : f.SolidFaceType == Face.FaceType.Cylindrical ? 16 : 0;
             new[] { f.Origin.X, f.Origin.Y, f.Origin.Z }.CopyTo(point, 0);
             new[] { f.Direction.X, f.Direction.Y, f.Direction.Z }.CopyTo(dir, 0);
-            var ends = f.Edges.SelectMany(e => new[] { e.Start, e.End }).ToArray();
-            new[] { ends.Min(p => p.X), ends.Min(p => p.Y), ends.Min(p => p.Z), ends.Max(p => p.X), ends.Max(p => p.Y), ends.Max(p => p.Z) }.CopyTo(box, 0);
+            for (int i = 0; i < 3; i++)
+            {
+                f.Extent(new Vector3d(i == 0 ? 1 : 0, i == 1 ? 1 : 0, i == 2 ? 1 : 0), out box[i], out box[i + 3]);
+            }
             radius = radData = f.Radius;
-            normDir = 1;
+            normDir = f.NormDir;
         }
 
         public void AskPointContainment(double[] point, Tag objTag, out int status) =>

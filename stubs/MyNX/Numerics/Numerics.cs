@@ -1,5 +1,6 @@
 // Replacement of the MyNX helper library (MyNX.Numerics): points, vectors, orientation matrices, frames and planes.
 using System;
+using System.Linq;
 using NXOpen;
 
 namespace MyNX.Numerics
@@ -17,6 +18,12 @@ namespace MyNX.Numerics
         public double[] GetData() => new[] { X, Y, Z };
 
         public double AskDistance(Point3 other) => (this - other).Magnitude;
+
+        public Point3 Move(Vector3 direction, double distance)
+        {
+            var step = direction.Unitize().Scale(distance);
+            return new Point3(X + step.X, Y + step.Y, Z + step.Z);
+        }
 
         public static Vector3 operator -(Point3 a, Point3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
 
@@ -43,10 +50,16 @@ namespace MyNX.Numerics
         public Vector3 Negated() => Scale(-1);
         public Vector3 Unitize() => IsZero() ? new Vector3(0, 0, 0) : Scale(1 / Magnitude);
         public bool IsZero() => Magnitude < 1e-10;
+        /// <summary>Along the same line, either way.</summary>
+        public bool IsParallel(Vector3 v) => Unitize().Cross(v.Unitize()).Magnitude < 1e-6;
         public double[] GetData() => new[] { X, Y, Z };
 
         /// <summary>The cross product.</summary>
         public static Vector3 operator *(Vector3 a, Vector3 b) => a.Cross(b);
+
+        /// <summary>Equal when equal to six decimals (a key for grouping directions).</summary>
+        public override bool Equals(object obj) => obj is Vector3 v && Math.Round(X, 6) == Math.Round(v.X, 6) && Math.Round(Y, 6) == Math.Round(v.Y, 6) && Math.Round(Z, 6) == Math.Round(v.Z, 6);
+        public override int GetHashCode() => (Math.Round(X, 6) + 0.0).GetHashCode() ^ (Math.Round(Y, 6) + 0.0).GetHashCode() * 31 ^ (Math.Round(Z, 6) + 0.0).GetHashCode() * 961;
 
         public static explicit operator double[](Vector3 v) => v.GetData();
         public static implicit operator Vector3(Vector3d v) => new Vector3(v.X, v.Y, v.Z);
@@ -81,6 +94,14 @@ namespace MyNX.Numerics
         public Vector3 XAxis => Orientation.XAxis;
         public Vector3 YAxis => Orientation.YAxis;
         public Vector3 ZAxis => Orientation.ZAxis;
+
+        /// <summary>This frame moved by the rigid motion that takes <paramref name="from"/> onto <paramref name="to"/>.</summary>
+        public CSys Transform(CSys from, CSys to)
+        {
+            Func<Vector3, double[]> turn = v => new[] { 0, 1, 2 }.Select(i => to.XAxis.GetData()[i] * v.Dot(from.XAxis) + to.YAxis.GetData()[i] * v.Dot(from.YAxis) + to.ZAxis.GetData()[i] * v.Dot(from.ZAxis)).ToArray();
+            var origin = turn(Origin - from.Origin);
+            return new CSys(new Point3(to.Origin.X + origin[0], to.Origin.Y + origin[1], to.Origin.Z + origin[2]), new Matrix3(turn(XAxis).Concat(turn(YAxis)).Concat(turn(ZAxis)).ToArray()));
+        }
     }
 
     /// <summary>A plane through a point: Normal·p + Distance·|Normal| = 0.</summary>
