@@ -1,9 +1,12 @@
+using System;
+using OBRELIN.BOM;
+
 namespace NXOpen
 {
 	/// <summary>
 	/// The bill-of-materials part entry. Its category is also what a body's DB_BodyType attribute names.
 	/// </summary>
-	internal abstract class PartInfoBase
+	internal abstract class PartInfoBase : NXOpen.UserDefinedObjects.UserObject
 	{
 		internal enum Categorys
 		{
@@ -24,6 +27,98 @@ namespace NXOpen
 			定制件,
 			辅助件,
 			M_修边类
+		}
+
+		/// <summary>
+		/// What a library part picks (PiecePart.SelectMode).
+		/// </summary>
+		internal static class BodySelectModes
+		{
+			internal const int Single = 1;
+			internal const int Combination = 2;
+		}
+
+		protected override void Init()
+		{
+			// Strings: 0 Specification. The other fields are user attributes of the attribute object,
+			// under the titles AttributeBase reads them with, so a BOM template reaches them.
+			this.Strings.Capacity = 1;
+		}
+
+		/// <summary>
+		/// The category named by CategoryAsString; a name that is no category gives None.
+		/// </summary>
+		internal Categorys Category
+		{
+			get { return Enum.TryParse(this.CategoryAsString, true, out Categorys category) ? category : Categorys.None; }
+			set { this.CategoryAsString = value.ToString(); }
+		}
+
+		internal string CategoryAsString
+		{
+			get { return this.Attribute.PartClassify; }
+			set { this.Attribute.PartClassify = value; }
+		}
+
+		internal string Specification
+		{
+			get { return this.Strings[0]; }
+			set { this.Strings[0] = value; }
+		}
+
+		internal string PartName
+		{
+			get { return this.Attribute.PartName; }
+			set { this.Attribute.PartName = value; }
+		}
+
+		internal string Material
+		{
+			get { return this.Attribute.Materical; }
+			set { this.Attribute.Materical = value; }
+		}
+
+		internal string Process
+		{
+			get { return this.Attribute.Process; }
+			set { this.Attribute.Process = value; }
+		}
+
+		internal string Comment
+		{
+			get { return this.Attribute.Remarks; }
+			set { this.Attribute.Remarks = value; }
+		}
+
+		internal string Purchase
+		{
+			get { return this.Attribute.Purchase; }
+			set { this.Attribute.Purchase = value; }
+		}
+
+		internal string BlankSize
+		{
+			get { return this.Attribute.BlankSize; }
+			set { this.Attribute.BlankSize = value; }
+		}
+
+		internal int Count
+		{
+			get { return int.TryParse(this.Attribute.Count, out int count) ? count : 0; }
+			set { this.Attribute.Count = value.ToString(); }
+		}
+
+		/// <summary>
+		/// The object that carries the entry's user attributes: the entry itself.
+		/// </summary>
+		internal NXObject GetAttributeObject()
+		{
+			return this;
+		}
+
+		private ObjAttribute Attribute
+		{
+			get { return new ObjAttribute(this.GetAttributeObject()); }
 		}
 	}
 }

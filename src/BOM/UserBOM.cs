@@ -80,9 +80,9 @@ namespace OBRELIN.BOM.BOM
                                 obj.Category == PartInfo.Categorys.型材)
                                 .ToArray(), Combine);
                     }
-                    // Opening without truncation leaves trailing bytes if the new workbook is
-                    // shorter than the copied template.
-                    using (var fileStream2 = new FileStream(path, FileMode.Open, FileAccess.ReadWrite))
+                    // The copied template is truncated, so no trailing bytes of it stay behind a
+                    // shorter workbook.
+                    using (var fileStream2 = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                     {
                         workbook.Write(fileStream2);
                     }
@@ -223,7 +223,9 @@ namespace OBRELIN.BOM.BOM
                 if (index > (countPerRow - start) &&
                     string.Equals(this.BomConfig.Body.Overflow, "Copy", StringComparison.CurrentCultureIgnoreCase))
                 {
-                    worksheet.GetRow(index + start).CopyRowTo(index + start + 1);
+                    // NPOI rows are 0-based: the next sheet row to fill (index + start) is copied
+                    // down one, so a formatted row stays ahead of the rows still to come.
+                    worksheet.GetRow(index + start - 1).CopyRowTo(index + start);
                 }
             }
         }
