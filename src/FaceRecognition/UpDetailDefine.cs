@@ -29,6 +29,32 @@ namespace OBRELIN.BOM.FaceRecognition
         internal UpFeatureHole FeatureHole { get; }
 
         #endregion
+
+        #region Constructor
+
+        /// <summary>
+        /// Copies one Parasolid detail definition out before its results are freed. Faces with no NX face are dropped;
+        /// a hole whose feature cannot be read keeps a null FeatureHole.
+        /// </summary>
+        internal unsafe UpDetailDefine(detail_def_t def, UpFaceRecognitionFactroy.DetailTypes type, bool isPerforated)
+        {
+            Type = type;
+            IsPerforated = isPerforated;
+            Faces = UpFaceRecognitionFactroy.AskFaces(def.faces).Where(obj => obj != null).ToArray();
+            IsHole = def.hole != null;
+            if (!IsHole)
+            {
+                return;
+            }
+            Hole = new UpDetailDefineHole(*def.hole);
+            try
+            {
+                FeatureHole = new UpFeatureHole(Hole, Faces);
+            }
+            catch (Exception exc) { exc.Data.Clear(); }
+        }
+
+        #endregion
     }
 
     internal class UpDetailDefineHole

@@ -218,7 +218,7 @@ namespace OBRELIN.BOM.FaceRecognition
         /// Ordinary holes are found first, then perforated or open ones in a second pass; the
         /// caller's settings come back in finally even on failure.
         /// </summary>
-        internal UpFaceSet[] RecognizeHoles(NXOpen.Body body, bool inculdePerforated, bool inculdeOpen)
+        internal UpFaceSet[] RecognizeHoles(NXOpen.Body body, bool inculdePerforated = true, bool inculdeOpen = false)
         {
             var backupTypes = ClassifyTypes;
             var backupPerforated = IsPerforated;

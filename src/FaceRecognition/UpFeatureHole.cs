@@ -173,12 +173,12 @@ namespace OBRELIN.BOM.FaceRecognition
                 Matrix = new Matrix3(Matrix.XAxis, -Matrix.YAxis, -Matrix.ZAxis);
                 var comps = _holeSteps.SelectMany(obj => obj.Components).Reverse().ToArray();
                 // After reversal each depth takes the next component's value, offset by the total
-                // depth, to be measured from the new origin; the last one gets -TotalDepth.
+                // depth, to be measured from the new origin; the last one gets TotalDepth.
                 for (var i = 0; i < comps.Length - 1; i++)
                 {
                     comps[i].Depth = TotalDepth + comps[i + 1].Depth;
                 }
-                comps[comps.Length - 1].Depth = -TotalDepth;
+                comps[comps.Length - 1].Depth = TotalDepth;
                 AnalyticalHoleLevel(comps.ToArray());
                 var face = StartFace;
                 StartFace= EndFace;

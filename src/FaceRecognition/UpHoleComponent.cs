@@ -9,8 +9,8 @@ namespace OBRELIN.BOM.FaceRecognition
 {
     internal class UpHoleComponent
     {
-        [DllImport("libufun.dll", EntryPoint = "UF_PS_ask_object_of_ps_tag", CharSet = CharSet.Ansi, CallingConvention = CallingConvention.Cdecl)]
-        static extern int _AskObjectOfPsTag(int ps_tag, out Tag obj_id);
+        // UF_PS_ask_object_of_ps_tag, answered by the NX stand-in (outside NX there is no libufun.dll to call into).
+        static int _AskObjectOfPsTag(int ps_tag, out Tag obj_id) => NXOpen.UF.UFSession.GetUFSession().Ps.AskObjectOfPsTag(ps_tag, out obj_id);
 
         internal enum Types
         {
@@ -113,12 +113,12 @@ namespace OBRELIN.BOM.FaceRecognition
                     if (entityType == CLASS_t.FACE_c)
                     {
                         Entity = NXObjectManager.Get(AskObjectOfPsTag(
-                            (TOPOL_t)holeComponent.entity)) as Face;
+                            (TOPOL_t)holeComponent.entity)) as NXOpen.Face;
                     }
                     else if (entityType == CLASS_t.BODY_c)
                     {
                         Entity = NXObjectManager.Get(AskObjectOfPsTag(
-                            (TOPOL_t)holeComponent.entity)) as Body;
+                            (TOPOL_t)holeComponent.entity)) as NXOpen.Body;
                     }
                     else if (entityType == CLASS_t.EDGE_c)
                     {
@@ -141,7 +141,7 @@ namespace OBRELIN.BOM.FaceRecognition
                                 if (entityType == CLASS_t.FACE_c)
                                 {
                                     Entity = NXObjectManager.Get(AskObjectOfPsTag(
-                                        (TOPOL_t)entities[i])) as Face;
+                                        (TOPOL_t)entities[i])) as NXOpen.Face;
                                     break;
                                 }
                             }

@@ -14,7 +14,7 @@ namespace OBRELIN.BOM.FaceRecognition
     /// </summary>
     internal class UpHoleRecognitionFactroy
     {
-        internal delegate int HoleCallbackHandle(int count, Face[] faces, UpDetailDefineHole holeDef, IntPtr context);
+        internal delegate int HoleCallbackHandle(int count, NXOpen.Face[] faces, UpDetailDefineHole holeDef, IntPtr context);
 
         internal UpHoleRecognitionFactroy()
         {

@@ -400,7 +400,7 @@ namespace OBRELIN.BOM.ProjectManagement
                         for (int j = 0; j < cur.Components.Length; j++)
                         {
                             UpHoleComponent component = cur.Components[cur.Components.Length - j - 1];
-                            if (component.Type == UpHoleComponent.Type_e.Cylinder)
+                            if (component.Type == UpHoleComponent.Types.Cylindrical)
                             {
                                 back.Height2 = Math.Abs(back.Depth) - cur.Depth;
                                 break;
@@ -416,7 +416,7 @@ namespace OBRELIN.BOM.ProjectManagement
                         for (int j = 0; j < back.Components.Length; j++)
                         {
                             UpHoleComponent component = back.Components[back.Components.Length - j - 1];
-                            if (component.Type == UpHoleComponent.Type_e.Cylinder)
+                            if (component.Type == UpHoleComponent.Types.Cylindrical)
                             {
                                 depth_temp = component.Depth;
                                 break;
@@ -498,7 +498,7 @@ namespace OBRELIN.BOM.ProjectManagement
                 try
                 {
                     // Pockets get depth in the label while through holes do not; the counterbore
-                    // size is read from the second step.
+                    // size is read from the first step.
                     UpFeatureHole upFeatureHole = ProgressHole.DetailDefine.FeatureHole;
                     if (upFeatureHole == null)
                     {
@@ -521,8 +521,8 @@ namespace OBRELIN.BOM.ProjectManagement
                             Text = string.Format("D{0:0.00} * {1:0.00} 沉{2:0.00}*{3:0.00}",
                                 upFeatureHole.Diameter,
                                 upFeatureHole.TotalDepth,
-                                upFeatureHole.HoleSteps[1].Diameter,
-                                upFeatureHole.HoleSteps[1].Depth
+                                upFeatureHole.HoleSteps[0].Diameter,
+                                upFeatureHole.HoleSteps[0].Depth
                                 );
                         }
                     }
@@ -538,8 +538,8 @@ namespace OBRELIN.BOM.ProjectManagement
                         Icon = "hole_screw_clearance_counterbored";
                         Text = string.Format("D{0:0.00} 沉{1:0.00}*{2:0.00}",
                             upFeatureHole.Diameter,
-                            upFeatureHole.HoleSteps[1].Diameter,
-                            upFeatureHole.HoleSteps[1].Depth
+                            upFeatureHole.HoleSteps[0].Diameter,
+                            upFeatureHole.HoleSteps[0].Depth
                             );
                     }
                 }

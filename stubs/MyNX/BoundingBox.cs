@@ -18,6 +18,8 @@ namespace NXOpen
             Orientation = orientation;
         }
 
+        public BoundingBox(DisplayableObject[] objects, CSys orientation) : this(objects, orientation, true) { }
+
         /// <summary>The smallest box about the objects (see Fit); the stand-in's boxes are always exact.</summary>
         public BoundingBox(DisplayableObject[] objects, bool exact, bool accurate) : this(objects, Fit(objects, 1e-6), exact) { }
 

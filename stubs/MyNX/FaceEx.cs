@@ -28,6 +28,9 @@ namespace NXOpen
             return new FaceProps { Point = point, UnitFaceNormal = normal };
         }
 
+        /// <summary>The face's point and normal at the middle of its parameter range.</summary>
+        public static FaceProps AskFaceProps2(this Face face) => AskFaceProps2(face, 0.5, 0.5);
+
         public static FaceData AskFaceData(this Face face)
         {
             double[] point = new double[3], dir = new double[3], box = new double[6];

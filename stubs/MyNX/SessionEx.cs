@@ -11,6 +11,9 @@ namespace NXOpen
 
         public static UFSession GetUFSession() => UFSession.GetUFSession();
 
+        /// <summary>Opens the bracket NX keeps round a direct call of the UF function named (JAM.EndUFCall closes it).</summary>
+        public static void StartUFCall(string ufFunctionName) => Utilities.JAM.StartUFCall();
+
         /// <summary>
         /// A path in the user folder: the folder in UGII_USER_DIR when set, else the parent of the
         /// Startup folder that holds GARVIVIO.dll (and this library beside it).

@@ -11,6 +11,9 @@ namespace NXOpen
     public class NXException : ApplicationException
     {
         public NXException(string message) : base(message) { }
+
+        /// <summary>The exception of a UF error code.</summary>
+        public static NXException Create(int errorCode) => new NXException("UF error " + errorCode);
     }
 
     public static class Update

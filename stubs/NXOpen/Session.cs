@@ -114,7 +114,7 @@ namespace NXOpen
 namespace NXOpen.Assemblies
 {
     /// <summary>A component: an occurrence of a prototype part inside its owning part.</summary>
-    public class Component : DisplayableObject
+    public partial class Component : DisplayableObject
     {
         internal Component(BasePart owningPart, BasePart prototype) : base(owningPart) { Prototype = prototype; }
 

@@ -18,6 +18,8 @@ namespace MyNX.Numerics
 
         /// <summary>A point as a one-row matrix.</summary>
         public static explicit operator Matrix(Point3 point) => new Matrix(1, 3, point.GetData());
+        /// <summary>A vector as a one-row matrix.</summary>
+        public static explicit operator Matrix(Vector3 vector) => new Matrix(1, 3, vector.GetData());
         public static explicit operator double[](Matrix matrix) => (double[])matrix.data.Clone();
     }
 }

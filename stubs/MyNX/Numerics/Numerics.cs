@@ -26,6 +26,8 @@ namespace MyNX.Numerics
         }
 
         public static Vector3 operator -(Point3 a, Point3 b) => new Vector3(a.X - b.X, a.Y - b.Y, a.Z - b.Z);
+        public static Point3 operator -(Point3 p, Vector3 v) => new Point3(p.X - v.X, p.Y - v.Y, p.Z - v.Z);
+        public static implicit operator double[](Point3 p) => p.GetData();
 
         public static implicit operator Point3(Point3d p) => new Point3(p.X, p.Y, p.Z);
         public static implicit operator Point3d(Point3 p) => new Point3d(p.X, p.Y, p.Z);
@@ -52,16 +54,20 @@ namespace MyNX.Numerics
         public bool IsZero() => Magnitude < 1e-10;
         /// <summary>Along the same line, either way.</summary>
         public bool IsParallel(Vector3 v) => Unitize().Cross(v.Unitize()).Magnitude < 1e-6;
+        /// <summary>Along the same line, the other way.</summary>
+        public bool IsNegated(Vector3 v) => IsParallel(v) && Dot(v) < 0;
         public double[] GetData() => new[] { X, Y, Z };
 
         /// <summary>The cross product.</summary>
         public static Vector3 operator *(Vector3 a, Vector3 b) => a.Cross(b);
+        public static Vector3 operator *(Vector3 v, double s) => v.Scale(s);
+        public static Vector3 operator -(Vector3 v) => v.Negated();
 
         /// <summary>Equal when equal to six decimals (a key for grouping directions).</summary>
         public override bool Equals(object obj) => obj is Vector3 v && Math.Round(X, 6) == Math.Round(v.X, 6) && Math.Round(Y, 6) == Math.Round(v.Y, 6) && Math.Round(Z, 6) == Math.Round(v.Z, 6);
         public override int GetHashCode() => (Math.Round(X, 6) + 0.0).GetHashCode() ^ (Math.Round(Y, 6) + 0.0).GetHashCode() * 31 ^ (Math.Round(Z, 6) + 0.0).GetHashCode() * 961;
 
-        public static explicit operator double[](Vector3 v) => v.GetData();
+        public static implicit operator double[](Vector3 v) => v.GetData();
         public static implicit operator Vector3(Vector3d v) => new Vector3(v.X, v.Y, v.Z);
     }
 
@@ -74,6 +80,19 @@ namespace MyNX.Numerics
             YAxis = new Vector3(data[3], data[4], data[5]);
             ZAxis = new Vector3(data[6], data[7], data[8]);
         }
+        /// <summary>Z is X × Y.</summary>
+        public Matrix3(Vector3 x, Vector3 y) : this(x, y, x.Cross(y)) { }
+        public Matrix3(Vector3 x, Vector3 y, Vector3 z) : this(x.GetData().Concat(y.GetData()).Concat(z.GetData()).ToArray()) { }
+
+        /// <summary>An orientation with the given Z, as UF_MTX3_initialize_z makes it.</summary>
+        public static Matrix3 UF_MTX3_initialize_z(Vector3 z)
+        {
+            var data = new double[9];
+            SessionEx.GetUFSession().Mtx3.InitializeZ(z.GetData(), data);
+            return new Matrix3(data);
+        }
+
+        public static implicit operator Matrix3(Matrix3x3 m) => new Matrix3(new[] { m.Xx, m.Xy, m.Xz, m.Yx, m.Yy, m.Yz, m.Zx, m.Zy, m.Zz });
 
         public Vector3 XAxis { get; set; }
         public Vector3 YAxis { get; set; }
@@ -87,6 +106,7 @@ namespace MyNX.Numerics
     {
         public CSys() : this(new Point3(), new Matrix3(new double[] { 1, 0, 0, 0, 1, 0, 0, 0, 1 })) { }
         public CSys(Point3 origin, Matrix3 orientation) { Origin = origin; Orientation = orientation; }
+        public CSys(Point3 origin, Vector3 x, Vector3 y, Vector3 z) : this(origin, new Matrix3(x, y, z)) { }
 
         public Point3 Origin { get; set; }
         public Matrix3 Orientation { get; set; }
