@@ -9,6 +9,17 @@ namespace NXOpen
 	internal class PartInfo : PartInfoBase
 	{
 		protected PartInfo() { }
+
+		/// <summary>
+		/// Editing the entry edits its blank box.
+		/// </summary>
+		protected override void OnEdit(UserDefinedEvent eventObject)
+		{
+			if (this.Equals(eventObject.UserDefinedObject))
+			{
+				OBRELIN.BOM.BOM.MY_BlankBox.EditPartInfo(this);
+			}
+		}
 	}
 
 	internal static class PartInfoEx

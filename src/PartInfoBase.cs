@@ -1,4 +1,7 @@
 using System;
+using System.Linq;
+using MyNX.Numerics;
+using NXOpen.Assemblies;
 using OBRELIN.BOM;
 
 namespace NXOpen
@@ -40,9 +43,68 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification. The other fields are user attributes of the attribute object,
-			// under the titles AttributeBase reads them with, so a BOM template reaches them.
-			this.Strings.Capacity = 1;
+			// Strings: 0 Specification, 1 PartCodesCongregation. The other fields are user attributes
+			// of the attribute object, under the titles AttributeBase reads them with, so a BOM
+			// template reaches them. The Type1 links hold the selected bodies or components.
+			this.Strings.Capacity = 2;
+		}
+
+		/// <summary>
+		/// The bodies or components the entry is made of.
+		/// </summary>
+		internal DisplayableObject[] GetSelectObject()
+		{
+			return this.Link1.Select(obj => obj.AssociatedObject).OfType<DisplayableObject>().ToArray();
+		}
+
+		internal void SetSelectObject(params DisplayableObject[] objects)
+		{
+			this.Link1.SetTaggedObjects(objects);
+		}
+
+		/// <summary>
+		/// What the entry is made of, in the select modes of PiecePart.SelectMode: bodies (Single),
+		/// a sub-assembly (3) or a single component (0).
+		/// </summary>
+		internal int AskType()
+		{
+			var first = this.GetSelectObject().FirstOrDefault();
+			if (first is Body) return BodySelectModes.Single;
+			return first is Component component && component.GetChildren().Any() ? 3 : 0;
+		}
+
+		/// <summary>
+		/// The names of the entries that share this entry's blank, comma-separated.
+		/// </summary>
+		internal string PartCodesCongregation
+		{
+			get { return this.Strings[1]; }
+			set { this.Strings[1] = value; }
+		}
+
+		/// <summary>
+		/// The entry's frame (the blank's orientation), kept as AttributeBase's Position.
+		/// </summary>
+		internal Point3 Origin
+		{
+			get { return this.Attribute.Origin; }
+			set { this.Attribute.Origin = value; }
+		}
+
+		internal Matrix3 Matrix
+		{
+			get { return this.Attribute.Matrix; }
+			set { this.Attribute.Matrix = value; }
+		}
+
+		internal CSys ToCSys()
+		{
+			return this.Attribute.Position;
+		}
+
+		internal void SetOrientation(CSys csys)
+		{
+			this.Attribute.Position = csys;
 		}
 
 		/// <summary>

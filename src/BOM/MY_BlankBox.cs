@@ -34,10 +34,10 @@ namespace OBRELIN.BOM.BOM
 		{
 			base.OnInitialize();
 			SelectMode = thePartInfo.AskType();
-			// Hides the first type option and preselects the custom type, so the dialog opens in
-			// custom mode unless a stored box overrides it.
+			// Hides the first type option and preselects the block type, so the dialog opens as a
+			// block unless a stored box overrides it.
 			enum2.EnumVisibility = new int[] { 0, 1, 1 };
-			enum2.Value = (int)Types.自定义;
+			enum2.Value = (int)PartBlankBox.Types.Block;
 			string0.Show = true;
 			group.Show = true;
 			toggle0.Show = false;

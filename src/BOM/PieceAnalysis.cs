@@ -62,6 +62,14 @@ namespace OBRELIN.BOM.BOM
             }
         }
 
+        /// <summary>
+        /// Bodies with no library part: the frame is inferred by the block and cylinder rule, and
+        /// measured from the absolute one.
+        /// </summary>
+        internal PieceAnalysis(Body[] bodys) : this(bodys, new CSys(), new PiecePart())
+        {
+        }
+
         internal PieceAnalysis(Body body, PiecePart piecePart)
         {
             theUfSession = SessionEx.GetUFSession();

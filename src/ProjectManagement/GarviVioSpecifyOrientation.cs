@@ -3,7 +3,7 @@ namespace OBRELIN.BOM.ProjectManagement
     using System;
     using System.Linq;
     using NXOpen;
-    using NXOpen.Selection;
+    using static NXOpen.Selection;
     using NXOpen.BlockStyler;
     using NXOpen.UF;
     using NXOpen.Utilities;

@@ -18,8 +18,13 @@ namespace NXOpen
             Orientation = orientation;
         }
 
+        public BoundingBox(DisplayableObject[] objects, CSys orientation) : this(objects, orientation, true) { }
+
         /// <summary>The smallest box about the objects (see Fit); the stand-in's boxes are always exact.</summary>
         public BoundingBox(DisplayableObject[] objects, bool exact, bool accurate) : this(objects, Fit(objects, 1e-6), exact) { }
+
+        /// <summary>The smallest box about the objects (see Fit).</summary>
+        public BoundingBox(DisplayableObject[] objects, bool exact) : this(objects, Fit(objects, 1e-6), exact) { }
 
         /// <summary>The bodies or faces the box is about.</summary>
         public DisplayableObject[] Proptype { get; }
@@ -42,6 +47,17 @@ namespace NXOpen
 
         public Point3 AskMinCorner() => Corner(Axes(orientation), min);
         public Point3 AskMaxCorner() => Corner(Axes(orientation), max);
+        public Point3 AskCenter() => Corner(Axes(orientation), new[] { 0, 1, 2 }.Select(i => (min[i] + max[i]) / 2).ToArray());
+
+        /// <summary>The box's least and greatest coordinates in the frame (from its origin).</summary>
+        public double MinX => min[0] - At(0);
+        public double MinY => min[1] - At(1);
+        public double MinZ => min[2] - At(2);
+        public double MaxX => max[0] - At(0);
+        public double MaxY => max[1] - At(1);
+        public double MaxZ => max[2] - At(2);
+
+        private double At(int axis) => (orientation.Origin - new Point3()).Dot(new[] { orientation.XAxis, orientation.YAxis, orientation.ZAxis }[axis]);
 
         private static Point3 Corner(Vector3d[] axes, double[] at)
         {

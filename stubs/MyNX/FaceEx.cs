@@ -17,15 +17,17 @@ namespace NXOpen
     {
         public Point3 Point { get; internal set; }
         public Vector3 UnitFaceNormal { get; internal set; }
+        /// <summary>The two principal radii of curvature (0 where flat).</summary>
+        public double[] Radii { get; internal set; }
     }
 
-    public static class FaceEx
+    public static partial class FaceEx
     {
         /// <summary>The face's point and normal at (u, v), each from 0 to 1 over the face's parameter range.</summary>
         public static FaceProps AskFaceProps2(this Face face, double u, double v)
         {
             face.Props(u, v, out Point3d point, out Vector3d normal);
-            return new FaceProps { Point = point, UnitFaceNormal = normal };
+            return new FaceProps { Point = point, UnitFaceNormal = normal, Radii = face.Radii() };
         }
 
         public static FaceData AskFaceData(this Face face)

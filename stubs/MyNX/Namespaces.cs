@@ -3,3 +3,18 @@ namespace MyNX.DLL
 {
     internal class NamespaceMarker { }
 }
+
+namespace MyNX.Obsolete
+{
+    internal class NamespaceMarker { }
+}
+
+namespace MyNX.Report
+{
+    internal class NamespaceMarker { }
+}
+
+namespace MyNX.Entity.Composition
+{
+    internal class NamespaceMarker { }
+}

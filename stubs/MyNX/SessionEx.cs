@@ -26,6 +26,9 @@ namespace NXOpen
 
     public static class UIEx
     {
+        /// <summary>The stand-in's dialogs make the blocks an old-style form finds by id with MyNX's blocks.</summary>
+        static UIEx() { BlockStyler.BlockDialog.NewBlock = BlockStyler.BlockKinds.New; }
+
         public static UI GetUI() => UI.GetUI();
 
         /// <summary>Creates the form through its non-public constructor and shows it.</summary>

@@ -35,7 +35,6 @@ namespace NXOpen
         internal readonly List<Edge> Edges = new List<Edge>();
 
         public bool IsOccurrence => false;
-        public NXObject Prototype => this;
 
         public Face[] GetFaces() => Faces.ToArray();
         public Edge[] GetEdges() => Edges.ToArray();

@@ -13,3 +13,33 @@ namespace NXOpen.Positioning
 {
     public class Positioner { }
 }
+
+namespace NXOpen.Grips
+{
+    internal class NamespaceMarker { }
+}
+
+namespace NXOpen.MissingFeatures
+{
+    internal class NamespaceMarker { }
+}
+
+namespace NXOpen.OverridabilityCustomization
+{
+    internal class NamespaceMarker { }
+}
+
+namespace NXOpen.Services
+{
+    internal class NamespaceMarker { }
+}
+
+namespace NXOpen.Tools
+{
+    internal class NamespaceMarker { }
+}
+
+namespace NXOpenUI
+{
+    internal class NamespaceMarker { }
+}

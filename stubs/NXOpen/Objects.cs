@@ -13,7 +13,7 @@ namespace NXOpen
         public NXException(string message) : base(message) { }
     }
 
-    public static class Update
+    public partial class Update
     {
         public enum Option { Now, Later }
     }
@@ -89,14 +89,14 @@ namespace NXOpen
             SetUserAttribute(new AttributeInformation { Title = title, Type = AttributeType.String, Array = index >= 0, ArrayElementIndex = index, StringValue = value }, option);
     }
 
-    public class DisplayableObject : NXObject
+    public partial class DisplayableObject : NXObject
     {
         internal DisplayableObject(BasePart owningPart) : base(owningPart) { }
 
         public int Layer { get; set; } = 1;
         public int Color { get; set; } = 1;
 
-        public void RedisplayObject() { }
+        public virtual void RedisplayObject() { }
     }
 
     public class Curve : DisplayableObject

@@ -3,6 +3,8 @@ namespace NXOpen
 {
     public class Selection
     {
+        public enum Response { Back = 1, Cancel, Ok, ObjectSelected, ObjectSelectedByName }
+
         public enum SelectionAction { EnableAll, EnableSpecific, DisableSpecific, ClearAndEnableSpecific, AllAndDisableSpecific }
 
         public struct MaskTriple

@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace NXOpen
 {
-    public class Session
+    public partial class Session
     {
         private static readonly Session theSession = new Session();
 
@@ -90,7 +90,7 @@ namespace NXOpen
         public string FullPath { get; }
     }
 
-    public class Part : BasePart
+    public partial class Part : BasePart
     {
         public enum Units { Inches, Millimeters }
 
@@ -114,7 +114,7 @@ namespace NXOpen
 namespace NXOpen.Assemblies
 {
     /// <summary>A component: an occurrence of a prototype part inside its owning part.</summary>
-    public class Component : DisplayableObject
+    public partial class Component : DisplayableObject
     {
         internal Component(BasePart owningPart, BasePart prototype) : base(owningPart) { Prototype = prototype; }
 
@@ -122,7 +122,7 @@ namespace NXOpen.Assemblies
 
         internal readonly List<Component> Children = new List<Component>();
 
-        public BasePart Prototype { get; }
+        public new BasePart Prototype { get; }
         public string ReferenceSet { get; set; } = "Entire Part";
 
         public Component[] GetChildren() => Children.ToArray();

@@ -65,7 +65,7 @@ namespace NXOpen.UF
     {
         /// <summary>The length of an edge between two normalised parameters.</summary>
         public void AskArcLength(Tag curve, double start, double end, ModlUnits units, out double length) =>
-            length = ((Edge)NXObjectManager.Get(curve)).Length * (end - start) / (units == ModlUnits.ModlInch ? 25.4 : 1);
+            length = (NXObjectManager.Get(curve) is FaceCurve faceCurve ? faceCurve.Length : ((Edge)NXObjectManager.Get(curve)).Length) * (end - start) / (units == ModlUnits.ModlInch ? 25.4 : 1);
     }
 
     public class UFView
@@ -88,6 +88,9 @@ namespace NXOpen.UF
 
         /// <summary>The temporary lines shown.</summary>
         internal readonly List<(Tag View, Point3d Start, Point3d End, UFObj.DispProps Props)> TemporaryLines = new List<(Tag, Point3d, Point3d, UFObj.DispProps)>();
+
+        /// <summary>Redraws the display, which takes the temporary lines off it.</summary>
+        public void Refresh() => TemporaryLines.Clear();
 
         public void DisplayTemporaryLine(Tag view, ViewType type, double[] start, double[] end, ref UFObj.DispProps props) =>
             TemporaryLines.Add((view, new Point3d(start[0], start[1], start[2]), new Point3d(end[0], end[1], end[2]), props));

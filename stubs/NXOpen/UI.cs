@@ -13,6 +13,8 @@ namespace NXOpen
 
         public static UI GetUI() => theUI;
 
+        public NXMessageBox NXMessageBox { get; } = new NXMessageBox();
+
         public BlockStyler.BlockDialog CreateDialog(string dialogName) => new BlockStyler.BlockDialog(Path.GetFileNameWithoutExtension(dialogName));
     }
 }
@@ -27,11 +29,48 @@ namespace NXOpen.BlockStyler
         public bool Show { get; set; } = true;
         public bool Enable { get; set; } = true;
 
+        /// <summary>The dialog the block is in.</summary>
+        internal BlockDialog Dialog;
+
         /// <summary>The value as the dialog prints it and as the user types it; null for a block without one.</summary>
         protected internal virtual string ValueText { get => null; set => throw new ArgumentException($"{Name} takes no value"); }
 
         /// <summary>The values the user may choose from, printed beside the value.</summary>
         protected internal virtual string[] Choices => null;
+
+        /// <summary>Gives the block the focus: the dialog's focus handler hears of it.</summary>
+        public void Focus() => Dialog?.focusNotify?.Invoke(this, true);
+
+        public PropertyList GetProperties() => new PropertyList(this);
+    }
+
+    /// <summary>A block's properties by name (the block's own public properties).</summary>
+    public class PropertyList : IDisposable
+    {
+        private readonly UIBlock block;
+
+        internal PropertyList(UIBlock block) { this.block = block; }
+
+        public bool GetLogical(string propertyName) => (bool)block.GetType().GetProperty(propertyName).GetValue(block);
+        public void SetLogical(string propertyName, bool value) => block.GetType().GetProperty(propertyName).SetValue(block, value);
+
+        public void Dispose() { }
+    }
+
+    /// <summary>The dialog's top block, which holds the others.</summary>
+    public class CompositeBlock : UIBlock
+    {
+        /// <summary>
+        /// The dialog's block of that id. No .dlx is read: a block the dialog does not hold yet is made, of the kind
+        /// the id names (as Block Styler numbers ids per kind), by the maker MyNX hands the stand-in; else null.
+        /// </summary>
+        public UIBlock FindBlock(string blockId)
+        {
+            var block = Dialog.Blocks.FirstOrDefault(b => b.Name == blockId);
+            if (block == null && BlockDialog.NewBlock?.Invoke(blockId.TrimEnd("0123456789".ToCharArray())) is UIBlock made)
+                block = Dialog.Add(made, blockId);
+            return block;
+        }
     }
 
     public class BlockDialog : IDisposable
@@ -44,6 +83,14 @@ namespace NXOpen.BlockStyler
         public delegate int Ok();
         public delegate int Update(UIBlock block);
         public delegate int Cancel();
+        /// <summary>1 accepts the object for the block, 0 rejects it.</summary>
+        public delegate int Filter(UIBlock block, TaggedObject selectedObject);
+        public delegate void FocusNotify(UIBlock block, bool focus);
+        public delegate void KeyboardFocusNotify(UIBlock block, bool focus);
+        public delegate bool EnableOKButton();
+
+        /// <summary>Makes a block of a kind ("selection", "button", ...); set by MyNX, whose *Ex types the blocks are.</summary>
+        internal static Func<string, UIBlock> NewBlock;
 
         private Initialize initialize;
         private DialogShown dialogShown;
@@ -51,12 +98,33 @@ namespace NXOpen.BlockStyler
         private Ok ok;
         private Update update;
         private Cancel cancel;
+        private Filter filter;
+        internal FocusNotify focusNotify;
+        private EnableOKButton enableOKButton;
 
-        internal BlockDialog(string title) { Title = title; }
+        internal BlockDialog(string title)
+        {
+            Title = title;
+            TopBlock = new CompositeBlock { Name = title, Dialog = this };
+        }
 
         public string Title { get; }
 
+        public CompositeBlock TopBlock { get; }
+
         internal readonly List<UIBlock> Blocks = new List<UIBlock>();
+
+        /// <summary>The user-defined blocks registered into this dialog, each a dialog of its own.</summary>
+        private readonly List<BlockDialog> userDefinedBlocks = new List<BlockDialog>();
+
+        internal UIBlock Add(UIBlock block, string name)
+        {
+            block.Name = name;
+            block.Label = block.Label ?? name;
+            block.Dialog = this;
+            Blocks.Add(block);
+            return block;
+        }
 
         public void AddInitializeHandler(Initialize handler) => initialize = handler;
         public void AddDialogShownHandler(DialogShown handler) => dialogShown = handler;
@@ -64,16 +132,62 @@ namespace NXOpen.BlockStyler
         public void AddOkHandler(Ok handler) => ok = handler;
         public void AddUpdateHandler(Update handler) => update = handler;
         public void AddCancelHandler(Cancel handler) => cancel = handler;
+        public void AddFilterHandler(Filter handler) => filter = handler;
+        public void AddFocusNotifyHandler(FocusNotify handler) => focusNotify = handler;
+        /// <summary>The stand-in has no keyboard, so no keyboard focus to report.</summary>
+        public void AddKeyboardFocusNotifyHandler(KeyboardFocusNotify handler) { }
+        public void AddEnableOKButtonHandler(EnableOKButton handler) => enableOKButton = handler;
+
+        /// <summary>Places the dialog <paramref name="block"/> in this one as its block <paramref name="blockId"/>.</summary>
+        public void RegisterUserDefinedUIBlock(BlockDialog block, string blockId)
+        {
+            block.TopBlock.Name = blockId;
+            userDefinedBlocks.Add(block);
+        }
+
+        /// <summary>Whether the dialog's filter lets the object be picked for the block.</summary>
+        internal bool Accepts(UIBlock block, TaggedObject selectedObject) => filter == null || filter(block, selectedObject) != 0;
+
+        private void Initialized()
+        {
+            userDefinedBlocks.ForEach(b => b.Initialized());
+            initialize?.Invoke();
+        }
+
+        private void Shown()
+        {
+            userDefinedBlocks.ForEach(b => b.Shown());
+            dialogShown?.Invoke();
+        }
+
+        private bool OkEnabled() => (enableOKButton?.Invoke() ?? true) && userDefinedBlocks.All(b => b.OkEnabled());
+
+        /// <summary>The dialog holding the block of that id: this one or a user-defined block in it.</summary>
+        private BlockDialog Holding(string id) =>
+            Blocks.Any(b => b.Name == id) ? this : userDefinedBlocks.Select(b => b.Holding(id)).FirstOrDefault(d => d != null);
+
+        /// <summary>A block's update: its own dialog's handler, then each enclosing dialog's with the user-defined block.</summary>
+        private void Updated(BlockDialog holder, UIBlock block)
+        {
+            if (holder != this)
+            {
+                var inner = userDefinedBlocks.First(b => b.Holding(block.Name) != null);
+                inner.Updated(holder, block);
+                block = inner.TopBlock;
+            }
+            update?.Invoke(block);
+        }
 
         /// <summary>
         /// Initializes, shows, then takes the user's actions from standard input: <c>id=value</c> sets a block's
         /// value and calls the update handler, <c>id</c> presses a button, then <c>apply</c>, <c>ok</c> or
-        /// <c>cancel</c>; the end of input is cancel.
+        /// <c>cancel</c>; the end of input is cancel. A hidden or disabled block takes no action, and OK none
+        /// while a block's handler holds it disabled.
         /// </summary>
         public DialogResponse Show()
         {
-            initialize?.Invoke();
-            dialogShown?.Invoke();
+            Initialized();
+            Shown();
             while (true)
             {
                 Print();
@@ -86,16 +200,18 @@ namespace NXOpen.BlockStyler
                 if (line == "apply") apply?.Invoke();
                 else if (line == "ok")
                 {
-                    if ((ok != null ? ok() : apply?.Invoke() ?? 0) == 0) return DialogResponse.Ok;
+                    if (!OkEnabled()) Console.WriteLine("OK is not available");
+                    else if ((ok != null ? ok() : apply?.Invoke() ?? 0) == 0) return DialogResponse.Ok;
                 }
                 else if (line.Length > 0)
                 {
                     int eq = line.IndexOf('=');
                     string id = eq < 0 ? line : line.Substring(0, eq);
-                    var block = Blocks.FirstOrDefault(b => b.Name == id);
-                    if (block == null)
+                    var holder = Holding(id);
+                    var block = holder?.Blocks.First(b => b.Name == id);
+                    if (block == null || !block.Show || !block.Enable)
                     {
-                        Console.WriteLine($"No block '{id}' in {Title}");
+                        Console.WriteLine(block == null ? $"No block '{id}' in {Title}" : $"{id} is not available");
                         continue;
                     }
                     try
@@ -107,7 +223,7 @@ namespace NXOpen.BlockStyler
                         Console.WriteLine(ex.Message);
                         continue;
                     }
-                    update?.Invoke(block);
+                    Updated(holder, block);
                 }
             }
         }
@@ -115,6 +231,11 @@ namespace NXOpen.BlockStyler
         private void Print()
         {
             Console.WriteLine($"== {Title} ==");
+            PrintBlocks();
+        }
+
+        private void PrintBlocks()
+        {
             foreach (var block in Blocks.Where(b => b.Show))
             {
                 var value = block.ValueText;
@@ -122,8 +243,14 @@ namespace NXOpen.BlockStyler
                 Console.WriteLine($"  [{block.Name}] {block.Label}" + (value == null ? "" : $" = {value}")
                                   + (choices == null ? "" : $"  ({string.Join(" | ", choices)})"));
             }
+            foreach (var block in userDefinedBlocks.Where(b => b.TopBlock.Show)) block.PrintBlocks();
         }
 
         public void Dispose() { }
+    }
+
+    public class SelectObject : UIBlock
+    {
+        public enum SelectModeType { Single, Multiple }
     }
 }

@@ -1,5 +1,7 @@
 // Replacement of the MyNX helper library: the base of the Block Styler forms. No .dlx is read: a block of the
-// declared type is made for each [BlockAttribute] field and handed to the stand-in dialog.
+// declared type is made for each [BlockAttribute] field (a field of another type, such as a user-defined block the
+// form registers itself, is left to the form), a double and a dimension for each [ComboBlockAttribute] field, and
+// handed to the stand-in dialog.
 using System;
 using System.Linq;
 using System.Reflection;
@@ -15,8 +17,11 @@ namespace NXOpen.BlockStyler
         public string BlockName { get; }
     }
 
-    public abstract class BaseUserBlockForm
+    public abstract class BaseUserBlockForm : IDisposable
     {
+        /// <summary>How many objects a selection block takes (SelectionEx.SelectMode).</summary>
+        protected enum selectMode0 { One, More }
+
         private const BindingFlags AllFields = BindingFlags.Instance | BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic;
 
         private readonly BlockDialog dialog;
@@ -29,8 +34,11 @@ namespace NXOpen.BlockStyler
                 foreach (var field in type.GetFields(AllFields | BindingFlags.DeclaredOnly))
                 {
                     var name = field.GetCustomAttribute<BlockAttribute>()?.BlockName;
-                    if (name != null && !field.IsStatic)
+                    var names = field.GetCustomAttribute<ComboBlockAttribute>()?.BlockNames;
+                    if (name != null && !field.IsStatic && typeof(UIBlock).IsAssignableFrom(field.FieldType))
                         field.SetValue(this, AddBlock((UIBlock)Activator.CreateInstance(field.FieldType, true), name));
+                    else if (names != null)
+                        field.SetValue(this, new DoubleDimensionBlock((DoubleEx)AddBlock(new DoubleEx(), names[0]), (LinearDimensionEx)AddBlock(new LinearDimensionEx(), names[1])));
                     // The static session fields the forms declare but never assign.
                     else if (field.IsStatic && field.GetValue(null) == null)
                     {
@@ -62,20 +70,20 @@ namespace NXOpen.BlockStyler
             dialog.AddDialogShownHandler(OnShown);
             dialog.AddApplyHandler(OnApply);
             dialog.AddUpdateHandler(block => { OnUpdate(block); return 0; });
+            dialog.AddCancelHandler(OnCancel);
+            dialog.AddFilterHandler((block, selected) => OnFilter(block, selected) ? 1 : 0);
         }
 
-        private UIBlock AddBlock(UIBlock block, string name)
-        {
-            block.Name = name;
-            block.Label = block.Label ?? name;
-            dialog.Blocks.Add(block);
-            return block;
-        }
+        private UIBlock AddBlock(UIBlock block, string name) => dialog.Add(block, name);
+
+        protected BlockDialog Dialog => dialog;
 
         protected virtual void OnInitialize() { }
         protected virtual void OnShown() { }
         protected virtual int OnApply() => 0;
         protected virtual void OnUpdate(UIBlock block) { }
+        protected virtual int OnCancel() => 0;
+        protected virtual bool OnFilter(UIBlock block, TaggedObject selectedObject) => true;
         protected virtual void OnDispose() { }
 
         public BlockDialog.DialogResponse Show()
@@ -86,9 +94,17 @@ namespace NXOpen.BlockStyler
             }
             finally
             {
-                OnDispose();
-                dialog.Dispose();
+                Dispose();
             }
+        }
+
+        /// <summary>Shows the dialog to edit an object; the caller disposes of the form.</summary>
+        public Selection.Response ShowAsEdit() => dialog.Show() == BlockDialog.DialogResponse.Ok ? Selection.Response.Ok : Selection.Response.Cancel;
+
+        public void Dispose()
+        {
+            OnDispose();
+            dialog.Dispose();
         }
     }
 }
