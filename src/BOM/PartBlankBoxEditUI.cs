@@ -108,12 +108,11 @@ namespace OBRELIN.BOM.BOM
             if (!string.IsNullOrEmpty(partInfo.PartCodesCongregation))
             {
                 var partCodes = partInfo.PartCodesCongregation.Split(',');
-                // With more than eight codes the codes are sorted and the part infos scanned once
-                // with a moving start index. This finds a match only if the infos appear in the
-                // same name order as the sorted codes.
+                // With more than eight codes the codes and the part infos are both sorted by name,
+                // and the part infos scanned once with a moving start index.
                 if (partCodes.Length > 8)
                 {
-                    var partInfoArray = partInfos.ToArray();
+                    var partInfoArray = partInfos.OrderBy(obj => obj.Name).ToArray();
                     var partCodeList = partCodes.ToList();
                     partCodeList.Sort();
                     int length = partInfoArray.Length, startIndex = 0;

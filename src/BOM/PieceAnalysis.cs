@@ -2222,10 +2222,10 @@ namespace OBRELIN.BOM.BOM
                         x = box.Orientation.ZAxis;
                         z = minCylinders.MajorAxis;
                     }
-                    else if (innerCylindersFaces2.Count > innerCylindersFaces1.Count && innerCylindersFaces2.Count > innerCylindersFaces1.Count)
+                    else if (innerCylindersFaces2.Count > innerCylindersFaces1.Count && innerCylindersFaces2.Count > innerCylindersFaces0.Count)
                     {
                         var minCylinders = innerCylindersFaces2.OrderByDescending(obj => obj.Height).First();
-                        x = box.Orientation.ZAxis;
+                        x = box.Orientation.XAxis;
                         z = minCylinders.MajorAxis;
                     }
                     else
@@ -2243,7 +2243,7 @@ namespace OBRELIN.BOM.BOM
                         }
                         else
                         {
-                            x = box.Orientation.ZAxis;
+                            x = box.Orientation.XAxis;
                             z = minCylinders.MajorAxis;
                         }
                     }
@@ -2287,8 +2287,8 @@ namespace OBRELIN.BOM.BOM
             var arrays = VectorScoring.GetScorings(minOrientation, testDatas);
             if (arrays[0].Score == 0 || arrays[0].Score == 0)
             {
-                // 22 is compared against the face type code stored by FaceAndVector.
-                var testDatasCylinders = testDatas.Where(obj => obj.FaceType == 22).ToList();
+                // 16 is the cylinder code of the face type stored by FaceAndVector.
+                var testDatasCylinders = testDatas.Where(obj => obj.FaceType == 16).ToList();
                 if (testDatasCylinders.Any())
                 {
                     var cylinderMajorAxis = testDatasCylinders.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
