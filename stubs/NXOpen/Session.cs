@@ -7,7 +7,7 @@ using System.Linq;
 
 namespace NXOpen
 {
-    public class Session
+    public partial class Session
     {
         private static readonly Session theSession = new Session();
 
@@ -90,7 +90,7 @@ namespace NXOpen
         public string FullPath { get; }
     }
 
-    public class Part : BasePart
+    public partial class Part : BasePart
     {
         public enum Units { Inches, Millimeters }
 
@@ -122,7 +122,7 @@ namespace NXOpen.Assemblies
 
         internal readonly List<Component> Children = new List<Component>();
 
-        public BasePart Prototype { get; }
+        public new BasePart Prototype { get; }
         public string ReferenceSet { get; set; } = "Entire Part";
 
         public Component[] GetChildren() => Children.ToArray();

@@ -18,5 +18,9 @@ namespace MyNX.Numerics
 
         /// <summary>Axes on one line may pass through any points, so only the line's direction could key them; none is used.</summary>
         public override int GetHashCode() => 0;
+
+        /// <summary>On one line, as Equals has it.</summary>
+        public static bool operator ==(Axis3 a, Axis3 b) => a is null ? b is null : a.Equals(b);
+        public static bool operator !=(Axis3 a, Axis3 b) => !(a == b);
     }
 }
