@@ -23,7 +23,6 @@ namespace NXOpen
 
     public class PartLoadStatus
     {
-        public int NumberUnloadedParts => 0;
     }
 
     public class PartCollection

@@ -80,7 +80,6 @@ namespace NXOpen.BlockStyler
         public delegate void Initialize();
         public delegate void DialogShown();
         public delegate int Apply();
-        public delegate int Ok();
         public delegate int Update(UIBlock block);
         public delegate int Cancel();
         /// <summary>1 accepts the object for the block, 0 rejects it.</summary>
@@ -95,7 +94,6 @@ namespace NXOpen.BlockStyler
         private Initialize initialize;
         private DialogShown dialogShown;
         private Apply apply;
-        private Ok ok;
         private Update update;
         private Cancel cancel;
         private Filter filter;
@@ -129,7 +127,6 @@ namespace NXOpen.BlockStyler
         public void AddInitializeHandler(Initialize handler) => initialize = handler;
         public void AddDialogShownHandler(DialogShown handler) => dialogShown = handler;
         public void AddApplyHandler(Apply handler) => apply = handler;
-        public void AddOkHandler(Ok handler) => ok = handler;
         public void AddUpdateHandler(Update handler) => update = handler;
         public void AddCancelHandler(Cancel handler) => cancel = handler;
         public void AddFilterHandler(Filter handler) => filter = handler;
@@ -201,7 +198,7 @@ namespace NXOpen.BlockStyler
                 else if (line == "ok")
                 {
                     if (!OkEnabled()) Console.WriteLine("OK is not available");
-                    else if ((ok != null ? ok() : apply?.Invoke() ?? 0) == 0) return DialogResponse.Ok;
+                    else if ((apply?.Invoke() ?? 0) == 0) return DialogResponse.Ok;
                 }
                 else if (line.Length > 0)
                 {

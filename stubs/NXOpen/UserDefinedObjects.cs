@@ -10,12 +10,9 @@ namespace NXOpen.UserDefinedObjects
     {
         public enum LinkType { Type1, Type2, Type3, Type4, Type5 }
 
-        public enum LinkStatus { UpToDate, OutOfDate }
-
         public struct LinkDefinition
         {
             public NXObject AssociatedObject;
-            public LinkStatus Status;
         }
 
         internal UserDefinedObject(BasePart owningPart) : base(owningPart) { }
