@@ -68,7 +68,7 @@ namespace NXOpen
 
     public partial class Face : DisplayableObject
     {
-        public enum FaceType { Undefined, Planar, Cylindrical, Conical, Spherical, SurfaceOfRevolution, Parametric, Blending, Offset, Swept, Convergent }
+        public enum FaceType { Planar, Cylindrical, Conical, SurfaceOfRevolution, Parametric, Offset }
 
         internal Face(Body body, FaceType type, Point3d origin, Vector3d direction, double radius) : base(null)
         {
@@ -109,7 +109,7 @@ namespace NXOpen
 
     public partial class Edge : DisplayableObject
     {
-        public enum EdgeType { Undefined, Linear, Circular, Elliptical, Intersection, Spline, SpCurve, Foreign, ConstantParameter, TrimmedCurve, Convergent }
+        public enum EdgeType { Linear, Circular }
 
         internal Edge(Body body, EdgeType type, Point3d start, Point3d end) : base(null)
         {

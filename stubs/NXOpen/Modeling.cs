@@ -16,7 +16,7 @@ namespace NXOpen
 
     public class SmartObject : DisplayableObject
     {
-        public enum UpdateOption { DontUpdate, WithinModeling, AfterModeling, AfterParentBody }
+        public enum UpdateOption { WithinModeling }
 
         public enum VisibilityOption { Invisible, Visible }
 
@@ -57,9 +57,9 @@ namespace NXOpen
 
     public class PlaneTypes
     {
-        public enum MethodType { Fixed, Distance, Coincident, Center, TwoFaces }
+        public enum MethodType { Distance, Coincident, Center, TwoFaces }
 
-        public enum AlternateType { One, Two, Location1, Location2 }
+        public enum AlternateType { One, Location1 }
     }
 
     /// <summary>A datum plane: a point and a unit normal, worked out by Evaluate from its method and faces.</summary>
@@ -167,14 +167,14 @@ namespace NXOpen
 
         public bool IsBlanked { get; internal set; }
 
-        public enum ObjectFont { Solid = 1, Dashed, Phantom, Centerline, Dotted, LongDashed, DottedDashed }
+        public enum ObjectFont { Solid, DottedDashed }
 
         public ObjectFont LineFont { get; set; } = ObjectFont.Solid;
     }
 
     public partial class Session
     {
-        public enum MarkVisibility { Invisible, Visible, AnyVisibility }
+        public enum MarkVisibility { Invisible, Visible }
 
         public struct UndoMarkId
         {
@@ -237,7 +237,7 @@ namespace NXOpen
 {
     public static class Layer
     {
-        public enum State { WorkLayer, Selectable, Visible, Hidden }
+        public enum State { WorkLayer, Selectable, Hidden }
 
         /// <summary>The part's layers: the work layer, and every other layer selectable.</summary>
         public class LayerManager

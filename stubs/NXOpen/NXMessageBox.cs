@@ -5,7 +5,7 @@ namespace NXOpen
 {
     public class NXMessageBox
     {
-        public enum DialogType { Error, Warning, Information, Question }
+        public enum DialogType { Error }
 
         internal NXMessageBox() { }
 

@@ -1,17 +1,17 @@
 // Stand-in for the NX host: namespaces that the plug-in imports but takes no type from.
 namespace NXOpen.Drawings
 {
-    public class DrawingSheet { }
+    internal class NamespaceMarker { }
 }
 
 namespace NXOpen.Annotations
 {
-    public class Annotation { }
+    internal class NamespaceMarker { }
 }
 
 namespace NXOpen.Positioning
 {
-    public class Positioner { }
+    internal class NamespaceMarker { }
 }
 
 namespace NXOpen.Grips

@@ -35,7 +35,7 @@ namespace NXOpen
 
     public class NXObject : TaggedObject
     {
-        public enum AttributeType { Invalid, Null, Boolean, Integer, Real, String, Time, Reference, Any = 100 }
+        public enum AttributeType { Integer, String, Any }
 
         public struct AttributeInformation
         {

@@ -3,9 +3,9 @@ namespace NXOpen
 {
     public class Selection
     {
-        public enum Response { Back = 1, Cancel, Ok, ObjectSelected, ObjectSelectedByName }
+        public enum Response { Cancel, Ok }
 
-        public enum SelectionAction { EnableAll, EnableSpecific, DisableSpecific, ClearAndEnableSpecific, AllAndDisableSpecific }
+        public enum SelectionAction { ClearAndEnableSpecific }
 
         public struct MaskTriple
         {

@@ -31,13 +31,6 @@ namespace NXOpen
         public Part Work { get; private set; }
         public PartLoadOptions LoadOptions { get; } = new PartLoadOptions();
 
-        /// <summary>An empty part, made the display and work part.</summary>
-        public Part NewDisplay(string fileName, Part.Units units)
-        {
-            Display = Work = new Part(fileName);
-            return Display;
-        }
-
         /// <summary>
         /// Opens a part file as the display and work part. One statement a line:
         /// <c>block NAME x y z lx ly lz [xx xy xz yx yy yz]</c>, <c>shaft</c>, <c>hole</c> and <c>hexsocket</c>
@@ -91,8 +84,6 @@ namespace NXOpen
 
     public partial class Part : BasePart
     {
-        public enum Units { Inches, Millimeters }
-
         internal Part(string fullPath) : base(fullPath) { }
 
         public IEnumerable<Body> Bodies => Objects.OfType<Body>();

@@ -75,7 +75,7 @@ namespace NXOpen.BlockStyler
 
     public class BlockDialog : IDisposable
     {
-        public enum DialogResponse { Invalid, Ok, Apply, Cancel, Back, Close }
+        public enum DialogResponse { Ok, Cancel }
 
         public delegate void Initialize();
         public delegate void DialogShown();

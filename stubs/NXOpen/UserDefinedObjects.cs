@@ -8,7 +8,7 @@ namespace NXOpen.UserDefinedObjects
 {
     public class UserDefinedObject : DisplayableObject
     {
-        public enum LinkType { Type1, Type2, Type3, Type4, Type5 }
+        public enum LinkType { Type1, Type4 }
 
         public struct LinkDefinition
         {

@@ -12,17 +12,13 @@ namespace GarviVio.Tests
     {
         internal readonly string Root = Path.Combine(Path.GetTempPath(), "GarviVio" + Guid.NewGuid().ToString("N"));
 
-        internal UserFolder(string partFile = null)
+        internal UserFolder(string partFile = "")
         {
             Copy(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Config"), Path.Combine(Root, "Config"));
             Environment.SetEnvironmentVariable("UGII_USER_DIR", Root);
             var path = Path.Combine(Root, "part.prt");
-            if (partFile == null) Session.GetSession().Parts.NewDisplay(path, Part.Units.Millimeters);
-            else
-            {
-                File.WriteAllText(path, partFile);
-                Session.GetSession().Parts.OpenDisplay(path, out _);
-            }
+            File.WriteAllText(path, partFile);
+            Session.GetSession().Parts.OpenDisplay(path, out _);
         }
 
         internal Part Part => Session.GetSession().Parts.Display;

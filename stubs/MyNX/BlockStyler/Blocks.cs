@@ -41,7 +41,7 @@ namespace NXOpen.BlockStyler
 
 namespace NXOpen.BlockStyler
 {
-    public enum PresentationStyle { Text, File }
+    public enum PresentationStyle { File }
 
     public class StringEx : UIBlock
     {
@@ -52,9 +52,9 @@ namespace NXOpen.BlockStyler
         protected internal override string ValueText { get => Value; set => Value = value; }
     }
 
-    public enum StepStatus { Required, Optional, Satisfied }
+    public enum StepStatus { Optional }
 
-    public enum SelectMode { One, Multiple }
+    public enum SelectMode { One }
 
     /// <summary>A selection's mode, given as SelectMode, as NX's SelectObject.SelectModeType or as its number (0 one, 1 several).</summary>
     public struct SelectionMode
@@ -69,7 +69,7 @@ namespace NXOpen.BlockStyler
         public static implicit operator int(SelectionMode mode) => mode.value;
     }
 
-    public enum MaximumScope { TopLevel, EntireAssembly }
+    public enum MaximumScope { TopLevel }
 
     public class SelectionEx : UIBlock
     {

@@ -148,8 +148,6 @@ namespace NXOpen.BlockStyler
         /// <summary>The pair is the block that changed when either of its two blocks did.</summary>
         public static bool operator ==(UIBlock block, DoubleDimensionBlock pair) => pair is null ? block is null : block == pair.number || block == pair.dimension;
         public static bool operator !=(UIBlock block, DoubleDimensionBlock pair) => !(block == pair);
-        public static bool operator ==(DoubleDimensionBlock pair, UIBlock block) => block == pair;
-        public static bool operator !=(DoubleDimensionBlock pair, UIBlock block) => !(block == pair);
 
         public override bool Equals(object obj) => ReferenceEquals(this, obj);
         public override int GetHashCode() => number.GetHashCode();
