@@ -9,7 +9,6 @@ namespace NXOpen
         public int Type { get; internal set; }
         public Point3 Point { get; internal set; }
         public Vector3 Direction { get; internal set; }
-        public double Radius { get; internal set; }
     }
 
     /// <summary>UF_MODL_ask_face_props at one point: the point and the unit outward normal.</summary>
@@ -36,8 +35,8 @@ namespace NXOpen
         public static FaceData AskFaceData(this Face face)
         {
             double[] point = new double[3], dir = new double[3], box = new double[6];
-            SessionEx.GetUFSession().Modl.AskFaceData(face.Tag, out int type, point, dir, box, out double radius, out _, out _);
-            return new FaceData { Type = type, Point = new Point3(point), Direction = new Vector3(dir), Radius = radius };
+            SessionEx.GetUFSession().Modl.AskFaceData(face.Tag, out int type, point, dir, box, out _, out _, out _);
+            return new FaceData { Type = type, Point = new Point3(point), Direction = new Vector3(dir) };
         }
     }
 }

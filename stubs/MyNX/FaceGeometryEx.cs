@@ -25,7 +25,6 @@ namespace NXOpen
     /// <summary>A cone: its axis, and the axis points at the face's two ends along it.</summary>
     public class ConeData
     {
-        public Face Face { get; internal set; }
         public Point3 TopPosition { get; internal set; }
         public Point3 BottomPoint { get; internal set; }
 
@@ -59,7 +58,7 @@ namespace NXOpen
         {
             if (face.SolidFaceType != Face.FaceType.Conical) throw new NXException("The face is no cone");
             AxisEnds(face, out var low, out var high);
-            return new ConeData { Face = face, BottomPoint = low, TopPosition = high };
+            return new ConeData { BottomPoint = low, TopPosition = high };
         }
 
         /// <summary>The points of the face's axis at its two ends along it.</summary>

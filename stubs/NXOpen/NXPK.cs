@@ -8,9 +8,7 @@ namespace NXPK
 {
     public class PKException : Exception
     {
-        public PKException(PK.ERROR.code_t code) : base("Parasolid error " + code) { Code = code; }
-
-        public PK.ERROR.code_t Code { get; }
+        public PKException(PK.ERROR.code_t code) : base("Parasolid error " + code) { }
 
         /// <summary>Throws when the code is not no_errors.</summary>
         public static void TryCreate(PK.ERROR.code_t code)
@@ -78,13 +76,11 @@ namespace NXOpen.UF
 
 namespace NXOpen.Utilities
 {
-    /// <summary>The bracket NX keeps round a direct UF call from .NET: how many such calls are open.</summary>
+    /// <summary>The bracket NX keeps round a direct UF call from .NET; the stand-in's UF calls need none.</summary>
     public static class JAM
     {
-        internal static int OpenCalls;
+        public static void StartUFCall() { }
 
-        public static void StartUFCall() => OpenCalls++;
-
-        public static void EndUFCall() => OpenCalls--;
+        public static void EndUFCall() { }
     }
 }

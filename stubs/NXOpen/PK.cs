@@ -12,7 +12,7 @@ using NXOpen;
 
 namespace PK
 {
-    /// <summary>Parasolid tags: an entity gets one when first handed out, kept with the NX object (or group) it is.</summary>
+    /// <summary>Parasolid tags: an entity gets one when first handed out, kept with the NX object it is.</summary>
     internal static class Tags
     {
         private static readonly List<object> entities = new List<object>();
@@ -218,23 +218,16 @@ namespace PK
                 case Face _: *cls = CLASS_t.FACE_c; break;
                 case Body _: *cls = CLASS_t.BODY_c; break;
                 case Edge _: *cls = CLASS_t.EDGE_c; break;
-                case object[] _: *cls = CLASS_t.GROUP_c; break;
                 default: return ERROR.code_t.bad_tag;
             }
             return ERROR.code_t.no_errors;
         }
     }
 
-    /// <summary>A group is a tag standing for several entities (an array of them); the stand-in's hole pieces are single faces, so it makes none.</summary>
+    /// <summary>A group is a tag standing for several entities; the stand-in's hole pieces are single faces, so it makes none and no tag is one.</summary>
     public static unsafe class GROUP
     {
-        public static ERROR.code_t ask_entities(GROUP_t group, int* n_entities, ENTITY_t** entities)
-        {
-            if (!(Tags.Get(group.tag) is object[] members)) return ERROR.code_t.bad_tag;
-            *n_entities = members.Length;
-            *entities = MEMORY.Copy(members.Select(m => new ENTITY_t { tag = Tags.Of(m) }).ToArray());
-            return ERROR.code_t.no_errors;
-        }
+        public static ERROR.code_t ask_entities(GROUP_t group, int* n_entities, ENTITY_t** entities) => ERROR.code_t.bad_tag;
     }
 
     public static unsafe class FACE

@@ -1,7 +1,6 @@
 // Stand-in for the NX host (NXOpen.UF): curve lengths, edge connectivity, the work layer and view, and temporary
-// display (kept in a list, since the stand-in has no screen).
+// display (the stand-in has no screen to show it on).
 using System;
-using System.Collections.Generic;
 using System.Linq;
 using NXOpen.Utilities;
 
@@ -86,13 +85,9 @@ namespace NXOpen.UF
     {
         public enum ViewType { UseWorkView }
 
-        /// <summary>The temporary lines shown.</summary>
-        internal readonly List<(Tag View, Point3d Start, Point3d End, UFObj.DispProps Props)> TemporaryLines = new List<(Tag, Point3d, Point3d, UFObj.DispProps)>();
+        /// <summary>Redraws the display, which takes the temporary lines off it: there is no screen, so nothing to do.</summary>
+        public void Refresh() { }
 
-        /// <summary>Redraws the display, which takes the temporary lines off it.</summary>
-        public void Refresh() => TemporaryLines.Clear();
-
-        public void DisplayTemporaryLine(Tag view, ViewType type, double[] start, double[] end, ref UFObj.DispProps props) =>
-            TemporaryLines.Add((view, new Point3d(start[0], start[1], start[2]), new Point3d(end[0], end[1], end[2]), props));
+        public void DisplayTemporaryLine(Tag view, ViewType type, double[] start, double[] end, ref UFObj.DispProps props) { }
     }
 }

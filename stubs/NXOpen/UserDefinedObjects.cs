@@ -1,6 +1,6 @@
 // Stand-in for the NX host (NXOpen.UserDefinedObjects): user-defined objects kept in a part with their links, the
-// classes registered for them, and the events NX raises on them: display (what is drawn is kept, there being no
-// screen), edit (the host's EditUserDefinedObject, as when the user edits the object) and update of a link.
+// classes registered for them, and the events NX raises on them: display (drawn on no screen), edit (the host's
+// EditUserDefinedObject, as when the user edits the object) and update of a link.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -22,21 +22,13 @@ namespace NXOpen.UserDefinedObjects
 
         private readonly Dictionary<LinkType, LinkDefinition[]> links = new Dictionary<LinkType, LinkDefinition[]>();
 
-        /// <summary>The polylines and circles (centre, X axis end, Y axis end) the display handler last drew.</summary>
-        internal readonly List<Point3d[]> Drawing = new List<Point3d[]>();
-
         public void SetLinks(LinkType type, LinkDefinition[] links) => this.links[type] = links.ToArray();
 
         public LinkDefinition[] GetLinks(LinkType type) => links.TryGetValue(type, out var l) ? l.ToArray() : new LinkDefinition[0];
 
         /// <summary>Draws the object again through its class's display handler.</summary>
-        public override void RedisplayObject()
-        {
-            var context = new UserDefinedObjectDisplayContext();
-            Class?.display?.Invoke(new UserDefinedDisplayEvent { UserDefinedObject = this, DisplayContext = context });
-            Drawing.Clear();
-            Drawing.AddRange(context.Drawn);
-        }
+        public override void RedisplayObject() =>
+            Class?.display?.Invoke(new UserDefinedDisplayEvent { UserDefinedObject = this, DisplayContext = new UserDefinedObjectDisplayContext() });
     }
 
     public class UserDefinedClass
@@ -49,14 +41,9 @@ namespace NXOpen.UserDefinedObjects
         internal DisplayCallback display;
         internal LinkedObjectCallback update;
 
-        internal UserDefinedClass(string className, string friendlyName)
-        {
-            ClassName = className;
-            FriendlyName = friendlyName;
-        }
+        internal UserDefinedClass(string className) { ClassName = className; }
 
         public string ClassName { get; }
-        public string FriendlyName { get; }
 
         public void AddEditHandler(GenericCallback handler) => edit = handler;
         public void AddDisplayHandler(DisplayCallback handler) => display = handler;
@@ -69,9 +56,9 @@ namespace NXOpen.UserDefinedObjects
 
         internal UserDefinedClassManager() { }
 
-        public UserDefinedClass CreateUserDefinedObjectClass(string className, string friendlyName)
+        public UserDefinedClass CreateUserDefinedObjectClass(string className)
         {
-            var udoClass = new UserDefinedClass(className, friendlyName);
+            var udoClass = new UserDefinedClass(className);
             classes.Add(udoClass);
             return udoClass;
         }
@@ -106,21 +93,14 @@ namespace NXOpen.UserDefinedObjects
         public NXObject AssociatedObject { get; internal set; }
     }
 
+    /// <summary>What a display handler draws on: the stand-in has no screen, so the drawing is not kept.</summary>
     public class UserDefinedObjectDisplayContext
     {
-        internal readonly List<Point3d[]> Drawn = new List<Point3d[]>();
-
         internal UserDefinedObjectDisplayContext() { }
 
-        public void DisplayPolyline(Point3d[] points) => Drawn.Add(points.ToArray());
+        public void DisplayPolyline(Point3d[] points) { }
 
-        /// <summary>A circle in the plane of the matrix's X and Y axes, its centre given in the matrix's coordinates.</summary>
-        public void DisplayCircle(Point3d center, Matrix3x3 matrix, double radius, bool isFilled)
-        {
-            Vector3d x = new Vector3d(matrix.Xx, matrix.Xy, matrix.Xz), y = new Vector3d(matrix.Yx, matrix.Yy, matrix.Yz), z = x.Cross(y);
-            var at = new Point3d().Plus(x.Times(center.X).Plus(y.Times(center.Y)).Plus(z.Times(center.Z)));
-            Drawn.Add(new[] { at, at.Plus(x.Times(radius)), at.Plus(y.Times(radius)) });
-        }
+        public void DisplayCircle(Point3d center, Matrix3x3 matrix, double radius, bool isFilled) { }
     }
 }
 

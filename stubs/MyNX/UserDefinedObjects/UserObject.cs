@@ -12,20 +12,16 @@ using MyNX.Numerics;
 
 namespace NXOpen.UserDefinedObjects
 {
-    /// <summary>The user-defined class a UserObject class is registered as (the two flags the callers give are kept).</summary>
+    /// <summary>
+    /// The user-defined class a UserObject class is registered as. The friendly name and the two flags are for NX's
+    /// own dialogs, which the stand-in has not.
+    /// </summary>
     [AttributeUsage(AttributeTargets.Class)]
     public class UserObjectAttribute : Attribute
     {
-        public UserObjectAttribute(string className, string friendlyName, bool flag1, bool flag2)
-        {
-            ClassName = className;
-            FriendlyName = friendlyName;
-            Flags = new[] { flag1, flag2 };
-        }
+        public UserObjectAttribute(string className, string friendlyName, bool flag1, bool flag2) { ClassName = className; }
 
         public string ClassName { get; }
-        public string FriendlyName { get; }
-        public bool[] Flags { get; }
     }
 
     public abstract class UserObject : UserDefinedObject
@@ -188,7 +184,7 @@ namespace NXOpen.UserDefinedObjects
             var className = attribute?.ClassName ?? type.Name;
             var udoClass = manager.GetUserDefinedClassFromClassName(className);
             if (udoClass != null) return udoClass;
-            udoClass = manager.CreateUserDefinedObjectClass(className, attribute?.FriendlyName ?? type.Name);
+            udoClass = manager.CreateUserDefinedObjectClass(className);
             udoClass.AddDisplayHandler(e => Handle(e, o => o.OnDisplay(e)));
             udoClass.AddEditHandler(e => Handle(e, o => o.OnEdit(e)));
             udoClass.AddUpdateHandler(e => Handle(e, o => o.OnUpdate(e)));
