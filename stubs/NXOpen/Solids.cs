@@ -95,9 +95,7 @@ namespace NXOpen
         /// </summary>
         internal void Props(double u, double v, out Point3d point, out Vector3d normal)
         {
-            var edge = Edges.FirstOrDefault(e => e.SolidEdgeType == Edge.EdgeType.Linear);
-            var x = SolidFaceType == FaceType.Planar && edge != null ? edge.End.Minus(edge.Start).Unit() : Perpendicular(Direction);
-            var y = Direction.Cross(x);
+            Frame(out var x, out var y);
             var origin = Origin.Minus(new Point3d());
             Extent(Direction, out double lo, out double hi);
             if (SolidFaceType == FaceType.Cylindrical)
