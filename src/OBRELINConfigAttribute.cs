@@ -4,18 +4,13 @@ namespace OBRELIN.BOM
 {
     /// <summary>
     /// Marks a property that a config file holds. Every use passes (true, false); nothing reads the
-    /// two flags back, so they are only kept.
+    /// two flags back, so they are not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
     public class OBRELINConfigAttribute : Attribute
     {
         public OBRELINConfigAttribute(bool first, bool second)
         {
-            First = first;
-            Second = second;
         }
-
-        public bool First { get; }
-        public bool Second { get; }
     }
 }

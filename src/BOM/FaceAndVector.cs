@@ -5,7 +5,7 @@ using NXOpen;
 namespace OBRELIN.BOM.BOM
 {
     /// <summary>
-    /// A face and its direction, as scored by VectorScoring: the normal of a plane, the axis of a
+    /// A face's type and direction, as scored by VectorScoring: the normal of a plane, the axis of a
     /// cylinder or cone. FaceType is the face type code of UF_MODL_ask_face_data (16 cylinder,
     /// 17 cone, 22 plane, ...).
     /// </summary>
@@ -13,13 +13,10 @@ namespace OBRELIN.BOM.BOM
     {
         private FaceAndVector(Face face)
         {
-            Face = face;
             var data = face.AskFaceData();
             FaceType = data.Type;
             Vector = data.Direction;
         }
-
-        internal Face Face { get; }
 
         internal int FaceType { get; }
 
