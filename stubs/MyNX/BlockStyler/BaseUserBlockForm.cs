@@ -36,9 +36,9 @@ namespace NXOpen.BlockStyler
                     var name = field.GetCustomAttribute<BlockAttribute>()?.BlockName;
                     var names = field.GetCustomAttribute<ComboBlockAttribute>()?.BlockNames;
                     if (name != null && !field.IsStatic && typeof(UIBlock).IsAssignableFrom(field.FieldType))
-                        field.SetValue(this, AddBlock((UIBlock)Activator.CreateInstance(field.FieldType, true), name));
+                        field.SetValue(this, dialog.Add((UIBlock)Activator.CreateInstance(field.FieldType, true), name));
                     else if (names != null)
-                        field.SetValue(this, new DoubleDimensionBlock((DoubleEx)AddBlock(new DoubleEx(), names[0]), (LinearDimensionEx)AddBlock(new LinearDimensionEx(), names[1])));
+                        field.SetValue(this, new DoubleDimensionBlock((DoubleEx)dialog.Add(new DoubleEx(), names[0]), (LinearDimensionEx)dialog.Add(new LinearDimensionEx(), names[1])));
                     // The static session fields the forms declare but never assign.
                     else if (field.IsStatic && field.GetValue(null) == null)
                     {
@@ -59,7 +59,7 @@ namespace NXOpen.BlockStyler
             {
                 var block = item.CreateBlock();
                 block.Label = item.Label;
-                item.Block = AddBlock(block, item.Kind + dialog.Blocks.Count(b => b.GetType() == block.GetType()));
+                item.Block = dialog.Add(block, item.Kind + dialog.Blocks.Count(b => b.GetType() == block.GetType()));
             }
             AddHandlers();
         }
@@ -73,8 +73,6 @@ namespace NXOpen.BlockStyler
             dialog.AddCancelHandler(OnCancel);
             dialog.AddFilterHandler((block, selected) => OnFilter(block, selected) ? 1 : 0);
         }
-
-        private UIBlock AddBlock(UIBlock block, string name) => dialog.Add(block, name);
 
         protected BlockDialog Dialog => dialog;
 
