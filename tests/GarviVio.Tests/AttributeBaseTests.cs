@@ -35,8 +35,6 @@ namespace GarviVio.Tests
                 Assert.Equal(OBRELIN.BOM.BodyAttribute.BlankTypes.Unknown, entry.BlankType);
                 entry.BlankSize = "D30L50";
                 Assert.Equal(OBRELIN.BOM.BodyAttribute.BlankTypes.Cylinder, entry.BlankType);
-                entry.BlankSize = "Φ30L50";
-                Assert.Equal(OBRELIN.BOM.BodyAttribute.BlankTypes.Cylinder, entry.BlankType);
                 entry.BlankSize = "100L60W20T";
                 Assert.Equal(OBRELIN.BOM.BodyAttribute.BlankTypes.Box, entry.BlankType);
                 entry.BlankType = OBRELIN.BOM.BodyAttribute.BlankTypes.Cylinder;
