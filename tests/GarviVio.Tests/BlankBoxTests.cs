@@ -9,14 +9,12 @@ namespace GarviVio.Tests
 {
     public class BlankBoxTests
     {
-        private static Body Get(UserFolder folder, string name) => folder.Part.Bodies.Single(b => b.Name == name);
-
         /// <summary>A part entry of the body, as Add piece part leaves it.</summary>
         private static PartInfo Entry(UserFolder folder, string body, string name)
         {
             var entry = UserObjectManager.CreateUserObject<PartInfo>(folder.Part);
             entry.SetName(name);
-            entry.SetSelectObject(Get(folder, body));
+            entry.SetSelectObject(folder.Body(body));
             entry.SetOrientation(new CSys());
             return entry;
         }
@@ -31,12 +29,12 @@ namespace GarviVio.Tests
                 box.BlankPrecision = new Vector3d(5, 1, 0.5);
                 box.SizePrecision = 1;
                 box.ConnectionString = "x";
-                box.Calculate(Get(folder, "P"));
+                box.Calculate(folder.Body("P"));
                 Assert.Equal("100.0x60.0x20.0", box.StringStock);
                 Assert.Equal("105.0x64.0x24.5", box.BlankSize);
 
                 box.Type = PartBlankBox.Types.Cylinder;
-                box.Calculate(Get(folder, "R"));
+                box.Calculate(folder.Body("R"));
                 Assert.Equal("D6.0x25.0", box.StringStock);
                 Assert.Equal("Ø10.0x29.5", box.BlankSize);
             }

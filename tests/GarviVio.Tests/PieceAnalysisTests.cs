@@ -13,7 +13,7 @@ namespace GarviVio.Tests
             + "shaft S 200 0 0 0 0 1 30 10 20 40\nshaft R 300 0 0 0 0 1 6 25\n";
 
         private static PieceAnalysis Analysis(UserFolder folder, string name, int referenceCSys = 2) =>
-            new PieceAnalysis(new[] { folder.Part.Bodies.Single(b => b.Name == name) }, new CSys(), new PiecePart { ReferenceCSYS = referenceCSys });
+            new PieceAnalysis(new[] { folder.Body(name) }, new CSys(), new PiecePart { ReferenceCSYS = referenceCSys });
 
         [Fact]
         public void SizeTemplatesGiveBoxCylinderAndHoleSizesWithOffsetsStepsConditionsAndInches()

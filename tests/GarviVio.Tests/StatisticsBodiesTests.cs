@@ -11,9 +11,7 @@ namespace GarviVio.Tests
         // A plate with a blind hole off its centre: it has a left and a right hand.
         private const string Plates = "block A 0 0 0 100 60 20\nhole A 20 15 20 0 0 -1 10 5\n";
 
-        private static Body Get(UserFolder folder, string name) => folder.Part.Bodies.Single(b => b.Name == name);
-
-        private static int[] Orders(UserFolder folder, string names) => names.Select(n => new BodyAttribute(Get(folder, n.ToString())).SameBodyOrder).ToArray();
+        private static int[] Orders(UserFolder folder, string names) => names.Select(n => new BodyAttribute(folder.Body(n.ToString())).SameBodyOrder).ToArray();
 
         private static void Identify(bool text, bool color)
         {
@@ -35,7 +33,7 @@ namespace GarviVio.Tests
                 var orders = Orders(folder, "ABCDEF");
                 Assert.Equal(4, orders.Count(o => o == orders[0]));
                 Assert.Equal(3, orders.Distinct().Count());
-                Assert.All("ABCD", n => Assert.Equal("4", new BodyAttribute(Get(folder, n.ToString())).Count));
+                Assert.All("ABCD", n => Assert.Equal("4", new BodyAttribute(folder.Body(n.ToString())).Count));
                 // Each copy's position is the frame in which its hole lies where A's does.
                 Assert.All("BCD", n => Assert.Equal(HoleAt(folder, "A"), HoleAt(folder, n.ToString())));
             }
@@ -43,7 +41,7 @@ namespace GarviVio.Tests
 
         private static string HoleAt(UserFolder folder, string name)
         {
-            var body = Get(folder, name);
+            var body = folder.Body(name);
             var position = new BodyAttribute(body).Position;
             var hole = body.GetFaces().Single(f => f.SolidFaceType == Face.FaceType.Cylindrical).AskFaceData().Point - position.Origin;
             return $"{hole.Dot(position.XAxis):F3} {hole.Dot(position.YAxis):F3} {hole.Dot(position.ZAxis):F3}";
@@ -58,11 +56,11 @@ namespace GarviVio.Tests
                 var orders = Orders(folder, "AM");
                 Assert.NotEqual(orders[0], orders[1]);
 
-                var statistics = new StatisticsBodies(new[] { Get(folder, "A"), Get(folder, "M") }, null, true);
+                var statistics = new StatisticsBodies(new[] { folder.Body("A"), folder.Body("M") }, null, true);
                 statistics.Commit();
                 orders = Orders(folder, "AM");
                 Assert.Equal(orders[0], orders[1]);
-                Assert.Equal(PartInfoBase.Categorys.Mirror, Get(folder, "M").AskBodyType());
+                Assert.Equal(PartInfoBase.Categorys.Mirror, folder.Body("M").AskBodyType());
                 Assert.Single(statistics.CommitSameBodyDictionary[orders[0]]);
             }
         }
@@ -75,15 +73,15 @@ namespace GarviVio.Tests
                 "block T 400 0 0 100 60 20\nhexsocket T 450 30 20 0 0 -1 5 0.3\n" +
                 "block L 600 0 0 100 60 20\n"))
             {
-                Get(folder, "K").GetFaces().Single(f => f.SolidFaceType == Face.FaceType.Cylindrical).Color = 186;
-                Get(folder, "L").Layer = 201;
+                folder.Body("K").GetFaces().Single(f => f.SolidFaceType == Face.FaceType.Cylindrical).Color = 186;
+                folder.Body("L").Layer = 201;
                 try
                 {
                     Identify(true, true);
                     new StatisticsBodies(true).Commit();
                     Assert.Equal(new[] { 1, 1, 1 }, Orders(folder, "PKT"));
-                    Assert.Equal("3", new BodyAttribute(Get(folder, "T")).Count);
-                    Assert.False(Get(folder, "L").HasUserAttribute("DB_BODYORDER", NXObject.AttributeType.Any, -1));
+                    Assert.Equal("3", new BodyAttribute(folder.Body("T")).Count);
+                    Assert.False(folder.Body("L").HasUserAttribute("DB_BODYORDER", NXObject.AttributeType.Any, -1));
 
                     Identify(false, false);
                     new StatisticsBodies(true).Commit();
@@ -98,7 +96,7 @@ namespace GarviVio.Tests
         {
             using (var folder = new UserFolder("block P 0 0 0 100 60 20\n"))
             {
-                foreach (var face in Get(folder, "P").GetFaces()) face.Color = 186;
+                foreach (var face in folder.Body("P").GetFaces()) face.Color = 186;
                 var printed = UserFolder.Answer("", () => Assert.Throws<NXException>(() => new StatisticsBodies(true).Commit()));
                 Assert.Contains("P: error! Probably an inappropriate screening option was used!", printed);
             }
@@ -110,7 +108,7 @@ namespace GarviVio.Tests
             using (var folder = new UserFolder("block A 0 0 0 100 60 20\nblock B 200 0 0 100 60 20 0 1 0 -1 0 0\n" +
                 "block C 400 0 0 100 60 20\nblock D 600 0 0 50 50 50\nblock X 800 0 0 50 50 50\n"))
             {
-                Get(folder, "X").SetBodyType(PartInfoBase.Categorys.定制件);
+                folder.Body("X").SetBodyType(PartInfoBase.Categorys.定制件);
                 new StatisticsBodies(false).Commit();
                 var entities = BomEntityCollection.GetDrawingEntitys(e => e.BodyType != PartInfoBase.Categorys.定制件);
                 Assert.Equal(new[] { "A", "D" }, entities.Select(e => e.Name));

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using NXOpen;
 using Xunit;
 
@@ -22,6 +23,8 @@ namespace GarviVio.Tests
         }
 
         internal Part Part => Session.GetSession().Parts.Display;
+
+        internal Body Body(string name) => Part.Bodies.Single(b => b.Name == name);
 
         private static void Copy(string from, string to)
         {
