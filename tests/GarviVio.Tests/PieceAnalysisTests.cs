@@ -1,4 +1,3 @@
-using System.Linq;
 using MyNX.Numerics;
 using NXOpen;
 using OBRELIN.BOM;
