@@ -2222,10 +2222,10 @@ namespace OBRELIN.BOM.BOM
                         x = box.Orientation.ZAxis;
                         z = minCylinders.MajorAxis;
                     }
-                    else if (innerCylindersFaces2.Count > innerCylindersFaces1.Count && innerCylindersFaces2.Count > innerCylindersFaces0.Count)
+                    else if (innerCylindersFaces2.Count > innerCylindersFaces1.Count && innerCylindersFaces2.Count > innerCylindersFaces1.Count)
                     {
                         var minCylinders = innerCylindersFaces2.OrderByDescending(obj => obj.Height).First();
-                        x = box.Orientation.XAxis;
+                        x = box.Orientation.ZAxis;
                         z = minCylinders.MajorAxis;
                     }
                     else
@@ -2243,7 +2243,7 @@ namespace OBRELIN.BOM.BOM
                         }
                         else
                         {
-                            x = box.Orientation.XAxis;
+                            x = box.Orientation.ZAxis;
                             z = minCylinders.MajorAxis;
                         }
                     }
