@@ -7,7 +7,7 @@ namespace OBRELIN.BOM
     /// two flags back, so they are not kept.
     /// </summary>
     [AttributeUsage(AttributeTargets.Property)]
-    public class OBRELINConfigAttribute : Attribute
+    public class OBRELINConfigAttribute : System.Attribute
     {
         public OBRELINConfigAttribute(bool first, bool second)
         {

@@ -10,7 +10,6 @@ using OBRELIN.BOM.MY_Other;
 using OBRELIN.BOM.MY_UI.MY_SPEC_ORIE;
 using MyNX.Numerics;
 using OBRELIN.BOM.Attribute;
-using static OBRELIN.BOM.ProjectManagement.GarviVioData.OBRELINDfConfig.Function.Bom;
 
 namespace OBRELIN.BOM.ProjectManagement
 {
@@ -24,7 +23,7 @@ namespace OBRELIN.BOM.ProjectManagement
         private static UI theUI;
         [BlockAttribute("group")]
         private GroupEx group;
-        [BlockAttribute("mY_SpecifyOrientation0")]
+        [BlockAttribute("garviVioSpecifyOrientation0")]
         private GarviVioSpecifyOrientation mY_SpecifyOrientation0;
         [BlockAttribute("double0")]
         private DoubleEx double0;
@@ -48,6 +47,8 @@ namespace OBRELIN.BOM.ProjectManagement
         private BodyCollectorEx bodySelect03;
         [BlockAttribute("button0")]
         private ButtonEx button0;
+        // The smart-correction settings of Config/F3DexpressBOM.xml.
+        private static SmartCorrection SmartCorrection => GarviVioData.OBRELINDfConfig.Function.Bom.SmartCorrection;
         /// <summary>
         /// Holds one planar or cylindrical face together with the box axis its direction lies
         /// closest to. Product is the |cos| with that axis rounded to two places, and it serves as

@@ -34,8 +34,8 @@ namespace NXOpen
 
         public static UI GetUI() => UI.GetUI();
 
-        /// <summary>Creates the form through its non-public constructor and shows it.</summary>
-        public static BlockStyler.BlockDialog.DialogResponse ShowForm<T>() where T : BlockStyler.BaseUserBlockForm =>
+        /// <summary>Creates the form through its non-public constructor and shows it (the callers pass no argument).</summary>
+        public static BlockStyler.BlockDialog.DialogResponse ShowForm<T>(object arg = null) where T : BlockStyler.BaseUserBlockForm =>
             ((T)Activator.CreateInstance(typeof(T), true)).Show();
     }
 }

@@ -235,19 +235,19 @@ namespace NXOpen.Assemblies
 
 namespace NXOpen
 {
-    public static class Layer
+    public static partial class Layer
     {
         public enum State { WorkLayer, Selectable, Hidden }
 
         /// <summary>The part's layers: the work layer, and every other layer selectable.</summary>
-        public class LayerManager
+        public partial class LayerManager
         {
             internal LayerManager() { }
 
             public State GetState(int layer)
             {
                 UF.UFSession.GetUFSession().Layer.AskWorkLayer(out int work);
-                return layer == work ? State.WorkLayer : State.Selectable;
+                return layer == work ? State.WorkLayer : states.TryGetValue(layer, out var state) ? state : State.Selectable;
             }
         }
     }

@@ -112,6 +112,18 @@ namespace NXOpen.UF
             var y = z.Cross(x);
             new[] { x.X, x.Y, x.Z, y.X, y.Y, y.Z, z.X, z.Y, z.Z }.CopyTo(mtx, 0);
         }
+
+        /// <summary>The rotation by the angle (radians, right-handed) about the axis: its rows are the turned X, Y and Z.</summary>
+        public void RotateAboutAxis(double[] axis, double angle, double[] mtx)
+        {
+            var a = new Vector3d(axis[0], axis[1], axis[2]).Unit();
+            for (int i = 0; i < 3; i++)
+            {
+                var v = new Vector3d(i == 0 ? 1 : 0, i == 1 ? 1 : 0, i == 2 ? 1 : 0);
+                var turned = v.Times(Math.Cos(angle)).Plus(a.Cross(v).Times(Math.Sin(angle))).Plus(a.Times(a.Dot(v) * (1 - Math.Cos(angle))));
+                new[] { turned.X, turned.Y, turned.Z }.CopyTo(mtx, 3 * i);
+            }
+        }
     }
 
     public class UFGroup

@@ -11,6 +11,13 @@ namespace MyNX.Numerics
         /// <summary>The angle between the two, from 0 to π.</summary>
         public static double AskAngleBetween(this Vector3 a, Vector3 b) => Math.Atan2(a.Cross(b).Magnitude, a.Dot(b));
 
+        /// <summary>The angle from a to b turning right-handed about refAxis, from 0 to 2π (UF_VEC3_angle_between).</summary>
+        public static double AskAngleBetween(this Vector3 a, Vector3 b, Vector3 refAxis)
+        {
+            double angle = a.AskAngleBetween(b);
+            return a.Cross(b).Dot(refAxis) < 0 ? 2 * Math.PI - angle : angle;
+        }
+
         /// <summary>The product a·b of the two orientations (rows the axes).</summary>
         public static Matrix3 Multiply(this Matrix3 a, Matrix3 b)
         {
