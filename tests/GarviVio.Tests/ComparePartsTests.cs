@@ -65,5 +65,61 @@ namespace GarviVio.Tests
                 Assert.Null(GarviVioAddPiecePart.BomEntityCollection);
             }
         }
+
+        [Fact]
+        public void AuxiliaryBodiesPickedWithTheToggleOffAreTypedSoAndLeftOutOfTheCount()
+        {
+            using (var folder = new UserFolder("block A 0 0 0 100 60 20\nblock B 200 0 0 60 60 60\nblock Y 800 0 0 30 30 30\nattr Y DB_BodyType 辅助件\n"))
+            {
+                var printed = Compare("toggle0=true\nbodySelect01=B\ntoggle0=false\nbodySelect01=Y,B\nok\n");
+                Assert.Contains("bodySelect01 is not available", printed);
+                Assert.Contains("bodySelect0 = A\n", printed.Replace("\r", ""));
+                Assert.Equal(new[] { "辅助件", null, null }, new[] { "DB_BodyType", "DB_PART_QTY", "DB_BLANK_TYPE" }.Select(t => Attr(folder, "B", t)));
+                Assert.Equal(new[] { "1", "1" }, new[] { "DB_PART_QTY", "DB_BLANK_TYPE" }.Select(t => Attr(folder, "A", t)));
+            }
+        }
+
+        [Fact]
+        public void WithoutSmartCorrectionOnlyOrdersAndPositionsAreWritten()
+        {
+            using (var folder = new UserFolder("block A 0 0 0 100 60 20\nblock B 200 0 0 100 60 20\n"))
+            {
+                Compare("ok\n", use: false);
+                Assert.All("AB", n => Assert.Equal(new[] { "1", null, null }, new[] { "DB_BODYORDER", "DB_PART_QTY", "DB_BLANK_TYPE" }.Select(t => Attr(folder, n.ToString(), t))));
+                Assert.True(new BodyAttribute(folder.Body("B")).PositionIsExist);
+            }
+        }
+
+        [Fact]
+        public void WithHoleRecognitionAPlatesZRunsAlongMostOfItsHoles()
+        {
+            const string plate = "block U 0 300 0 200 10 100\nhole U 50 300 50 0 1 0 8 5\nhole U 150 300 50 0 1 0 8 5\nhole U 100 310 20 0 -1 0 8 5\n";
+            using (var folder = new UserFolder(plate))
+            {
+                Compare("ok\n");
+                Assert.Equal("0,300,0 1,0,0 0,0,1", Frame(folder, "U"));
+            }
+            using (var folder = new UserFolder(plate))
+            {
+                Compare("ok\n", feature: 1);
+                Assert.Equal("0,310,0 1,0,0 0,-1,0", Frame(folder, "U"));
+            }
+        }
+
+        [Fact]
+        public void TheDirectionRuleTurnsABlankSoItsLengthIsTheShorterOrTheLongerSide()
+        {
+            const string blocks = "block L 0 0 0 100 60 20\nblock W 200 0 0 60 100 30\n";
+            using (var folder = new UserFolder(blocks))
+            {
+                Compare("ok\n", direction: -1);
+                Assert.Equal(new[] { "0,60,0 0,-1,0 0,0,1", "200,0,0 1,0,0 0,0,1" }, new[] { Frame(folder, "L"), Frame(folder, "W") });
+            }
+            using (var folder = new UserFolder(blocks))
+            {
+                Compare("ok\n", direction: 1);
+                Assert.Equal(new[] { "0,0,0 1,0,0 0,0,1", "200,100,0 0,-1,0 0,0,1" }, new[] { Frame(folder, "L"), Frame(folder, "W") });
+            }
+        }
     }
 }
