@@ -113,16 +113,15 @@ namespace NXOpen.UF
             new[] { x.X, x.Y, x.Z, y.X, y.Y, y.Z, z.X, z.Y, z.Z }.CopyTo(mtx, 0);
         }
 
-        /// <summary>The rotation by the angle (radians, right-handed) about the axis: its rows are the turned X, Y and Z.</summary>
+        /// <summary>The matrix M that turns a vector v (M·v, v a column) by the angle (radians, right-handed) about the axis.</summary>
         public void RotateAboutAxis(double[] axis, double angle, double[] mtx)
         {
             var a = new Vector3d(axis[0], axis[1], axis[2]).Unit();
+            double c = Math.Cos(angle), s = Math.Sin(angle);
+            double[] k = { a.X, a.Y, a.Z }, cross = { 0, -a.Z, a.Y, a.Z, 0, -a.X, -a.Y, a.X, 0 };
             for (int i = 0; i < 3; i++)
-            {
-                var v = new Vector3d(i == 0 ? 1 : 0, i == 1 ? 1 : 0, i == 2 ? 1 : 0);
-                var turned = v.Times(Math.Cos(angle)).Plus(a.Cross(v).Times(Math.Sin(angle))).Plus(a.Times(a.Dot(v) * (1 - Math.Cos(angle))));
-                new[] { turned.X, turned.Y, turned.Z }.CopyTo(mtx, 3 * i);
-            }
+                for (int j = 0; j < 3; j++)
+                    mtx[3 * i + j] = (i == j ? c : 0) + s * cross[3 * i + j] + (1 - c) * k[i] * k[j];
         }
     }
 

@@ -45,7 +45,7 @@ namespace GarviVio.Tests
                 "block M 400 0 0 100 60 20\nhole M 420 45 20 0 0 -1 10 5\n" +
                 "block X 600 0 0 50 50 50\nblock Y 800 0 0 30 30 30\nattr Y DB_BodyType 辅助件\n" +
                 "block F 0 400 0 200 100 10\nhole F 50 450 0 0 0 1 8 5\nhole F 150 450 0 0 0 1 8 5\nhole F 100 420 10 0 0 -1 8 5\n" +
-                "shaft S 0 600 0 1 0 0 20 50 30 100\n"))
+                "shaft S 0 600 0 1 0 0 20 50 30 100\nhexsocket S 150 603 2 -1 0 0 10 8\n"))
             {
                 GarviVioAddPiecePart.BomEntityCollection = BomEntityCollection.GetDrawingEntitys();
                 var printed = Compare("manip0=10,20,30\nbodySelect02=X\ntoggle0=true\nok\n", feature: 2);
@@ -55,12 +55,12 @@ namespace GarviVio.Tests
                 Assert.Single("ABCM".Select(n => Attr(folder, n.ToString(), "DB_BODYORDER")).Distinct());
                 Assert.Equal("Mirror", Attr(folder, "M", "DB_BodyType"));
                 Assert.All("ABC", n => Assert.Equal("3", Attr(folder, n.ToString(), "DB_PART_QTY")));
-                // The box blank lies square at its least corner, the shaft stands on its end, and the plate's Z
-                // points the way most of its holes open.
+                // The box blank lies square at its least corner, the shaft stands on its end with X along the first
+                // of its longest straight edges across the axis (its hex socket's), and the plate's Z points the way
+                // most of its holes open.
                 Assert.Equal(new[] { "1", "0,0,0 1,0,0 0,0,1" }, new[] { Attr(folder, "A", "DB_BLANK_TYPE"), Frame(folder, "A") });
                 Assert.Equal("200,0,0 1,0,0 0,0,1", Frame(folder, "B"));
-                Assert.Equal(new[] { "2", "0,600,0" }, new[] { Attr(folder, "S", "DB_BLANK_TYPE"), Frame(folder, "S").Split(' ')[0] });
-                Assert.EndsWith("1,0,0", Frame(folder, "S"));
+                Assert.Equal(new[] { "2", "0,600,0 0,0.866,-0.5 1,0,0" }, new[] { Attr(folder, "S", "DB_BLANK_TYPE"), Frame(folder, "S") });
                 Assert.Equal("0,500,10 1,0,0 0,0,-1", Frame(folder, "F"));
                 Assert.Null(GarviVioAddPiecePart.BomEntityCollection);
             }
