@@ -34,7 +34,7 @@ namespace NXOpen
 
         public static UI GetUI() => UI.GetUI();
 
-        /// <summary>Creates the form through its non-public constructor and shows it (the callers pass no argument).</summary>
+        /// <summary>Creates the form through its non-public constructor and shows it; the callers leave the argument null.</summary>
         public static BlockStyler.BlockDialog.DialogResponse ShowForm<T>(object arg = null) where T : BlockStyler.BaseUserBlockForm =>
             ((T)Activator.CreateInstance(typeof(T), true)).Show();
     }

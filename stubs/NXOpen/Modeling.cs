@@ -239,7 +239,7 @@ namespace NXOpen
     {
         public enum State { WorkLayer, Selectable, Hidden }
 
-        /// <summary>The part's layers: the work layer, and every other layer selectable.</summary>
+        /// <summary>The part's layers: the work layer, and every other layer selectable unless SetStates set it otherwise.</summary>
         public partial class LayerManager
         {
             internal LayerManager() { }
