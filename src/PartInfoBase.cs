@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MyNX.Numerics;
 using NXOpen.Assemblies;
@@ -71,6 +72,59 @@ namespace NXOpen
 			var first = this.GetSelectObject().FirstOrDefault();
 			if (first is Body) return BodySelectModes.Single;
 			return first is Component component && component.GetChildren().Any() ? 3 : 0;
+		}
+
+		internal void AddSelectObject(DisplayableObject obj)
+		{
+			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
+		}
+
+		/// <summary>
+		/// The entry's bodies and the body occurrences of its components.
+		/// </summary>
+		internal IEnumerable<Body> GetAllBodies()
+		{
+			var objects = this.GetSelectObject();
+			return objects.OfType<Body>().Concat(objects.OfType<Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")));
+		}
+
+		/// <summary>
+		/// The library part's ID, code, material code, English name and supplier: string user attributes of the
+		/// entry under these titles, null while unset (an entry without a code takes no number).
+		/// </summary>
+		internal string ID
+		{
+			get { return this.GetText("ID"); }
+			set { this.SetUserAttribute("ID", -1, value, Update.Option.Now); }
+		}
+
+		internal string PartCode
+		{
+			get { return this.GetText("PartCode"); }
+			set { this.SetUserAttribute("PartCode", -1, value, Update.Option.Now); }
+		}
+
+		internal string MaterialCode
+		{
+			get { return this.GetText("MaterialCode"); }
+			set { this.SetUserAttribute("MaterialCode", -1, value, Update.Option.Now); }
+		}
+
+		internal string EnglishName
+		{
+			get { return this.GetText("EnglishName"); }
+			set { this.SetUserAttribute("EnglishName", -1, value, Update.Option.Now); }
+		}
+
+		internal string Supplier
+		{
+			get { return this.GetText("Supplier"); }
+			set { this.SetUserAttribute("Supplier", -1, value, Update.Option.Now); }
+		}
+
+		private string GetText(string title)
+		{
+			return this.HasUserAttribute(title, AttributeType.String, -1) ? this.GetStringUserAttribute(title, -1) : null;
 		}
 
 		/// <summary>

@@ -1,5 +1,5 @@
 // Stand-in for the NX host (NXOpen.dll): the layer states a part keeps (read and set as a whole) and the display
-// manager's unblanking of objects.
+// manager's blanking and unblanking of objects.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -56,6 +56,11 @@ namespace NXOpen
         public void UnblankObjects(DisplayableObject[] objects)
         {
             foreach (var obj in objects) obj.IsBlanked = false;
+        }
+
+        public void BlankObjects(DisplayableObject[] objects)
+        {
+            foreach (var obj in objects) obj.IsBlanked = true;
         }
     }
 }

@@ -1,4 +1,4 @@
-// Stand-in for the NX host (NXOpen.dll): circular edges and cylindrical faces, the edge and face geometry the
+// Stand-in for the NX host (NXOpen.dll): circular edges and cylindrical (and conical) faces, the edge and face geometry the
 // queries use, and the solids of the part file: shafts, and holes and hex sockets cut into a body.
 using System;
 using System.Collections.Generic;
@@ -120,7 +120,8 @@ namespace NXOpen
         /// The part file's <c>shaft NAME x y z ax ay az d1 l1 [d2 l2 ...]</c> (a new body of coaxial steps from the
         /// point along the axis), <c>hole NAME x y z ax ay az d1 l1 [d2 l2 ...]</c> and <c>hexsocket NAME x y z ax ay az
         /// s depth</c> (cut into body NAME from the point on one of its planar faces, along the axis into it). A hole's
-        /// last step ends at the first face it reaches (a through hole), else in a flat floor.
+        /// last step ends at the first face it reaches (a through hole), else in a flat floor. A step of negative length
+        /// is a cone to the next step's diameter (a countersunk head).
         /// </summary>
         internal static void Read(Part part, Dictionary<string, NXObject> named, string[] words, double[] n)
         {
@@ -167,8 +168,9 @@ namespace NXOpen
             double at = 0, before = 0;
             for (int i = 0; i < steps.Length / 2; i++)
             {
-                double r = steps[2 * i] / 2, end = at + steps[2 * i + 1];
-                cylinder = new Face(this, Face.FaceType.Cylindrical, start.Plus(axis.Times(at)), axis, r) { NormDir = sense };
+                double r = steps[2 * i] / 2, end = at + Math.Abs(steps[2 * i + 1]);
+                bool cone = steps[2 * i + 1] < 0 && 2 * i + 2 < steps.Length;
+                cylinder = new Face(this, cone ? Face.FaceType.Conical : Face.FaceType.Cylindrical, start.Plus(axis.Times(at)), axis, r) { NormDir = sense };
                 // The larger of two circles at a step is convex on a shaft and concave in a hole.
                 Join(Circle(start.Plus(axis.Times(at)), axis, r), previous, cylinder, i > 0 && (r < before) == (sense > 0));
                 if (sense < 0 && i == steps.Length / 2 - 1)
@@ -183,7 +185,8 @@ namespace NXOpen
                     }
                 at = end;
                 before = r;
-                if (2 * i + 2 < steps.Length)
+                if (cone) previous = cylinder;
+                else if (2 * i + 2 < steps.Length)
                 {
                     double next = steps[2 * i + 2] / 2;
                     previous = new Face(this, Face.FaceType.Planar, start.Plus(axis.Times(at)), (r > next) == (sense > 0) ? axis : axis.Times(-1), 0);

@@ -14,6 +14,7 @@ namespace NXOpen.UF
         public const int UF_solid_body_subtype = 0;
         public const int UF_solid_face_subtype = 2;
         public const int UF_solid_edge_subtype = 3;
+        public const int UF_UI_SEL_FEATURE_SOLID_BODY = 36;
         public const int UF_CSYS_ROOT_COORDS = 1;
         public const int UF_CSYS_WORK_COORDS = 2;
     }

@@ -46,6 +46,7 @@ namespace NXOpen.BlockStyler
     public class StringEx : UIBlock
     {
         public string Value { get; set; } = "";
+        public string[] ListItems { get; set; }
         public string Tooltip { get; set; }
         public PresentationStyle PresentationStyle { get; set; }
 
@@ -77,7 +78,8 @@ namespace NXOpen.BlockStyler
         internal Selection.MaskTriple[] Filter { get; private set; } = new Selection.MaskTriple[0];
 
         public StepStatus StepStatus { get; set; }
-        public SelectionMode SelectMode { get; set; }
+        /// <summary>Several objects unless the form says one: the .dlx the stand-in does not read sets it.</summary>
+        public SelectionMode SelectMode { get; set; } = 1;
         public MaximumScope MaximumScope { get; set; }
         public string MaximumScopeAsString { get; set; }
         public bool AutomaticProgression { get; set; }

@@ -37,5 +37,8 @@ namespace MyNX.Numerics
 
         /// <summary>The signed distance of the point from the plane through planePoint with that normal.</summary>
         public static double AskDistance(this Point3 point, Point3 planePoint, Vector3 normal) => (point - planePoint).Dot(normal.Unitize());
+
+        /// <summary>A unit vector perpendicular to this one, the X axis UF_MTX3_initialize_z picks for it.</summary>
+        public static Vector3 AskPerpendicular(this Vector3 vector) => Matrix3.UF_MTX3_initialize_z(vector).XAxis;
     }
 }
