@@ -219,7 +219,7 @@ namespace OBRELIN.BOM.ScrewEjectorPin
       var addPart = new AddPart();
 
       // A screw linked to a library part takes every BOM field from that part. Any blank box that
-      // pointed at the part is moved to the screw, and the screw user object is then deleted.
+      // pointed at the part is moved to the screw, and the part object is then deleted.
       Action<ScrewInfo, string> addScrew = (screwInfo, id) =>
       {
         if (screwInfo != null)
@@ -247,7 +247,7 @@ namespace OBRELIN.BOM.ScrewEjectorPin
               perBlankBox.SelectBody = new DisplayableObject[] { screwInfo };
               screwInfo.BlankSize = perBlankBox.BlankSize;
             }
-            theUfSession.Obj.DeleteObject(screwInfo.Tag);
+            theUfSession.Obj.DeleteObject(piecePart.Tag);
             addPart.ExistPartInfos.Add(new BOM.GarviVioAddPiecePart.ExistPartInfo(piecePart));
           }
         }
