@@ -30,6 +30,7 @@ namespace GarviVio.Tests
             using (var folder = new UserFolder(Plate))
             {
                 var shown = Tag("tree_control0=无头螺丝,ID,\nselection0=PLATE,DOWEL,SC1,SC2,PSC1,JSC1,JSC2\nstring2=P20\ntoggle0=true\nok\n");
+                Assert.DoesNotContain("[enum0]", shown);
                 Assert.Contains("    杯头螺丝 | CupHead | 4\n    平头螺丝 | PlaneHead | 5\n    无头螺丝 | NoHead | 6\n", shown.Replace("\r", ""));
                 // Linked screws take the library part's code, specification, material and blank; the headless ones,
                 // whose ID was cleared, keep their own, with the dialog's material.
@@ -41,15 +42,42 @@ namespace GarviVio.Tests
                     " JSC JSC_M8*10 P20  NoHead JSC1",
                     " JSC JSC_M6*8 P20  NoHead JSC2",
                 }, Entries(folder));
-                var boxes = UserObjectManager.AskAllUserObjects<PartBlankBox>(folder.Part);
-                Assert.Equal(new[] { "SC01", "SC02", "PSC01" }, boxes.Select(b => ((ScrewInfo)b.SelectBody.Single()).Name));
-                Assert.True(boxes.All(b => folder.Part.GetModlPartInfos().Contains(b.SelectBody.Single())));
+                var boxes = UserObjectManager.AskAllUserObjects<PartBlankBox>(folder.Part).Select(b => b.SelectBody.Single());
+                Assert.Equal(folder.Part.GetModlPartInfos().Take(3), boxes);
                 Assert.Equal(new[] { "SC1", "SC2", "PSC1", "JSC1", "JSC2" }, folder.Part.Bodies.Where(b => b.IsBlanked).Select(b => b.Name));
                 Assert.Contains("<Item Name=\"无头螺丝\" Type=\"NoHead\" AssociateID=\"\" />", File.ReadAllText(Path.Combine(folder.Root, "Config", "GarviVioTagScrew.xml")));
 
                 shown = Tag("selection0=SC1,JSC1,PLATE\nok\n");
                 Assert.Contains("[selection0] selection0 = PLATE", shown);
                 Assert.Equal(5, folder.Part.GetModlPartInfos().Count());
+            }
+        }
+
+        [Fact]
+        public void OnlyBodiesWithAHexSocketPassTheFilterAndOnlyThoseWithAShankAreScrews()
+        {
+            using (var folder = new UserFolder(Plate + "block HEX 0 50 0 20 20 10\nhexsocket HEX 10 60 10 0 0 -1 6 5\n"))
+            {
+                var shown = Tag("toggle01=true\nselection0=PLATE,DOWEL,HEX,SC1\nok\n");
+                Assert.Contains("[selection0] selection0 = HEX,SC1", shown);
+                Assert.Equal(new[] { "SC01 SC SC_M8*20 SCM435 Ø13.000*28.000 CupHead SC1" }, Entries(folder));
+            }
+        }
+
+        [Fact]
+        public void AnotherCategoryLinksNoScrewWhoseTypeDoesNotParseOrWhoseIdIsNoLibraryPart()
+        {
+            using (var folder = new UserFolder(Plate))
+            {
+                File.WriteAllText(Path.Combine(folder.Root, "Config", "GarviVioTagScrew.xml"), "<Palette><Associates>"
+                    + "<Associate Category=\"Default\"><Item Name=\"A\" Type=\"CupHead\" AssociateID=\"4\" /></Associate>"
+                    + "<Associate Category=\"Other\"><Item Name=\"B\" Type=\"cuphead\" AssociateID=\"4\" /><Item Name=\"C\" Type=\"NoHead\" AssociateID=\"99\" /></Associate>"
+                    + "</Associates></Palette>");
+                var shown = Tag("enum0=Other\ntree_control0=B,Type,CupHead\nselection0=SC1,JSC1\nstring2=P20\nok\n");
+                Assert.Contains("[enum0] enum0 = Default  (Default | Other)", shown);
+                Assert.Contains("Column Type of B cannot be edited", shown);
+                Assert.Equal(new[] { " SC SC_M8*20 P20  CupHead SC1", " JSC JSC_M8*10 P20  NoHead JSC1" }, Entries(folder));
+                Assert.Empty(UserObjectManager.AskAllUserObjects<PartBlankBox>(folder.Part));
             }
         }
     }
