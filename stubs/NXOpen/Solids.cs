@@ -1,4 +1,4 @@
-// Stand-in for the NX host (NXOpen.dll): circular edges and cylindrical (and conical) faces, the edge and face geometry the
+// Stand-in for the NX host (NXOpen.dll): circular edges, cylinders and cones, the edge and face geometry the
 // queries use, and the solids of the part file: shafts, and holes and hex sockets cut into a body.
 using System;
 using System.Collections.Generic;
