@@ -232,7 +232,7 @@ namespace OBRELIN.BOM
             return 0;
         }
 
-        public static MenuBar.MenuBarManager.CallbackStatus ActionCallback(MenuBar.MenuButtonEvent buttonEvent)
+        public static NXOpen.MenuBar.MenuBarManager.CallbackStatus ActionCallback(NXOpen.MenuBar.MenuButtonEvent buttonEvent)
         {
             string buttonName = buttonEvent.ActiveButton.ButtonName;
             data = "9999";
@@ -247,13 +247,13 @@ namespace OBRELIN.BOM
                 }
             }
             // Continue is returned in every case, including when nothing was handled.
-            return MenuBar.MenuBarManager.CallbackStatus.Continue;
+            return NXOpen.MenuBar.MenuBarManager.CallbackStatus.Continue;
         }
 
         internal static int GetUnloadOption(string arg)
         {
             // The argument is ignored. The library always stays loaded until NX exits.
-            return Convert.ToInt32(Session.LibraryUnloadOption.AfterNXExit);
+            return Convert.ToInt32(Session.LibraryUnloadOption.AtTermination);
         }
     }
 }

@@ -1,5 +1,6 @@
-// Replacement of the MyNX helper library: session helpers and the user folder.
+// Replacement of the MyNX helper library: session helpers, the user folder, and the maker's programs the menu starts.
 using System;
+using System.Diagnostics;
 using System.IO;
 using NXOpen.UF;
 
@@ -25,6 +26,28 @@ namespace NXOpen
                 root = Path.GetDirectoryName(Path.GetDirectoryName(typeof(SessionEx).Assembly.Location));
             return Path.Combine(root, Path.Combine(paths));
         }
+
+        /// <summary>The plug-in's own temporary folder in the user folder, made when missing.</summary>
+        public static string TempDirectory => Directory.CreateDirectory(AskUserPath("Temp")).FullName;
+
+        /// <summary>
+        /// Loads the translations of the session's UI language for UFTextEx.TranslateString2. The stand-in session runs
+        /// in the messages' own language, so there is no file to load.
+        /// </summary>
+        public static void LoadTranslationFile(Session session) { }
+
+        /// <summary>The name of a button the plug-in handles, or "" for one the library handles itself: it handles none.</summary>
+        public static string VerifyButtonName(string buttonName) => buttonName;
+
+        /// <summary>Starts the maker's support chat, a program in Startup.</summary>
+        public static void RunClientChat() => Process.Start(AskUserPath("Startup", "OBRELINClientChat.exe"));
+
+        /// <summary>Starts the maker's module updater, a program in Startup.</summary>
+        public static void RunModuleUpdate() => Process.Start(AskUserPath("Startup", "OBRELINModuleUpdate.exe"));
+
+        /// <summary>Opens the display part's folder on the desktop (xdg-open here, as Explorer on Windows).</summary>
+        public static void OpenFolderInExplorer() =>
+            Process.Start("xdg-open", "\"" + Path.GetDirectoryName(GetSession().Parts.Display.FullPath) + "\"");
     }
 
     public static class UIEx

@@ -75,6 +75,8 @@ namespace NXOpen
             return attributes[i];
         }
 
+        public AttributeInformation[] GetUserAttributes() => attributes.ToArray();
+
         public string GetStringUserAttribute(string title, int index) => GetUserAttribute(title, AttributeType.String, index).StringValue;
 
         public int GetIntegerUserAttribute(string title, int index) => GetUserAttribute(title, AttributeType.Integer, index).IntegerValue;

@@ -15,6 +15,8 @@ namespace NXOpen
 
         public NXMessageBox NXMessageBox { get; } = new NXMessageBox();
 
+        public MenuBar.MenuBarManager MenuBarManager { get; } = new MenuBar.MenuBarManager();
+
         public BlockStyler.BlockDialog CreateDialog(string dialogName) => new BlockStyler.BlockDialog(Path.GetFileNameWithoutExtension(dialogName));
     }
 }
