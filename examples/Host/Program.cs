@@ -65,7 +65,7 @@ static class Host
 
     static void Print(NXObject obj, string kind)
     {
-        Console.WriteLine($"{kind} {obj.Name}");
+        Console.WriteLine($"{kind} {obj.Name}".TrimEnd());
         foreach (var a in obj.GetUserAttributes())
             Console.WriteLine($"  {a.Title}{(a.Array ? $"[{a.ArrayElementIndex}]" : "")} = {(a.Type == NXObject.AttributeType.Integer ? a.IntegerValue.ToString() : a.StringValue)}");
     }
