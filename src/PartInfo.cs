@@ -1,5 +1,10 @@
 using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using NXOpen.Assemblies;
+using NXOpen.UF;
 using NXOpen.UserDefinedObjects;
+using NXOpen.Utilities;
 
 namespace NXOpen
 {
@@ -9,6 +14,61 @@ namespace NXOpen
 	internal class PartInfo : PartInfoBase
 	{
 		protected PartInfo() { }
+
+		/// <summary>
+		/// A new entry in the same part with this entry's name, fields, objects and orientation.
+		/// </summary>
+		internal PartInfo CopyPartInfo()
+		{
+			PartInfo copy = UserObjectManager.CreateUserObject<PartInfo>((Part)this.OwningPart);
+			copy.SetName(this.Name);
+			copy.SetSelectObject(this.GetSelectObject());
+			copy.SetOrientation(this.ToCSys());
+			copy.ID = this.ID;
+			copy.CategoryAsString = this.CategoryAsString;
+			copy.PartCode = this.PartCode;
+			copy.PartName = this.PartName;
+			copy.MaterialCode = this.MaterialCode;
+			copy.EnglishName = this.EnglishName;
+			copy.Material = this.Material;
+			copy.Count = this.Count;
+			copy.Process = this.Process;
+			copy.Specification = this.Specification;
+			copy.Comment = this.Comment;
+			copy.Supplier = this.Supplier;
+			copy.Purchase = this.Purchase;
+			copy.BlankSize = this.BlankSize;
+			return copy;
+		}
+
+		/// <summary>
+		/// Makes the file a new component part of the entry's bodies, placed at the entry's frame, under the
+		/// display part's component named <paramref name="parent"/> (the display part itself when there is none).
+		/// </summary>
+		internal Component[] AddComponent2(string fileName, string parent)
+		{
+			UFSession ufSession = UFSession.GetUFSession();
+			Part display = Session.GetSession().Parts.Display;
+			Tag parentPart = display.Tag;
+			Tag component = Tag.Null;
+			ufSession.Obj.CycleObjsInPart(display.Tag, UFConstants.UF_component_type, ref component);
+			while (component != Tag.Null && !string.IsNullOrEmpty(parent))
+			{
+				if (((Component)NXObjectManager.Get(component)).Name == parent)
+				{
+					parentPart = ((Component)NXObjectManager.Get(component)).Prototype.Tag;
+					break;
+				}
+				ufSession.Obj.CycleObjsInPart(display.Tag, UFConstants.UF_component_type, ref component);
+			}
+			MyNX.Numerics.CSys csys = this.ToCSys();
+			Tag[] objects = this.GetSelectObject().Select(obj => obj.Tag).ToArray();
+			ufSession.Assem.CreateComponentPart(parentPart, fileName, "", Path.GetFileNameWithoutExtension(fileName), 1, 1,
+				new[] { csys.Origin.X, csys.Origin.Y, csys.Origin.Z },
+				new[] { csys.XAxis.X, csys.XAxis.Y, csys.XAxis.Z, csys.YAxis.X, csys.YAxis.Y, csys.YAxis.Z, csys.ZAxis.X, csys.ZAxis.Y, csys.ZAxis.Z },
+				objects.Length, objects, out Tag instance);
+			return new[] { (Component)NXObjectManager.Get(instance) };
+		}
 
 		/// <summary>
 		/// Editing the entry edits its blank box.

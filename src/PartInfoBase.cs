@@ -43,10 +43,11 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification, 1 PartCodesCongregation. The other fields are user attributes
-			// of the attribute object, under the titles AttributeBase reads them with, so a BOM
-			// template reaches them. The Type1 links hold the selected bodies or components.
-			this.Strings.Capacity = 2;
+			// Strings: 0 Specification, 1 PartCodesCongregation, 2 ID, 3 MaterialCode, 4 EnglishName,
+			// 5 Supplier. The other fields are user attributes of the attribute object, under the
+			// titles AttributeBase reads them with, so a BOM template reaches them. The Type1 links
+			// hold the selected bodies or components, the Type4 links the entries merged into it.
+			this.Strings.Capacity = 6;
 		}
 
 		/// <summary>
@@ -60,6 +61,63 @@ namespace NXOpen
 		internal void SetSelectObject(params DisplayableObject[] objects)
 		{
 			this.Link1.SetTaggedObjects(objects);
+		}
+
+		internal void AddSelectObject(DisplayableObject obj)
+		{
+			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
+		}
+
+		/// <summary>
+		/// The entries this one was merged from.
+		/// </summary>
+		internal PartInfoBase[] LinkObjects
+		{
+			set { this.SetLinks(LinkType.Type4, value.Select(obj => new LinkDefinition { AssociatedObject = obj }).ToArray()); }
+		}
+
+		/// <summary>
+		/// The library's part codes, which the dialog hands each entry.
+		/// </summary>
+		internal string[] PartCodes { get; set; }
+
+		/// <summary>
+		/// The number the name ends with, e.g. 3 for "P03"; 0 when it ends with none.
+		/// </summary>
+		internal int AskPartNumber()
+		{
+			var digits = new string(this.Name.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
+			return digits.Length == 0 ? 0 : int.Parse(digits);
+		}
+
+		internal string PartCode
+		{
+			get { return this.Attribute.PartNo; }
+			set { this.Attribute.PartNo = value; }
+		}
+
+		internal string ID
+		{
+			get { return this.Strings[2]; }
+			set { this.Strings[2] = value; }
+		}
+
+		internal string MaterialCode
+		{
+			get { return this.Strings[3]; }
+			set { this.Strings[3] = value; }
+		}
+
+		internal string EnglishName
+		{
+			get { return this.Strings[4]; }
+			set { this.Strings[4] = value; }
+		}
+
+		internal string Supplier
+		{
+			get { return this.Strings[5]; }
+			set { this.Strings[5] = value; }
 		}
 
 		/// <summary>

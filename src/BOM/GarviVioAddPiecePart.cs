@@ -111,6 +111,8 @@ namespace OBRELIN.BOM.BOM {
 
 		#region #.ctor
 		internal GarviVioAddPiecePart() : base("MY_AddPiecePart2.dlx") {
+			mY_PartCategory0 = MY_PartCategory2.RegisterUserDefinedUIBlock(Dialog, "mY_PartCategory0");
+			mY_BlankSize0 = MY_BlankSize.RegisterUserDefinedUIBlock(Dialog, "mY_BlankSize0");
 		}
 		#endregion
 

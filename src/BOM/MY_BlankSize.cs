@@ -988,5 +988,12 @@ namespace OBRELIN.BOM.BOM
             // file, before any callback uses it.
             mY_SpecifyOrientation0 = MY_SpecifyOrientation.RegisterUserDefinedUIBlock(Dialog, "mY_SpecifyOrientation0");
         }
+
+        internal static MY_BlankSize RegisterUserDefinedUIBlock(BlockDialog parentDialog, string blockID)
+        {
+            var blankSize = new MY_BlankSize();
+            parentDialog.RegisterUserDefinedUIBlock(blankSize.Dialog, blockID);
+            return blankSize;
+        }
     }
 }

@@ -104,6 +104,11 @@ namespace OBRELIN.BOM.BOM
             return Enumerable.Range(0, values.Length / 3).Select(i => new Vector3d(values[3 * i], values[3 * i + 1], values[3 * i + 2])).ToArray();
         }
 
+        /// <summary>
+        /// The part as the part list shows it: its local name.
+        /// </summary>
+        public override string ToString() => LocalName;
+
         protected bool Equals(PiecePart other)
         {
             // ID, category, code and local name identify a part type.

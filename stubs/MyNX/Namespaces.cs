@@ -18,3 +18,13 @@ namespace MyNX.Entity.Composition
 {
     internal class NamespaceMarker { }
 }
+
+namespace MyNX.ApplicationSwitching
+{
+    internal class NamespaceMarker { }
+}
+
+namespace MyNX.Drawings
+{
+    internal class NamespaceMarker { }
+}

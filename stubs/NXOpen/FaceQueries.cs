@@ -280,7 +280,7 @@ namespace NXOpen.UF
         }
     }
 
-    public class UFAssem
+    public partial class UFAssem
     {
         /// <summary>The components in the part, at any depth, that are occurrences of the target part.</summary>
         public void AskOccsOfPart(Tag part, Tag targetPart, out Tag[] occs)

@@ -21,11 +21,11 @@ namespace NXOpen
         public bool UsePartialLoading { get; set; } = true;
     }
 
-    public class PartLoadStatus
+    public partial class PartLoadStatus
     {
     }
 
-    public class PartCollection
+    public partial class PartCollection
     {
         public Part Display { get; private set; }
         public Part Work { get; private set; }

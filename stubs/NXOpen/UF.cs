@@ -70,6 +70,9 @@ namespace NXOpen.UF
         public void IsListingWindowOpen(out bool response) => response = open;
         public void OpenListingWindow() => open = true;
         public void WriteListingWindow(string text) => Console.Write(text);
+
+        /// <summary>A message box: printed to standard output.</summary>
+        public void DisplayMessage(string message, int type) => Console.WriteLine(message);
     }
 
     public class UFCsys

@@ -159,16 +159,25 @@ namespace NXOpen.BlockStyler
 
         private bool OkEnabled() => (enableOKButton?.Invoke() ?? true) && userDefinedBlocks.All(b => b.OkEnabled());
 
-        /// <summary>The dialog holding the block of that id: this one or a user-defined block in it.</summary>
-        private BlockDialog Holding(string id) =>
-            Blocks.Any(b => b.Name == id) ? this : userDefinedBlocks.Select(b => b.Holding(id)).FirstOrDefault(d => d != null);
+        /// <summary>
+        /// The dialog holding the block of that id: this one or a user-defined block in it. An id may name the
+        /// user-defined block first ("mY_BlankSize0.selection0"), as the dialog prints the blocks of one.
+        /// </summary>
+        private BlockDialog Holding(string id)
+        {
+            int dot = id.IndexOf('.');
+            if (dot > 0) return userDefinedBlocks.FirstOrDefault(b => b.TopBlock.Name == id.Substring(0, dot))?.Holding(id.Substring(dot + 1));
+            return Blocks.Any(b => b.Name == id) ? this : userDefinedBlocks.Select(b => b.Holding(id)).FirstOrDefault(d => d != null);
+        }
+
+        private bool Holds(BlockDialog dialog) => dialog == this || userDefinedBlocks.Any(b => b.Holds(dialog));
 
         /// <summary>A block's update: its own dialog's handler, then each enclosing dialog's with the user-defined block.</summary>
         private void Updated(BlockDialog holder, UIBlock block)
         {
             if (holder != this)
             {
-                var inner = userDefinedBlocks.First(b => b.Holding(block.Name) != null);
+                var inner = userDefinedBlocks.First(b => b.Holds(holder));
                 inner.Updated(holder, block);
                 block = inner.TopBlock;
             }
@@ -205,7 +214,7 @@ namespace NXOpen.BlockStyler
                     int eq = line.IndexOf('=');
                     string id = eq < 0 ? line : line.Substring(0, eq);
                     var holder = Holding(id);
-                    var block = holder?.Blocks.First(b => b.Name == id);
+                    var block = holder?.Blocks.First(b => b.Name == id.Substring(id.LastIndexOf('.') + 1));
                     if (block == null || !block.Show || !block.Enable)
                     {
                         Console.WriteLine(block == null ? $"No block '{id}' in {Title}" : $"{id} is not available");
@@ -228,19 +237,20 @@ namespace NXOpen.BlockStyler
         private void Print()
         {
             Console.WriteLine($"== {Title} ==");
-            PrintBlocks();
+            PrintBlocks("");
         }
 
-        private void PrintBlocks()
+        /// <summary>The blocks, a user-defined block's named after it (e.g. [mY_BlankSize0.selection0]).</summary>
+        private void PrintBlocks(string path)
         {
             foreach (var block in Blocks.Where(b => b.Show))
             {
                 var value = block.ValueText;
                 var choices = block.Choices;
-                Console.WriteLine($"  [{block.Name}] {block.Label}" + (value == null ? "" : $" = {value}")
+                Console.WriteLine($"  [{path}{block.Name}] {block.Label}" + (value == null ? "" : $" = {value}")
                                   + (choices == null ? "" : $"  ({string.Join(" | ", choices)})"));
             }
-            foreach (var block in userDefinedBlocks.Where(b => b.TopBlock.Show)) block.PrintBlocks();
+            foreach (var block in userDefinedBlocks.Where(b => b.TopBlock.Show)) block.PrintBlocks(path + block.TopBlock.Name + ".");
         }
 
         public void Dispose() { }

@@ -76,6 +76,9 @@ namespace NXOpen.BlockStyler
 
         protected BlockDialog Dialog => dialog;
 
+        /// <summary>The dialog's top block: the block that a user-defined block's updates reach its host as.</summary>
+        public CompositeBlock TopBlock => dialog.TopBlock;
+
         protected virtual void OnInitialize() { }
         protected virtual void OnShown() { }
         protected virtual int OnApply() => 0;

@@ -46,10 +46,13 @@ namespace NXOpen.BlockStyler
     public class StringEx : UIBlock
     {
         public string Value { get; set; } = "";
+        /// <summary>The values offered beside the text, which the user may still type freely.</summary>
+        public string[] ListItems { get; set; }
         public string Tooltip { get; set; }
         public PresentationStyle PresentationStyle { get; set; }
 
         protected internal override string ValueText { get => Value; set => Value = value; }
+        protected internal override string[] Choices => ListItems;
     }
 
     public enum StepStatus { Optional }

@@ -162,6 +162,8 @@ namespace MyNX.Numerics
             var origin = turn(Origin - from.Origin);
             return new CSys(new Point3(to.Origin.X + origin[0], to.Origin.Y + origin[1], to.Origin.Z + origin[2]), new Matrix3(turn(XAxis).Concat(turn(YAxis)).Concat(turn(ZAxis)).ToArray()));
         }
+
+        public static explicit operator CSys(NXOpen.CartesianCoordinateSystem csys) => new CSys(csys.Origin, csys.Orientation.Element);
     }
 
     /// <summary>A plane through a point: Normal·p + Distance·|Normal| = 0.</summary>
