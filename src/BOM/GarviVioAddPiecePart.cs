@@ -678,9 +678,7 @@ namespace OBRELIN.BOM.BOM {
 				// from the code itself when it is numeric, else 0.
 				number = exists.Select(obj => obj.AskPartNumber()).Max();
 			}
-			// The post-increment has no lasting effect because number is a local that is not read
-			// again.
-			partInfo.SetName(String.Format("{0}{1}", prefix, number++));
+			partInfo.SetName(String.Format("{0}{1}", prefix, ++number));
 			partInfo.CategoryAsString = sourcePartInfos[0].CategoryAsString;
 			partInfo.Comment = sourceName;
 			partInfo.LinkObjects = sourcePartInfos;

@@ -34,7 +34,7 @@ namespace NXOpen
         /// <summary>
         /// Opens a part file as the display and work part. One statement a line:
         /// <c>block NAME x y z lx ly lz [xx xy xz yx yy yz]</c>, <c>shaft</c>, <c>hole</c> and <c>hexsocket</c>
-        /// (see Body.Read), and <c>attr NAME TITLE VALUE</c> (<c>part</c> names the part itself).
+        /// (see Body.Read), <c>component NAME FILE</c> and <c>attr NAME TITLE VALUE</c> (<c>part</c> names the part itself).
         /// </summary>
         public BasePart OpenDisplay(string fileName, out PartLoadStatus loadStatus)
         {
@@ -58,6 +58,12 @@ namespace NXOpen
                     case "hole":
                     case "hexsocket":
                         Body.Read(part, named, words, n);
+                        break;
+                    case "component":
+                        // component NAME FILE: an occurrence of the part file FILE (beside this one), read once.
+                        var file = Path.Combine(Path.GetDirectoryName(part.FullPath), words[2]);
+                        if (!named.ContainsKey(file)) named[file] = OpenDisplay(file, out _);
+                        named[words[1]] = new Assemblies.Component(part, (BasePart)named[file]) { Name = words[1] };
                         break;
                     case "attr":
                         named[words[1]].SetUserAttribute(words[2], -1, string.Join(" ", words.Skip(3)), Update.Option.Now);

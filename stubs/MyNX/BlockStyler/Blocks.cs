@@ -6,6 +6,12 @@ namespace NXOpen.BlockStyler
 {
     public class GroupEx : UIBlock
     {
+        /// <summary>The user may hide the group: <c>id=false</c>.</summary>
+        protected internal override string ValueText
+        {
+            get => null;
+            set => Show = bool.TryParse(value, out var b) ? b : throw new ArgumentException($"'{value}' is neither true nor false for {Name}");
+        }
     }
 
     public class EnumerationEx : UIBlock
