@@ -1158,9 +1158,6 @@ namespace OBRELIN.BOM.BOM {
 							else if (strs.All(obj => obj != item5)) {
 								this.string3.Value = strs.First();
 							}
-							else {
-								this.string3.Value = strs.First();
-							}
 						}
 						this.OnUpdate(this.string3);
 					}

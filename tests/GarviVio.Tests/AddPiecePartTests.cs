@@ -26,7 +26,7 @@ namespace GarviVio.Tests
         {
             var path = Path.Combine(folder.Root, "Config", "PartCodeSheet.mpl");
             var xml = XDocument.Load(path);
-            xml.Root.Element("PieceParts").Add(parts.Select(p => XElement.Parse($"<Part Category=\"钢件\" Material=\"P20\" Process=\"铣床\" BlankType=\"1\" Clearance=\"1,1,1,1,1,1\" Precision=\"1,1,1\" {p} />")));
+            xml.Root.Element("PieceParts").Add(parts.Select(p => XElement.Parse($"<Part Category=\"钢件\" Material=\"P20,SCM435\" Process=\"铣床,磨床\" BlankType=\"1\" Clearance=\"1,1,1,1,1,1\" Precision=\"1,1,1\" {p} />")));
             xml.Save(path);
         }
 
@@ -88,6 +88,18 @@ namespace GarviVio.Tests
                 Show(folder, "mY_PartCategory0.string0=圆\nmY_PartCategory0.list_box01=圆棒\nmY_BlankSize0.selection0=R\nbutton0\n"
                     + "mY_PartCategory0.list_box0=板材\nmY_PartCategory0.list_box01=钢板\nmY_BlankSize0.selection0=A\nbutton0\nok\n");
                 Assert.Equal(new[] { "RB01 型材 45# D20*50", "PL01 板材 45# 100*60*20" }, Entries(folder).Select(e => $"{e.Name} {e.CategoryAsString} {e.Material} {e.Specification}"));
+            }
+        }
+
+        [Fact]
+        public void AMaterialWithoutProcessesKeepsTheProcessChosenIfThePartListsIt()
+        {
+            using (var folder = new UserFolder("block A 0 0 0 100 60 20\n"))
+            {
+                AddParts(folder, "ID=\"14\" PartCode=\"MS\" LocalName=\"材料\" SelectMode=\"1\"");
+                Show(folder, "mY_PartCategory0.list_box01=材料\nstring3=磨床\nstring2=SCM435\nmY_BlankSize0.selection0=A\nbutton0\nok\n");
+                var entry = Entries(folder).Single();
+                Assert.Equal("SCM435 磨床", $"{entry.Material} {entry.Process}");
             }
         }
 
