@@ -88,7 +88,7 @@ namespace NXOpen.BlockStyler
         {
             get => string.Join(",", selectedItems.Select(i => i?.ToString()));
             set => SelectedItems = value.Split(',').Select(w => w.Trim()).Select(w =>
-                    listItems.FirstOrDefault(i => i?.ToString() == w) is T item && item != null ? item
+                    listItems.FirstOrDefault(i => i?.ToString() == w) is T item ? item
                     : int.TryParse(w, out int index) && index >= 0 && index < listItems.Length ? listItems[index]
                     : throw new ArgumentException($"'{w}' is not in {Name}")).ToArray();
         }
