@@ -43,10 +43,12 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification, 1 PartCodesCongregation. The other fields are user attributes
-			// of the attribute object, under the titles AttributeBase reads them with, so a BOM
-			// template reaches them. The Type1 links hold the selected bodies or components.
-			this.Strings.Capacity = 2;
+			// Strings: 0 Specification, 1 PartCodesCongregation, 2 PartCode; Integers: 0 out of date.
+			// The other fields are user attributes of the attribute object, under the titles
+			// AttributeBase reads them with, so a BOM template reaches them. The Type1 links hold the
+			// selected bodies or components, the Type4 links the entries a combined entry is made of.
+			this.Strings.Capacity = 3;
+			this.Integers.Capacity = 1;
 		}
 
 		/// <summary>
@@ -176,6 +178,46 @@ namespace NXOpen
 		internal NXObject GetAttributeObject()
 		{
 			return this;
+		}
+
+		/// <summary>
+		/// The library part code (PiecePart.PartCode); null for an entry booked against no library part.
+		/// </summary>
+		internal string PartCode
+		{
+			get { return this.Strings[2]; }
+			set { this.Strings[2] = value; }
+		}
+
+		internal bool IsOutOfDate
+		{
+			get { return this.Integers.GetLogical(0); }
+			set { this.Integers.SetLogical(0, value); }
+		}
+
+		/// <summary>
+		/// The entries a combined entry is made of.
+		/// </summary>
+		internal PartInfoBase[] LinkObjects
+		{
+			get { return this.GetLinks(LinkType.Type4).Select(obj => obj.AssociatedObject).OfType<PartInfoBase>().ToArray(); }
+			set { this.SetLinks(LinkType.Type4, value.Select(obj => new LinkDefinition { AssociatedObject = obj }).ToArray()); }
+		}
+
+		// The head of a BOM: attributes of the part the entry is in.
+		internal string MoldSheet { get { return this.PartAttribute("DB_MOLD_SHEET"); } }
+		internal string MangeNumber { get { return this.PartAttribute("DB_MANAGE_NO"); } }
+		internal string ModelName { get { return new ObjAttribute(this.OwningPart).ModelName; } }
+		internal string Customer { get { return new ObjAttribute(this.OwningPart).Customer; } }
+		internal string ProductName { get { return new ObjAttribute(this.OwningPart).ProductName; } }
+		internal string ProductNumber { get { return new ObjAttribute(this.OwningPart).ProductNumber; } }
+		internal string OrderDate { get { return this.PartAttribute("DB_ORDER_DATE"); } }
+		internal string RequireDate { get { return this.PartAttribute("DB_REQUIRE_DATE"); } }
+		internal string Taker { get { return this.PartAttribute("DB_TAKER"); } }
+
+		private string PartAttribute(string title)
+		{
+			return new ObjAttribute(this.OwningPart).GetStringAttribute(this.OwningPart, title);
 		}
 
 		private ObjAttribute Attribute
