@@ -44,11 +44,13 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification, 1 PartCodesCongregation, 2 ID, 3 MaterialCode, 4 EnglishName,
-			// 5 Supplier. The other fields are user attributes of the attribute object, under the
-			// titles AttributeBase reads them with, so a BOM template reaches them. The Type1 links
-			// hold the selected bodies or components, the Type4 links the entries merged into it.
-			this.Strings.Capacity = 6;
+			// Strings: 0 Specification, 1 PartCodesCongregation, 2 PartCode, 3 ID, 4 MaterialCode,
+			// 5 EnglishName, 6 Supplier; Integers: 0 out of date. The other fields are user attributes
+			// of the attribute object, under the titles AttributeBase reads them with, so a BOM
+			// template reaches them. The Type1 links hold the selected bodies or components, the
+			// Type4 links the entries a combined entry is made of.
+			this.Strings.Capacity = 7;
+			this.Integers.Capacity = 1;
 		}
 
 		/// <summary>
@@ -70,14 +72,6 @@ namespace NXOpen
 		}
 
 		/// <summary>
-		/// The entries this one was merged from.
-		/// </summary>
-		internal PartInfoBase[] LinkObjects
-		{
-			set { this.SetLinks(LinkType.Type4, value.Select(obj => new LinkDefinition { AssociatedObject = obj }).ToArray()); }
-		}
-
-		/// <summary>
 		/// The library's part codes, which the dialog hands each entry.
 		/// </summary>
 		internal string[] PartCodes { get; set; }
@@ -91,36 +85,6 @@ namespace NXOpen
 			return digits.Length == 0 ? 0 : int.Parse(digits);
 		}
 
-		internal string PartCode
-		{
-			get { return this.Attribute.PartNo; }
-			set { this.Attribute.PartNo = value; }
-		}
-
-		internal string ID
-		{
-			get { return this.Strings[2]; }
-			set { this.Strings[2] = value; }
-		}
-
-		internal string MaterialCode
-		{
-			get { return this.Strings[3]; }
-			set { this.Strings[3] = value; }
-		}
-
-		internal string EnglishName
-		{
-			get { return this.Strings[4]; }
-			set { this.Strings[4] = value; }
-		}
-
-		internal string Supplier
-		{
-			get { return this.Strings[5]; }
-			set { this.Strings[5] = value; }
-		}
-
 		/// <summary>
 		/// What the entry is made of, in the select modes of PiecePart.SelectMode: bodies (Single),
 		/// a sub-assembly (3) or a single component (0).
@@ -130,11 +94,6 @@ namespace NXOpen
 			var first = this.GetSelectObject().FirstOrDefault();
 			if (first is Body) return BodySelectModes.Single;
 			return first is Component component && component.GetChildren().Any() ? 3 : 0;
-		}
-
-		internal void AddSelectObject(DisplayableObject obj)
-		{
-			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
 		}
 
 		/// <summary>
@@ -147,42 +106,30 @@ namespace NXOpen
 		}
 
 		/// <summary>
-		/// The library part's ID, code, material code, English name and supplier: string user attributes of the
-		/// entry under these titles, null while unset (an entry without a code takes no number).
+		/// The library part's ID, material code, English name and supplier; null while unset.
 		/// </summary>
 		internal string ID
 		{
-			get { return this.GetText("ID"); }
-			set { this.SetUserAttribute("ID", -1, value, Update.Option.Now); }
-		}
-
-		internal string PartCode
-		{
-			get { return this.GetText("PartCode"); }
-			set { this.SetUserAttribute("PartCode", -1, value, Update.Option.Now); }
+			get { return this.Strings[3]; }
+			set { this.Strings[3] = value; }
 		}
 
 		internal string MaterialCode
 		{
-			get { return this.GetText("MaterialCode"); }
-			set { this.SetUserAttribute("MaterialCode", -1, value, Update.Option.Now); }
+			get { return this.Strings[4]; }
+			set { this.Strings[4] = value; }
 		}
 
 		internal string EnglishName
 		{
-			get { return this.GetText("EnglishName"); }
-			set { this.SetUserAttribute("EnglishName", -1, value, Update.Option.Now); }
+			get { return this.Strings[5]; }
+			set { this.Strings[5] = value; }
 		}
 
 		internal string Supplier
 		{
-			get { return this.GetText("Supplier"); }
-			set { this.SetUserAttribute("Supplier", -1, value, Update.Option.Now); }
-		}
-
-		private string GetText(string title)
-		{
-			return this.HasUserAttribute(title, AttributeType.String, -1) ? this.GetStringUserAttribute(title, -1) : null;
+			get { return this.Strings[6]; }
+			set { this.Strings[6] = value; }
 		}
 
 		/// <summary>
@@ -288,6 +235,46 @@ namespace NXOpen
 		internal NXObject GetAttributeObject()
 		{
 			return this;
+		}
+
+		/// <summary>
+		/// The library part code (PiecePart.PartCode); null for an entry booked against no library part.
+		/// </summary>
+		internal string PartCode
+		{
+			get { return this.Strings[2]; }
+			set { this.Strings[2] = value; }
+		}
+
+		internal bool IsOutOfDate
+		{
+			get { return this.Integers.GetLogical(0); }
+			set { this.Integers.SetLogical(0, value); }
+		}
+
+		/// <summary>
+		/// The entries a combined entry is made of.
+		/// </summary>
+		internal PartInfoBase[] LinkObjects
+		{
+			get { return this.GetLinks(LinkType.Type4).Select(obj => obj.AssociatedObject).OfType<PartInfoBase>().ToArray(); }
+			set { this.SetLinks(LinkType.Type4, value.Select(obj => new LinkDefinition { AssociatedObject = obj }).ToArray()); }
+		}
+
+		// The head of a BOM: attributes of the part the entry is in.
+		internal string MoldSheet { get { return this.PartAttribute("DB_MOLD_SHEET"); } }
+		internal string MangeNumber { get { return this.PartAttribute("DB_MANAGE_NO"); } }
+		internal string ModelName { get { return new ObjAttribute(this.OwningPart).ModelName; } }
+		internal string Customer { get { return new ObjAttribute(this.OwningPart).Customer; } }
+		internal string ProductName { get { return new ObjAttribute(this.OwningPart).ProductName; } }
+		internal string ProductNumber { get { return new ObjAttribute(this.OwningPart).ProductNumber; } }
+		internal string OrderDate { get { return this.PartAttribute("DB_ORDER_DATE"); } }
+		internal string RequireDate { get { return this.PartAttribute("DB_REQUIRE_DATE"); } }
+		internal string Taker { get { return this.PartAttribute("DB_TAKER"); } }
+
+		private string PartAttribute(string title)
+		{
+			return new ObjAttribute(this.OwningPart).GetStringAttribute(this.OwningPart, title);
 		}
 
 		private ObjAttribute Attribute

@@ -20,22 +20,22 @@ namespace OBRELIN.BOM.ScrewEjectorPin
 
 		protected override void Init()
 		{
-			// Integers: 0 Type. Strings after the part entry's own: 2 PartInfoType.
+			// Integers: 1 Type, strings: 7 PartInfoType, after the part entry's own.
 			base.Init();
-			this.Integers.Capacity = 1;
-			this.Strings.Capacity = 3;
+			this.Integers.Capacity = 2;
+			this.Strings.Capacity = 8;
 		}
 
 		internal Types Type
 		{
-			get { return (Types)this.Integers[0]; }
-			set { this.Integers[0] = (int)value; }
+			get { return (Types)this.Integers[1]; }
+			set { this.Integers[1] = (int)value; }
 		}
 
 		internal string PartInfoType
 		{
-			get { return this.Strings[2]; }
-			set { this.Strings[2] = value; }
+			get { return this.Strings[7]; }
+			set { this.Strings[7] = value; }
 		}
 	}
 }
