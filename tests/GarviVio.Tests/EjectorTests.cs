@@ -1,0 +1,48 @@
+using System.Linq;
+using NXOpen;
+using OBRELIN.BOM.ScrewEjectorPin;
+using Xunit;
+
+namespace GarviVio.Tests
+{
+    public class EjectorTests
+    {
+        // A plate; ejector pins E1 (head, shank) and E2 (head, shoulder, pin); shot pins S1, S2.
+        private const string Plate = "block P 0 0 0 200 200 20\n" +
+                                     "shaft E1 20 20 0 0 0 1 10 5 5 100\nshaft E2 60 20 0 0 0 1 10 5 6 60 3 40\n" +
+                                     "shaft S1 100 20 0 0 0 -1 12 6 8 50\nshaft S2 140 20 0 0 0 -1 12 6 8 50\n";
+
+        private static string Entries(UserFolder folder) =>
+            string.Join(" ", folder.Part.GetModlPartInfos().OfType<EjectorPin>().Select(p => $"{p.Name}:{p.GetSelectObject().Single().Name}:{p.Specification}:{p.Type}"));
+
+        [Fact]
+        public void TagEjectorBooksPinsAsTheChosenItemAndRefusesOthers()
+        {
+            using (var folder = new UserFolder(Plate))
+            {
+                var shown = UserFolder.Answer("selection0=P,E1\nenum01=顶针\napply\nselection0=E2\nenum01=有托顶针\napply\n" +
+                                              "selection0=S1,S2\nenum01=射销\nok\n", GarviVioTagEjector.Show_MY_TagEjector);
+                Assert.Contains("[selection0] selection0 = E1\n", shown.Replace("\r", ""));
+                Assert.Equal("EP01:E1:EP5*105:None EP02:E2:EP3*105:None SP01:S1:SP8*56:ShotPin SP02:S2:SP8*56:ShotPin", Entries(folder));
+                Assert.Equal(4, folder.Part.GetModlPartInfos().Count());
+
+                // Booked pins are refused the next time.
+                UserFolder.Answer("selection0=E1\nok\n", GarviVioTagEjector.Show_MY_TagEjector);
+                Assert.Equal(4, folder.Part.GetModlPartInfos().Count());
+            }
+        }
+
+        [Fact]
+        public void EjectorPinBooksOnePinByHandAndNothingWhenCancelled()
+        {
+            using (var folder = new UserFolder(Plate))
+            {
+                UserFolder.Answer("selection0=E1\nenum01=射销\ncancel\n", GarviVioEjectorPin.Show_MY_EjectorPin);
+                Assert.Empty(folder.Part.GetModlPartInfos());
+
+                UserFolder.Answer("selection0=E1,S1\nenum01=射销\nok\n", GarviVioEjectorPin.Show_MY_EjectorPin);
+                Assert.Equal("SP01:S1:SP8*56:ShotPin", Entries(folder));
+            }
+        }
+    }
+}
