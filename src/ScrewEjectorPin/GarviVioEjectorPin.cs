@@ -1,6 +1,4 @@
 using NXOpen;
-using NXOpen.BlockStyler;
-using NXOpen.UF;
 
 namespace OBRELIN.BOM.ScrewEjectorPin
 {
@@ -10,20 +8,13 @@ namespace OBRELIN.BOM.ScrewEjectorPin
   /// </summary>
   class GarviVioEjectorPin : GarviVioTagEjector
   {
-    internal GarviVioEjectorPin() : base("GarviVioEjectorPin.dlx")
+    internal GarviVioEjectorPin() : base("GarviVioEjectorPin.dlx", true)
     {
     }
 
     internal static void Show_MY_EjectorPin()
     {
       UIEx.ShowForm<GarviVioEjectorPin>();
-    }
-
-    protected override void OnInitialize()
-    {
-      base.OnInitialize();
-      selection0.SelectMode = SelectObject.SelectModeType.Single;
-      selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[] { new Selection.MaskTriple((int)UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, (int)UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY), new Selection.MaskTriple(UFConstants.UF_component_type, 0, 0) });
     }
   }
 }

@@ -33,12 +33,18 @@ namespace OBRELIN.BOM.ScrewEjectorPin
 
     DisplayableObject[] _partInfoObjects = new DisplayableObject[0];
 
-    internal GarviVioTagEjector() : this("GarviVioTagEjector.dlx")
+    readonly bool _onePin;
+
+    internal GarviVioTagEjector() : this("GarviVioTagEjector.dlx", false)
     {
     }
 
-    protected GarviVioTagEjector(string dlxFileName) : base(dlxFileName)
+    /// <summary>
+    /// With onePin, one pin is picked, and it may also be a component.
+    /// </summary>
+    protected GarviVioTagEjector(string dlxFileName, bool onePin) : base(dlxFileName)
     {
+      _onePin = onePin;
     }
 
     internal static void Show_MY_TagEjector()
@@ -50,8 +56,9 @@ namespace OBRELIN.BOM.ScrewEjectorPin
     {
       // What existing part infos are made of is gathered once, as TagScrew does.
       _partInfoObjects = theSession.Parts.Work.GetModlPartInfos().SelectMany(obj => obj.GetSelectObject()).ToArray();
-      selection0.SelectMode = SelectObject.SelectModeType.Multiple;
-      selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[] { new Selection.MaskTriple((int)UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, (int)UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY) });
+      selection0.SelectMode = _onePin ? SelectObject.SelectModeType.Single : SelectObject.SelectModeType.Multiple;
+      var masks = new Selection.MaskTriple[] { new Selection.MaskTriple((int)UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, (int)UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY), new Selection.MaskTriple(UFConstants.UF_component_type, 0, 0) };
+      selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, _onePin ? masks : masks.Take(1).ToArray());
 
       _tagEjectorConfig = GarviVioTagEjectorConfig.FromFile(SessionEx.AskUserPath("Config", "GarviVioTagEjector.xml"));
       enum0.SetEnumMembers(_tagEjectorConfig.Associates.Select(obj => obj.Category).ToArray());
