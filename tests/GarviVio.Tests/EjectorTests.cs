@@ -23,7 +23,7 @@ namespace GarviVio.Tests
                 var shown = UserFolder.Answer("selection0=P,E1\nenum01=顶针\napply\nselection0=E2\nenum01=有托顶针\napply\n" +
                                               "selection0=S1,S2\nenum01=射销\nok\n", GarviVioTagEjector.Show_MY_TagEjector);
                 Assert.Contains("[selection0] selection0 = E1\n", shown.Replace("\r", ""));
-                Assert.Equal("EP01:E1:EP5*105:None EP02:E2:EP3*105:None SP01:S1:SP8*56:ShotPin SP02:S2:SP8*56:ShotPin", Entries(folder));
+                Assert.Equal("EP01:E1:EP5*105:Normal EP02:E2:EP3*105:Normal SP01:S1:SP8*56:ShotPin SP02:S2:SP8*56:ShotPin", Entries(folder));
                 Assert.Equal(4, folder.Part.GetModlPartInfos().Count());
 
                 // Booked pins are refused the next time.
