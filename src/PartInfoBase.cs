@@ -43,11 +43,12 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification, 1 PartCodesCongregation, 2 PartCode; Integers: 0 out of date.
+			// Strings: 0 Specification, 1 PartCodesCongregation, 2 PartCode, 3 ID, 4 MaterialCode,
+			// 5 EnglishName, 6 Supplier; Integers: 0 out of date.
 			// The other fields are user attributes of the attribute object, under the titles
 			// AttributeBase reads them with, so a BOM template reaches them. The Type1 links hold the
 			// selected bodies or components, the Type4 links the entries a combined entry is made of.
-			this.Strings.Capacity = 3;
+			this.Strings.Capacity = 7;
 			this.Integers.Capacity = 1;
 		}
 
@@ -62,6 +63,49 @@ namespace NXOpen
 		internal void SetSelectObject(params DisplayableObject[] objects)
 		{
 			this.Link1.SetTaggedObjects(objects);
+		}
+
+		internal void AddSelectObject(DisplayableObject obj)
+		{
+			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
+		}
+
+		/// <summary>
+		/// The library's part codes, which the dialog hands each entry.
+		/// </summary>
+		internal string[] PartCodes { get; set; }
+
+		/// <summary>
+		/// The number the name ends with, e.g. 3 for "P03"; 0 when it ends with none.
+		/// </summary>
+		internal int AskPartNumber()
+		{
+			var digits = new string(this.Name.Reverse().TakeWhile(char.IsDigit).Reverse().ToArray());
+			return digits.Length == 0 ? 0 : int.Parse(digits);
+		}
+
+		internal string ID
+		{
+			get { return this.Strings[3]; }
+			set { this.Strings[3] = value; }
+		}
+
+		internal string MaterialCode
+		{
+			get { return this.Strings[4]; }
+			set { this.Strings[4] = value; }
+		}
+
+		internal string EnglishName
+		{
+			get { return this.Strings[5]; }
+			set { this.Strings[5] = value; }
+		}
+
+		internal string Supplier
+		{
+			get { return this.Strings[6]; }
+			set { this.Strings[6] = value; }
 		}
 
 		/// <summary>

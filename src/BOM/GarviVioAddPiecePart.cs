@@ -111,6 +111,8 @@ namespace OBRELIN.BOM.BOM {
 
 		#region #.ctor
 		internal GarviVioAddPiecePart() : base("MY_AddPiecePart2.dlx") {
+			mY_PartCategory0 = MY_PartCategory2.RegisterUserDefinedUIBlock(Dialog, "mY_PartCategory0");
+			mY_BlankSize0 = MY_BlankSize.RegisterUserDefinedUIBlock(Dialog, "mY_BlankSize0");
 		}
 		#endregion
 
@@ -676,9 +678,7 @@ namespace OBRELIN.BOM.BOM {
 				// from the code itself when it is numeric, else 0.
 				number = exists.Select(obj => obj.AskPartNumber()).Max();
 			}
-			// The post-increment has no lasting effect because number is a local that is not read
-			// again.
-			partInfo.SetName(String.Format("{0}{1}", prefix, number++));
+			partInfo.SetName(String.Format("{0}{1}", prefix, ++number));
 			partInfo.CategoryAsString = sourcePartInfos[0].CategoryAsString;
 			partInfo.Comment = sourceName;
 			partInfo.LinkObjects = sourcePartInfos;
