@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Linq;
 using MyNX.Numerics;
 using NXOpen.Assemblies;
@@ -43,12 +44,11 @@ namespace NXOpen
 
 		protected override void Init()
 		{
-			// Strings: 0 Specification, 1 PartCodesCongregation, 2 PartCode, 3 ID, 4 MaterialCode,
-			// 5 EnglishName, 6 Supplier; Integers: 0 out of date.
+			// Strings: 0 Specification, 1 PartCodesCongregation; Integers: 0 out of date.
 			// The other fields are user attributes of the attribute object, under the titles
 			// AttributeBase reads them with, so a BOM template reaches them. The Type1 links hold the
 			// selected bodies or components, the Type4 links the entries a combined entry is made of.
-			this.Strings.Capacity = 7;
+			this.Strings.Capacity = 2;
 			this.Integers.Capacity = 1;
 		}
 
@@ -65,11 +65,6 @@ namespace NXOpen
 			this.Link1.SetTaggedObjects(objects);
 		}
 
-		internal void AddSelectObject(DisplayableObject obj)
-		{
-			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
-		}
-
 		/// <summary>
 		/// The library's part codes, which the dialog hands each entry.
 		/// </summary>
@@ -84,30 +79,6 @@ namespace NXOpen
 			return digits.Length == 0 ? 0 : int.Parse(digits);
 		}
 
-		internal string ID
-		{
-			get { return this.Strings[3]; }
-			set { this.Strings[3] = value; }
-		}
-
-		internal string MaterialCode
-		{
-			get { return this.Strings[4]; }
-			set { this.Strings[4] = value; }
-		}
-
-		internal string EnglishName
-		{
-			get { return this.Strings[5]; }
-			set { this.Strings[5] = value; }
-		}
-
-		internal string Supplier
-		{
-			get { return this.Strings[6]; }
-			set { this.Strings[6] = value; }
-		}
-
 		/// <summary>
 		/// What the entry is made of, in the select modes of PiecePart.SelectMode: bodies (Single),
 		/// a sub-assembly (3) or a single component (0).
@@ -117,6 +88,59 @@ namespace NXOpen
 			var first = this.GetSelectObject().FirstOrDefault();
 			if (first is Body) return BodySelectModes.Single;
 			return first is Component component && component.GetChildren().Any() ? 3 : 0;
+		}
+
+		internal void AddSelectObject(DisplayableObject obj)
+		{
+			this.SetSelectObject(this.GetSelectObject().Concat(new[] { obj }).ToArray());
+		}
+
+		/// <summary>
+		/// The entry's bodies and the body occurrences of its components.
+		/// </summary>
+		internal IEnumerable<Body> GetAllBodies()
+		{
+			var objects = this.GetSelectObject();
+			return objects.OfType<Body>().Concat(objects.OfType<Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")));
+		}
+
+		/// <summary>
+		/// The library part's ID, code, material code, English name and supplier: string user attributes of the
+		/// entry under these titles, null while unset (an entry without a code takes no number).
+		/// </summary>
+		internal string ID
+		{
+			get { return this.GetText("ID"); }
+			set { this.SetUserAttribute("ID", -1, value, Update.Option.Now); }
+		}
+
+		internal string PartCode
+		{
+			get { return this.GetText("PartCode"); }
+			set { this.SetUserAttribute("PartCode", -1, value, Update.Option.Now); }
+		}
+
+		internal string MaterialCode
+		{
+			get { return this.GetText("MaterialCode"); }
+			set { this.SetUserAttribute("MaterialCode", -1, value, Update.Option.Now); }
+		}
+
+		internal string EnglishName
+		{
+			get { return this.GetText("EnglishName"); }
+			set { this.SetUserAttribute("EnglishName", -1, value, Update.Option.Now); }
+		}
+
+		internal string Supplier
+		{
+			get { return this.GetText("Supplier"); }
+			set { this.SetUserAttribute("Supplier", -1, value, Update.Option.Now); }
+		}
+
+		private string GetText(string title)
+		{
+			return this.HasUserAttribute(title, AttributeType.String, -1) ? this.GetStringUserAttribute(title, -1) : null;
 		}
 
 		/// <summary>
@@ -222,15 +246,6 @@ namespace NXOpen
 		internal NXObject GetAttributeObject()
 		{
 			return this;
-		}
-
-		/// <summary>
-		/// The library part code (PiecePart.PartCode); null for an entry booked against no library part.
-		/// </summary>
-		internal string PartCode
-		{
-			get { return this.Strings[2]; }
-			set { this.Strings[2] = value; }
 		}
 
 		internal bool IsOutOfDate
