@@ -20,7 +20,15 @@ namespace NXOpen
 		/// </summary>
 		internal PartInfo CopyPartInfo()
 		{
-			PartInfo copy = UserObjectManager.CreateUserObject<PartInfo>((Part)this.OwningPart);
+			return CopyPartInfo<PartInfo>();
+		}
+
+		/// <summary>
+		/// The same as an entry of kind T (e.g. an EjectorPin).
+		/// </summary>
+		internal T CopyPartInfo<T>() where T : PartInfo
+		{
+			T copy = UserObjectManager.CreateUserObject<T>((Part)this.OwningPart);
 			copy.SetName(this.Name);
 			copy.SetSelectObject(this.GetSelectObject());
 			copy.SetOrientation(this.ToCSys());

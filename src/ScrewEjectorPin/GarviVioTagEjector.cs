@@ -1,4 +1,3 @@
-using MyNX;
 using MyNX.Numerics;
 using NXOpen;
 using NXOpen.Assemblies;
@@ -96,9 +95,9 @@ namespace OBRELIN.BOM.ScrewEjectorPin
     }
 
     /// <summary>
-    /// Books one pin against the item's library part. AddPart makes a plain PartInfo; its fields,
-    /// name and blank box go to a new EjectorPin of the item's type (a type name that is no member
-    /// gives 0), with the measured specification, and the PartInfo is deleted.
+    /// Books one pin against the item's library part. AddPart makes a plain PartInfo; it is copied
+    /// to an EjectorPin of the item's type (a type name that is no member gives 0) with the
+    /// measured specification, which takes its blank box, and the PartInfo is deleted.
     /// </summary>
     void Book(AddPart addPart, DisplayableObject obj, GarviVioTagEjectorConfig.Item item)
     {
@@ -107,27 +106,11 @@ namespace OBRELIN.BOM.ScrewEjectorPin
       if (partInfo == null)
         return;
       var workPart = theSession.Parts.Work;
-      var ejectorPin = UserObjectManager.CreateUserObject<EjectorPin>(workPart);
+      var ejectorPin = partInfo.CopyPartInfo<EjectorPin>();
       EjectorPin.Types type;
       Enum.TryParse(item.Type, out type);
       ejectorPin.Type = type;
-      ejectorPin.SetSelectObject(partInfo.GetSelectObject());
-      ejectorPin.SetName(partInfo.Name);
-      ejectorPin.SetOrientation(pin.CSys);
-      ejectorPin.ID = partInfo.ID;
-      ejectorPin.CategoryAsString = partInfo.CategoryAsString;
-      ejectorPin.PartCode = partInfo.PartCode;
-      ejectorPin.PartName = partInfo.PartName;
-      ejectorPin.MaterialCode = partInfo.MaterialCode;
-      ejectorPin.EnglishName = partInfo.EnglishName;
-      ejectorPin.Material = partInfo.Material;
-      ejectorPin.Count = partInfo.Count;
-      ejectorPin.Process = partInfo.Process;
       ejectorPin.Specification = pin.AskSpecification(partInfo.PartCode, item.Shoulder);
-      ejectorPin.Comment = partInfo.Comment;
-      ejectorPin.Supplier = partInfo.Supplier;
-      ejectorPin.Purchase = partInfo.Purchase;
-      ejectorPin.BlankSize = partInfo.BlankSize;
       UserObjectManager.AskAllUserObjects<PartBlankBox>(workPart).First(b => b.SelectBody.Contains(partInfo)).SelectBody = new DisplayableObject[] { ejectorPin };
       theUfSession.Obj.DeleteObject(partInfo.Tag);
       addPart.ExistPartInfos.Add(new GarviVioAddPiecePart.ExistPartInfo(ejectorPin));
