@@ -1,5 +1,9 @@
+using System.IO;
 using System.Linq;
+using System.Windows.Forms;
+using NPOI.XSSF.UserModel;
 using NXOpen;
+using OBRELIN.BOM.BOM;
 using OBRELIN.BOM.ScrewEjectorPin;
 using Xunit;
 
@@ -29,6 +33,17 @@ namespace GarviVio.Tests
                 // Booked pins are refused the next time.
                 UserFolder.Answer("selection0=E1\nok\n", GarviVioTagEjector.Show_MY_TagEjector);
                 Assert.Equal(4, folder.Part.GetModlPartInfos().Count());
+
+                // The standard BOM (paged, merged), saved where its save dialog proposes: shot pins one row each.
+                using (var timer = new Timer { Interval = 200 })
+                {
+                    timer.Tick += (sender, e) => (Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.AcceptButton != null)?.AcceptButton as Button)?.PerformClick();
+                    timer.Start();
+                    new PrintBomFactory(folder.Part, null) { IsPaging = true, IsMerge = true }.CreateBom();
+                }
+                var sheet = new XSSFWorkbook(Path.Combine(folder.Root, "part.xlsx")).GetSheet("标准件");
+                Assert.Equal(new[] { "射销 SP 1 SP8*56", "射销 SP 1 SP8*56", "顶针 EP 1 EP5*105", "顶针 EP 2 EP3*105", "" },
+                    Enumerable.Range(7, 5).Select(r => string.Join(" ", new[] { 1, 3, 4, 5 }.Select(c => sheet.GetRow(r)?.GetCell(c)?.ToString()))).Select(t => t.Trim()));
             }
         }
 
