@@ -1,4 +1,4 @@
-// Replacement of the MyNX helper library: the box of bodies or faces along a frame's axes, and the smallest such box.
+// Replacement of the MyNX helper library: the box of bodies, faces or components along a frame's axes, and the smallest such box.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -68,7 +68,8 @@ namespace NXOpen
         internal static Vector3d[] Axes(CSys csys) => new[] { csys.XAxis, csys.YAxis, csys.ZAxis }.Select(v => new Vector3d(v.X, v.Y, v.Z)).ToArray();
 
         private static IEnumerable<Edge> Edges(DisplayableObject[] objects) =>
-            objects.SelectMany(o => o is Body body ? body.Edges : o is Face face ? face.Edges : new List<Edge> { (Edge)o });
+            objects.SelectMany(o => o is Body body ? body.Edges : o is Face face ? face.Edges
+                : o is Assemblies.Component component ? component.GetBodyOccurrences("", "FALSE").SelectMany(b => b.Edges).ToList() : new List<Edge> { (Edge)o });
 
         /// <summary>The least and greatest of p·dir over the objects (extremes lie on edges: faces are planes and cylinders).</summary>
         internal static void Extent(DisplayableObject[] objects, Vector3d dir, out double min, out double max)

@@ -57,6 +57,13 @@ namespace GarviVio.Tests
 
                 UserFolder.Answer("selection0=E1,S1\nenum01=射销\nok\n", GarviVioEjectorPin.Show_MY_EjectorPin);
                 Assert.Equal("SP01:S1:SP8*56:ShotPin", Entries(folder));
+
+                // A pin that is a component keeps the component's name.
+                File.WriteAllText(Path.Combine(folder.Root, "pin.prt"), "shaft E 0 0 0 0 0 1 10 5 4 80\n");
+                File.WriteAllText(Path.Combine(folder.Root, "asm.prt"), "component C1 pin.prt\n");
+                Session.GetSession().Parts.OpenDisplay(Path.Combine(folder.Root, "asm.prt"), out _);
+                UserFolder.Answer("selection0=C1\nenum01=顶针\nok\n", GarviVioEjectorPin.Show_MY_EjectorPin);
+                Assert.Equal("C1:C1:EP4*85:Normal", Entries(folder));
             }
         }
     }
