@@ -105,13 +105,12 @@ namespace OBRELIN.BOM.ScrewEjectorPin
       var partInfo = addPart.AddObj(new DisplayableObject[] { obj }, pin.CSys, item.AssociateID);
       if (partInfo == null)
         return;
-      var workPart = theSession.Parts.Work;
       var ejectorPin = partInfo.CopyPartInfo<EjectorPin>();
       EjectorPin.Types type;
       Enum.TryParse(item.Type, out type);
       ejectorPin.Type = type;
       ejectorPin.Specification = pin.AskSpecification(partInfo.PartCode, item.Shoulder);
-      UserObjectManager.AskAllUserObjects<PartBlankBox>(workPart).First(b => b.SelectBody.Contains(partInfo)).SelectBody = new DisplayableObject[] { ejectorPin };
+      UserObjectManager.AskAllUserObjects<PartBlankBox>(theSession.Parts.Work).First(b => b.SelectBody.Contains(partInfo)).SelectBody = new DisplayableObject[] { ejectorPin };
       theUfSession.Obj.DeleteObject(partInfo.Tag);
       addPart.ExistPartInfos.Add(new GarviVioAddPiecePart.ExistPartInfo(ejectorPin));
     }
