@@ -11,8 +11,6 @@ namespace MSOffice.Excel
 {
     public class Application : IDisposable
     {
-        private bool visible;
-
         /// <summary>Starts a new Excel.</summary>
         public static Application ConnectToNew() => new Application();
 
@@ -20,12 +18,11 @@ namespace MSOffice.Excel
 
         public Workbooks Workbooks { get; } = new Workbooks();
 
+        /// <summary>Showing Excel shows its workbooks: the stand-in prints them.</summary>
         public bool Visible
         {
-            get => visible;
             set
             {
-                visible = value;
                 if (value)
                     foreach (var workbook in Workbooks.Opened) Console.WriteLine($"Excel shows {workbook.FullName}");
             }
@@ -81,8 +78,6 @@ namespace MSOffice.Excel
 
         internal Worksheets(Workbook workbook) { this.workbook = workbook; }
 
-        public int Count => workbook.Book.NumberOfSheets;
-
         public Worksheet this[int index] => new Worksheet(workbook, workbook.Book.GetSheetAt(index - 1));
     }
 
@@ -96,8 +91,6 @@ namespace MSOffice.Excel
             this.workbook = workbook;
             Sheet = sheet;
         }
-
-        public string Name => Sheet.SheetName;
 
         /// <summary>The sheet's place, from 1.</summary>
         public int Index => workbook.Book.GetSheetIndex(Sheet) + 1;
@@ -136,11 +129,6 @@ namespace MSOffice.Excel
         /// <summary>As Excel takes a value: a number, or text that reads as one, is a number; "" or null empties the cell.</summary>
         public object Value2
         {
-            get
-            {
-                var cell = Cell;
-                return cell.CellType == CellType.Numeric ? (object)cell.NumericCellValue : cell.CellType == CellType.Blank ? null : cell.ToString();
-            }
             set
             {
                 var text = Convert.ToString(value, CultureInfo.InvariantCulture);
@@ -152,7 +140,6 @@ namespace MSOffice.Excel
 
         public string Formula
         {
-            get => Cell.CellType == CellType.Formula ? "=" + Cell.CellFormula : Convert.ToString(Value2, CultureInfo.InvariantCulture);
             set => Cell.SetCellFormula(value.TrimStart('='));
         }
     }
