@@ -1,4 +1,4 @@
-// Namespaces of the project that GarviVioCompareParts imports but takes no type from.
+// Namespaces of the project that GarviVioCompareParts and MY_PartCategory2 import but take no type from.
 namespace OBRELIN.BOM.MY_Other
 {
     internal class NamespaceMarker { }
@@ -10,6 +10,11 @@ namespace OBRELIN.BOM.MY_UI.MY_SPEC_ORIE
 }
 
 namespace OBRELIN.BOM.Attribute
+{
+    internal class NamespaceMarker { }
+}
+
+namespace OBRELIN.FileFormat
 {
     internal class NamespaceMarker { }
 }
