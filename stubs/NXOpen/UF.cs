@@ -14,6 +14,7 @@ namespace NXOpen.UF
         public const int UF_solid_body_subtype = 0;
         public const int UF_solid_face_subtype = 2;
         public const int UF_solid_edge_subtype = 3;
+        public const int UF_UI_SEL_FEATURE_SOLID_BODY = 36;
         public const int UF_CSYS_ROOT_COORDS = 1;
         public const int UF_CSYS_WORK_COORDS = 2;
     }
@@ -70,6 +71,9 @@ namespace NXOpen.UF
         public void IsListingWindowOpen(out bool response) => response = open;
         public void OpenListingWindow() => open = true;
         public void WriteListingWindow(string text) => Console.Write(text);
+
+        /// <summary>A message box: printed to standard output.</summary>
+        public void DisplayMessage(string message, int type) => Console.WriteLine(message);
     }
 
     public class UFCsys
@@ -111,6 +115,17 @@ namespace NXOpen.UF
             var x = seed.Plus(z.Times(-seed.Dot(z))).Unit();
             var y = z.Cross(x);
             new[] { x.X, x.Y, x.Z, y.X, y.Y, y.Z, z.X, z.Y, z.Z }.CopyTo(mtx, 0);
+        }
+
+        /// <summary>The matrix M that turns a vector v (M·v, v a column) by the angle (radians, right-handed) about the axis.</summary>
+        public void RotateAboutAxis(double[] axis, double angle, double[] mtx)
+        {
+            var a = new Vector3d(axis[0], axis[1], axis[2]).Unit();
+            double c = Math.Cos(angle), s = Math.Sin(angle);
+            double[] k = { a.X, a.Y, a.Z }, cross = { 0, -a.Z, a.Y, a.Z, 0, -a.X, -a.Y, a.X, 0 };
+            for (int i = 0; i < 3; i++)
+                for (int j = 0; j < 3; j++)
+                    mtx[3 * i + j] = (i == j ? c : 0) + s * cross[3 * i + j] + (1 - c) * k[i] * k[j];
         }
     }
 

@@ -6,6 +6,12 @@ namespace NXOpen.BlockStyler
 {
     public class GroupEx : UIBlock
     {
+        /// <summary>The user may hide the group: <c>id=false</c>.</summary>
+        protected internal override string ValueText
+        {
+            get => null;
+            set => Show = bool.TryParse(value, out var b) ? b : throw new ArgumentException($"'{value}' is neither true nor false for {Name}");
+        }
     }
 
     public class EnumerationEx : UIBlock
@@ -46,10 +52,13 @@ namespace NXOpen.BlockStyler
     public class StringEx : UIBlock
     {
         public string Value { get; set; } = "";
+        /// <summary>The values offered beside the text, which the user may still type freely.</summary>
+        public string[] ListItems { get; set; }
         public string Tooltip { get; set; }
         public PresentationStyle PresentationStyle { get; set; }
 
         protected internal override string ValueText { get => Value; set => Value = value; }
+        protected internal override string[] Choices => ListItems;
     }
 
     public enum StepStatus { Optional }
@@ -77,7 +86,8 @@ namespace NXOpen.BlockStyler
         internal Selection.MaskTriple[] Filter { get; private set; } = new Selection.MaskTriple[0];
 
         public StepStatus StepStatus { get; set; }
-        public SelectionMode SelectMode { get; set; }
+        /// <summary>Several objects unless the form says one: the .dlx the stand-in does not read sets it.</summary>
+        public SelectionMode SelectMode { get; set; } = 1;
         public MaximumScope MaximumScope { get; set; }
         public string MaximumScopeAsString { get; set; }
         public bool AutomaticProgression { get; set; }
