@@ -84,7 +84,7 @@ namespace OBRELIN.BOM.ScrewEjectorPin
             var memory = SelectMemory.NewMemory();
             memory.SelectedPiecePart = piecePart;
             memory.Category = memory.SelectedPiecePart.Category;
-            memory.Name = memory.SelectedPiecePart.LocalName;
+            memory.Name = memory.SelectedPiecePart.PartCode;
             memory.Material = memory.SelectedPiecePart.GetMaterials().FirstOrDefault();
             memory.Count = 1;
             memory.Process = memory.SelectedPiecePart.GetProcess().FirstOrDefault();

@@ -184,5 +184,15 @@ namespace GarviVio.Tests
                 Assert.Contains("[toggle0] toggle0 = true", printed);
             }
         }
+
+        [Fact]
+        public void AfterTaggingScrewsTheNextOpeningProposesTheNextScrewCode()
+        {
+            using (var folder = new UserFolder("shaft SC1 20 20 38 0 0 -1 13 8 8 20\nhexsocket SC1 20 20 38 0 0 -1 6 5\n"))
+            {
+                UserFolder.Answer("selection0=SC1\nok\n", () => UIEx.ShowForm<OBRELIN.BOM.ScrewEjectorPin.GarviVioTagScrew>());
+                Assert.Contains("[string1] string1 = SC02", Show(folder, "cancel\n"));
+            }
+        }
     }
 }

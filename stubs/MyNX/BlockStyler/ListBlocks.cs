@@ -71,11 +71,11 @@ namespace NXOpen.BlockStyler
             }
         }
 
-        /// <summary>Selecting items that are not listed throws.</summary>
+        /// <summary>NX selects by place in the list: an item that is not listed is not selected.</summary>
         public T[] SelectedItems
         {
             get => selectedItems;
-            set => selectedItems = value.All(v => listItems.Contains(v)) ? value.ToArray() : throw new ArgumentException($"not all items are in {Name}");
+            set => selectedItems = value.Where(v => listItems.Contains(v)).ToArray();
         }
 
         public T SelectedItem
