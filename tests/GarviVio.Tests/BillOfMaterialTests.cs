@@ -1,7 +1,5 @@
-using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using NPOI.SS.UserModel;
 using NPOI.XSSF.UserModel;
 using NXOpen;
@@ -34,30 +32,9 @@ namespace GarviVio.Tests
             return pin;
         }
 
-        /// <summary>
-        /// Runs the form with the user's actions; returns the name the save dialog proposed, which is accepted.
-        /// Opening a written user BOM, Mono here hands to no program and throws.
-        /// </summary>
-        private static string Run(string actions)
-        {
-            string proposed = null;
-            Exception opening;
-            using (var timer = new Timer { Interval = 200 })
-            {
-                timer.Tick += (sender, e) =>
-                {
-                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.AcceptButton != null);
-                    if (dialog == null) return;
-                    timer.Stop();
-                    proposed = dialog.Controls.OfType<ComboBox>().Single(box => box.TabIndex == 1).Text;
-                    ((Button)dialog.AcceptButton).PerformClick();
-                };
-                timer.Start();
-                opening = Record.Exception(() => UserFolder.Answer(actions, () => UIEx.ShowForm<OBRELIN.BOM.GarviVioBillOfMaterial>()));
-            }
-            Assert.True(opening == null || opening is System.ComponentModel.Win32Exception, $"{opening}");
-            return proposed;
-        }
+        /// <summary>Runs the form with the user's actions; returns the name the save dialog proposed, which is accepted.</summary>
+        private static string Run(string actions) =>
+            UserFolder.Save(() => UserFolder.Answer(actions, () => UIEx.ShowForm<OBRELIN.BOM.GarviVioBillOfMaterial>()));
 
         private static string Row(ISheet sheet, int row) =>
             string.Join("|", Enumerable.Range(1, 11).Select(c => sheet.GetRow(row - 1)?.GetCell(c)).Select(c => c == null ? "" : c.CellType == CellType.Formula ? "=" + c.CellFormula : c.ToString()));

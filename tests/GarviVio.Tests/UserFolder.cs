@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Windows.Forms;
 using NXOpen;
 using Xunit;
 
@@ -48,6 +49,34 @@ namespace GarviVio.Tests
                 Console.SetOut(output);
             }
             return printed.ToString();
+        }
+
+        /// <summary>
+        /// Runs what writes a workbook, answering its save dialog as the user would (typing fileName over the proposed
+        /// name when one is given); returns the proposed name. Opening the written workbook last, Mono here hands a
+        /// document to no program and throws.
+        /// </summary>
+        internal static string Save(Action write, string fileName = null)
+        {
+            string proposed = null;
+            Exception opening;
+            using (var timer = new Timer { Interval = 200 })
+            {
+                timer.Tick += (sender, e) =>
+                {
+                    var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.AcceptButton != null);
+                    if (dialog == null) return;
+                    timer.Stop();
+                    var name = dialog.Controls.OfType<ComboBox>().Single(box => box.TabIndex == 1);
+                    proposed = name.Text;
+                    if (fileName != null) name.Text = fileName;
+                    ((Button)dialog.AcceptButton).PerformClick();
+                };
+                timer.Start();
+                opening = Record.Exception(write);
+            }
+            Assert.True(opening == null || opening is System.ComponentModel.Win32Exception, $"{opening}");
+            return proposed;
         }
 
         public void Dispose()

@@ -1,7 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using NPOI.XSSF.UserModel;
 using NXOpen;
 using NXOpen.UserDefinedObjects;
@@ -65,27 +64,8 @@ namespace GarviVio.Tests
                 Entry(folder.Part, "PSC01", "外购", "平头螺丝", "PSC_M6*16", 3);
                 Entry(folder.Part, "JSC01", "外购", "无头螺丝", "JSC_M6*8", 5);
                 var config = BillOfMaterialConfig.FromFile(SessionEx.AskUserPath("Config", "GarviVioBillOfMaterial.xml")).Configs.Single();
-                string proposed = null;
-
                 // The user types a file name over the proposed one and presses Save.
-                Exception opening;
-                using (var timer = new Timer { Interval = 200 })
-                {
-                    timer.Tick += (sender, e) =>
-                    {
-                        var dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(form => form.AcceptButton != null);
-                        if (dialog == null) return;
-                        timer.Stop();
-                        var fileName = dialog.Controls.OfType<ComboBox>().Single(box => box.TabIndex == 1);
-                        proposed = fileName.Text;
-                        fileName.Text = "清单.xlsx";
-                        ((Button)dialog.AcceptButton).PerformClick();
-                    };
-                    timer.Start();
-                    // Last, Commit opens the workbook; Mono here hands a document to no program and throws.
-                    opening = Record.Exception(() => new UserPartBom(folder.Part.GetModlPartInfos().ToArray(), config, true).Commit());
-                }
-                Assert.True(opening == null || opening is System.ComponentModel.Win32Exception, $"{opening}");
+                var proposed = UserFolder.Save(() => new UserPartBom(folder.Part.GetModlPartInfos().ToArray(), config, true).Commit(), "清单.xlsx");
 
                 Assert.Equal("part_BOM.xlsx", proposed);
                 var sheet = new XSSFWorkbook(Path.Combine(folder.Root, "清单.xlsx")).GetSheetAt(0);
