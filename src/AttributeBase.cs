@@ -1249,7 +1249,7 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal void FillAttribute()
 		{
-            System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties();
+            System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             foreach (System.Reflection.PropertyInfo propertyInfo in properties)
             {
                 bool flag = propertyInfo.PropertyType == typeof(string);

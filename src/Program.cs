@@ -50,7 +50,16 @@ namespace OBRELIN.BOM
         {
             List<string> dirPart = new List<string>();
             List<string> filePart = new List<string>();
-            GetDirectory(SessionEx.TempDirectory, ref dirPart, ref filePart);
+            try
+            {
+                GetDirectory(SessionEx.TempDirectory, ref dirPart, ref filePart);
+            }
+            catch (Exception ex)
+            {
+                // A temp folder that cannot be had or read ends the walk; what was found is still
+                // cleaned, and start-up goes on.
+                ex.Data.Clear();
+            }
             DateTime now = DateTime.Now;
 
             // Files are handled before folders, so old files are removed even when their folder is
@@ -122,6 +131,7 @@ namespace OBRELIN.BOM
             }
             catch (NXException ex)
             {
+                retValue = 1;
                 ex.Data.Clear();
             }
 

@@ -421,7 +421,9 @@ namespace OBRELIN.BOM
             {
                 // A group already present at any depth is not added again; NX errors such as a
                 // cycle are written to the listing window instead of thrown.
-                if (obj is Group && group.AskDisplayableObjects().OfType<Group>().Contains(obj)) return;
+                Func<Group, IEnumerable<Group>> groups = null;
+                groups = g => { theUfSession.Group.AskGroupData(g.Tag, out Tag[] members, out _); return members?.Select(NXObjectManager.Get).OfType<Group>().SelectMany(s => groups(s).Concat(new[] { s })) ?? new Group[0]; };
+                if (obj is Group && groups(group).Contains(obj)) return;
                 theUfSession.Group.AddMemberToGroup(obj.Tag, group.Tag);
             }
             catch (System.Exception ex)
@@ -535,7 +537,7 @@ namespace OBRELIN.BOM
             var directory = SessionEx.AskUserPath("Config", "Dictionary.txt");
             if (File.Exists(directory))
             {
-                var reader = new StreamReader(directory);
+                using (var reader = new StreamReader(directory))
                 while (!reader.EndOfStream)
                 {
                     var content = reader.ReadLine();
@@ -551,7 +553,6 @@ namespace OBRELIN.BOM
                         dic.Add(match.Groups["s1"].Value, match.Groups["s2"].Value);
                     }
                 }
-                reader.Close();
             }
             return dic;
         }

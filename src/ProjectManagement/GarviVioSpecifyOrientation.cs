@@ -392,13 +392,27 @@ namespace OBRELIN.BOM.ProjectManagement
                         return plane;
                     }
                 };
-                Plane P1 = funPlane.Invoke(selection0);
-                Plane P2 = funPlane.Invoke(selection01);
-                Plane P3 = funPlane.Invoke(selection02);
-                var xform = workPart.Xforms.CreateXform(P1, P2, P3, SmartObject.UpdateOption.WithinModeling, 1.0);
-                Point3d origin = xform.Origin;
-                Matrix3x3 orientation = xform.Orientation;
-                theSession.UndoToMark(markId1, "End");
+                Point3d origin;
+                Matrix3x3 orientation;
+                try
+                {
+                    Plane P1 = funPlane.Invoke(selection0);
+                    Plane P2 = funPlane.Invoke(selection01);
+                    Plane P3 = funPlane.Invoke(selection02);
+                    var xform = workPart.Xforms.CreateXform(P1, P2, P3, SmartObject.UpdateOption.WithinModeling, 1.0);
+                    origin = xform.Origin;
+                    orientation = xform.Orientation;
+                }
+                catch
+                {
+                    // Planes that give no frame leave the dialog as Cancel would.
+                    SetButtonState(true);
+                    throw;
+                }
+                finally
+                {
+                    theSession.UndoToMark(markId1, "End");
+                }
                 IsUpdate = true;
                 manip0.Origin = origin;
                 manip0.Matrix = orientation;

@@ -18,7 +18,7 @@ namespace OBRELIN.BOM.ProjectManagement
         private static Session theSession;
 
         private BodyHolesManager bodyHolesManager;
-        internal BodyHoles[] Holes => bodyHolesManager.ToArray();
+        internal BodyHoles[] Holes => bodyHolesManager?.ToArray();
 
         internal OBRELINHoleValidation(Body[] bodys)
         {

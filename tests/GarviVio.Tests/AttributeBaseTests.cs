@@ -27,6 +27,18 @@ namespace GarviVio.Tests
         }
 
         [Fact]
+        public void FillAttributeMarksBlankTextAttributesAsUnset()
+        {
+            using (var folder = new UserFolder(Plate))
+            {
+                var entry = Entry(folder);
+                entry.Customer = "ACME";
+                entry.FillAttribute();
+                Assert.Equal(new[] { "ACME", "-" }, new[] { entry.Customer, entry.Remarks });
+            }
+        }
+
+        [Fact]
         public void BlankTypeIsInferredFromTheStockSizeWhenNotStored()
         {
             using (var folder = new UserFolder(Plate))

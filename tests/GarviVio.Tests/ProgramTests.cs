@@ -39,6 +39,16 @@ namespace GarviVio.Tests
         }
 
         [Fact]
+        public void StartUpGoesOnWhenTheTempFolderCannotBeHad()
+        {
+            using (var folder = new UserFolder())
+            {
+                File.WriteAllText(Path.Combine(folder.Root, "Temp"), "");
+                Assert.Equal(0, Program.Reg());
+            }
+        }
+
+        [Fact]
         public void LicensedAndUnknownButtonsShowTheLicenceMessageAndOpenNoTool()
         {
             using (new UserFolder())
