@@ -209,7 +209,7 @@ namespace OBRELIN.BOM.FaceRecognition
             catch (SEHException exc)
             {
                 exc.Data.Clear();
-                return new UpFaceSet[0];
+                throw;
             }
 
         }
@@ -223,6 +223,7 @@ namespace OBRELIN.BOM.FaceRecognition
             var backupTypes = ClassifyTypes;
             var backupPerforated = IsPerforated;
             var backupOpen = IsOpen;
+            var backupOrthogonal = IsOrthogonal;
             var holes = new List<UpFaceSet>();
             var porforates = new List<UpFaceSet>();
             try
@@ -253,6 +254,7 @@ namespace OBRELIN.BOM.FaceRecognition
                 ClassifyTypes = backupTypes;
                 IsPerforated = backupPerforated;
                 IsOpen = backupOpen;
+                IsOrthogonal = backupOrthogonal;
             }
             var overlap = new List<UpFaceSet>();
             var overlapPoro = new List<UpFaceSet>();

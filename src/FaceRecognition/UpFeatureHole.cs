@@ -125,6 +125,7 @@ namespace OBRELIN.BOM.FaceRecognition
                             item.Depth = box.AskMinCorner().DistanceToPlane(Origin, Matrix.ZAxis);
                         }
                         hole.Components = arry.ToArray();
+                        components = arry;
                         hole.Position.Origin = Origin;
                         hole.Position.Orientation = Matrix;
                         // The second-to-last component gives the new total depth, so at least two
@@ -224,9 +225,9 @@ namespace OBRELIN.BOM.FaceRecognition
                 var diameter = components[head].Data * 2;
                 while (head < length)
                 {
-                    head++;
-                    // head is advanced before the read; the check on length - 1 ends the step at
-                    // the last component.
+                    if (head < length - 1) head++;
+                    // head is advanced before the read, but not past the last component, where the
+                    // check on length - 1 ends the step.
                     var item = components[head];
                     if (item.Type == UpHoleComponent.Types.OpenEnd || item.Type == UpHoleComponent.Types.ClosedEnd || head == length - 1)
                     {
@@ -325,7 +326,7 @@ namespace OBRELIN.BOM.FaceRecognition
             var temp = Diameter.CompareTo(other.Diameter);
             if (temp != 0) return temp;
             temp = IsPocket.CompareTo(other.IsPocket);
-            if (temp != 0) return -temp;
+            if (temp != 0) return temp;
             temp = TotalDepth.CompareTo(other.TotalDepth);
             if (temp != 0) return temp;
             return _holeSteps.Count.CompareTo(other._holeSteps.Count);

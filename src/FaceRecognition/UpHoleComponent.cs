@@ -134,20 +134,26 @@ namespace OBRELIN.BOM.FaceRecognition
                         GROUP.ask_entities((GROUP_t)holeComponent.entity, &n_entities, &entities);
                         if (n_entities > 0)
                         {
-                            for (int i = 0; i < n_entities; i++)
+                            try
                             {
-                                NXPK.PKException.TryCreate(ENTITY.ask_class(
-                                       entities[i], &entityType));
-                                if (entityType == CLASS_t.FACE_c)
+                                for (int i = 0; i < n_entities; i++)
                                 {
-                                    Entity = NXObjectManager.Get(AskObjectOfPsTag(
-                                        (TOPOL_t)entities[i])) as NXOpen.Face;
-                                    break;
+                                    NXPK.PKException.TryCreate(ENTITY.ask_class(
+                                           entities[i], &entityType));
+                                    if (entityType == CLASS_t.FACE_c)
+                                    {
+                                        Entity = NXObjectManager.Get(AskObjectOfPsTag(
+                                            (TOPOL_t)entities[i])) as NXOpen.Face;
+                                        break;
+                                    }
                                 }
                             }
-                            // The entity array is allocated by Parasolid and must be freed here.
-                            // An exception thrown inside the loop skips this free.
-                            MEMORY.free(entities);
+                            finally
+                            {
+                                // The entity array is allocated by Parasolid and must be freed here,
+                                // also when the loop throws.
+                                MEMORY.free(entities);
+                            }
                         }
                     }
                 }

@@ -73,16 +73,24 @@ namespace OBRELIN.BOM.FaceRecognition
                     PKException.TryCreate(err);
 
                     var list2 = new UpDetailDefine[results.n_detail_defs];
-                    for (int i = 0; i < results.n_detail_defs; i++)
+                    try
                     {
-                        // This assumes the batch returns detail definitions in the same order as
-                        // the input sets, and no more of them than there are sets, because
-                        // faceSets[i] is indexed by result position.
-                        list2[i] = new UpDetailDefine(results.detail_defs[i], faceSets[i].Type, faceSets[i].IsPerforated);
+                        for (int i = 0; i < results.n_detail_defs; i++)
+                        {
+                            // A set may yield several definitions or none, so a definition takes
+                            // the Type and IsPerforated of the input set that holds its faces.
+                            var defFaces = new UpFaceSet(detail_t.any, results.detail_defs[i].faces);
+                            var faceSet = i < count && faceSets[i].Contains(defFaces) ? faceSets[i] : faceSets.First(obj => obj.Contains(defFaces));
+                            list2[i] = new UpDetailDefine(results.detail_defs[i], faceSet.Type, faceSet.IsPerforated);
+                        }
                     }
-                    // The result is freed before the wrappers are added. The wrappers are built
-                    // first, so they must not depend on Parasolid memory that is freed here.
-                    PKException.TryCreate(FACE.classify_details_r_f(&results));
+                    finally
+                    {
+                        // The result is freed before the wrappers are added, also when building
+                        // one fails. The wrappers are built first, so they must not depend on
+                        // Parasolid memory that is freed here.
+                        PKException.TryCreate(FACE.classify_details_r_f(&results));
+                    }
                     list.AddRange(list2);
                 }
                 catch (Exception e)
@@ -106,11 +114,17 @@ namespace OBRELIN.BOM.FaceRecognition
                             }
 
                             var list2 = new UpDetailDefine[results.n_detail_defs];
-                            for (int j = 0; j < results.n_detail_defs; j++)
+                            try
                             {
-                                list2[j] = new UpDetailDefine(results.detail_defs[j], faceSets[i].Type, faceSets[i].IsPerforated);
+                                for (int j = 0; j < results.n_detail_defs; j++)
+                                {
+                                    list2[j] = new UpDetailDefine(results.detail_defs[j], faceSets[i].Type, faceSets[i].IsPerforated);
+                                }
                             }
-                            PKException.TryCreate(FACE.classify_details_r_f(&results));
+                            finally
+                            {
+                                PKException.TryCreate(FACE.classify_details_r_f(&results));
+                            }
                             list.AddRange(list2);
                         }
                         catch (Exception e2)

@@ -42,5 +42,27 @@ namespace GarviVio.Tests
                 Assert.Empty(new OBRELINHoleValidation(folder.Part.Bodies.ToArray()).Holes);
             }
         }
+
+        [Fact]
+        public void AHoleTurnedRoundByMaterialPastItsOpeningTakesItsDeepestBoreFromTheNewOpening()
+        {
+            // A spool: an 8 then 5 hole through the lower flange, opening under the upper one, is read from below.
+            using (var folder = new UserFolder("shaft S 0 0 0 0 0 1 60 10 20 10 60 10\nhole S 20 0 10 0 0 -1 8 4 5 30\n"))
+            {
+                var f = new OBRELINHoleValidation(folder.Part.Bodies.ToArray()).Holes.Single().Holes.Single().ProgressHole.DetailDefine.FeatureHole;
+                Assert.Equal((true, 12.5), (f.IsSpecialPocket, f.OnlyDepth));
+            }
+        }
+
+        [Fact]
+        public void RecognizingHolesGivesBackTheCallersOrthogonalSetting()
+        {
+            using (var folder = new UserFolder("block P 0 0 0 100 60 20\nhole P 20 30 20 0 0 -1 9 30\n"))
+            {
+                var factory = new OBRELIN.BOM.FaceRecognition.UpFaceRecognitionFactroy { IsOrthogonal = false };
+                Assert.Single(factory.RecognizeHoles(folder.Body("P")));
+                Assert.False(factory.IsOrthogonal);
+            }
+        }
     }
 }
