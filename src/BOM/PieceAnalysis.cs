@@ -602,10 +602,10 @@ namespace OBRELIN.BOM.BOM
         }
 
         /// <summary>
-        /// The single-match variant replaces only the first placeholder found. Every other
-        /// occurrence of that exact placeholder text is replaced with the same value, while
-        /// placeholders with a different suffix stay for a later call. Here '*' and '/' are both
-        /// treated as addition.
+        /// The single-match variant replaces the first placeholder found. Every other
+        /// occurrence of that exact placeholder text is replaced with the same value, and
+        /// placeholders with a different suffix are then replaced in turn, each with its own
+        /// modifiers.
         /// </summary>
         private string Replace(Regex regex, string input, double d)
         {
@@ -615,12 +615,21 @@ namespace OBRELIN.BOM.BOM
                 // The value is rounded to 4 decimals before the offset and step, so floating noise
                 // from the kernel does not push the ceiling up one step.
                 d = Math.Round(d, 4);
+                var value = d;
                 var match = regex.Match(input);
                 if (!string.IsNullOrWhiteSpace(match.Groups["p0"]?.Value))
                 {
                     if (match.Groups["p01"].Value == "-")
                     {
                         d -= Convert.ToDouble(match.Groups["p02"].Value);
+                    }
+                    else if (match.Groups["p01"].Value == "*")
+                    {
+                        d *= Convert.ToDouble(match.Groups["p02"].Value);
+                    }
+                    else if (match.Groups["p01"].Value == "/")
+                    {
+                        d /= Convert.ToDouble(match.Groups["p02"].Value);
                     }
                     else
                     {
@@ -638,7 +647,7 @@ namespace OBRELIN.BOM.BOM
 
                 // $"{d}" formats with the current culture. The decimal separator in the output
                 // therefore depends on regional settings.
-                output = input.Replace(match.Value, $"{d}");
+                output = Replace(regex, input.Replace(match.Value, $"{d}"), value);
             }
             else
             {
@@ -661,6 +670,7 @@ namespace OBRELIN.BOM.BOM
             if (regex.IsMatch(input))
             {
                 d = Math.Round(d, 4);
+                var value = d;
                 var match = regex.Match(input);
                 if (!string.IsNullOrWhiteSpace(match.Groups["p0"]?.Value))
                 {
@@ -697,9 +707,9 @@ namespace OBRELIN.BOM.BOM
                     d = Math.Ceiling(d / p04) * p04;
                 }
 
-                // regex.Replace substitutes the one computed value into all matches, unlike the
-                // other overload, which replaces only the first match text.
-                output = regex.Replace(input, $"{d}");
+                // Only this match's text takes this value. The other matches are replaced in turn,
+                // each with its own modifiers, as in the other overload.
+                output = Replace(exp, input.Replace(match.Value, $"{d}"), value);
             }
             else
             {
@@ -1202,9 +1212,8 @@ namespace OBRELIN.BOM.BOM
             var ejPinRegex = NewRegex(@"EjPin\.TL");
             if (ejPinRegex.IsMatch(value))
             {
-                // This analysis and the stop-pin and square-pin analyses below read this
-                // instance's CylindersFaces. For the S forms, the body argument changes only the
-                // box measurements; the cylinders still come from the main body.
+                // This analysis and the stop-pin and square-pin analyses below read the
+                // CylindersFaces of the instance they run on, so the S forms run on Subsidiary.
                 if (AnalysisEjPin(body, ReferenceCSys, out var tPin))
                 {
                     value = Replace(ejPinRegex, value, tPin);
@@ -1258,7 +1267,7 @@ namespace OBRELIN.BOM.BOM
                 var ejPinRegex1 = NewRegex(@"SEjPin\.TL");
                 if (ejPinRegex1.IsMatch(value))
                 {
-                    if (AnalysisEjPin(body1, ReferenceCSys, out var tPin))
+                    if (Subsidiary.AnalysisEjPin(body1, ReferenceCSys, out var tPin))
                     {
                         value = Replace(ejPinRegex1, value, tPin);
                     }
@@ -1268,7 +1277,7 @@ namespace OBRELIN.BOM.BOM
                 var stopPinRegexS1 = NewRegex(@"SStopPin\.S");
                 if (stopPinRegexL1.IsMatch(value) || stopPinRegexS1.IsMatch(value))
                 {
-                    if (AnalysisStopPin(body1, ReferenceCSys, out var lPin, out var sPin))
+                    if (Subsidiary.AnalysisStopPin(body1, ReferenceCSys, out var lPin, out var sPin))
                     {
                         value = Replace(stopPinRegexL1, value, lPin);
                         value = Replace(stopPinRegexS1, value, sPin);
@@ -1280,7 +1289,7 @@ namespace OBRELIN.BOM.BOM
                 var sqrtEjPinRegexW1 = NewRegex(@"SSqrtEjPin\.W");
                 if (sqrtEjPinRegexTl1.IsMatch(value) || sqrtEjPinRegexL1.IsMatch(value) || sqrtEjPinRegexW1.IsMatch(value))
                 {
-                    if (AnalysisSqrtEjPin(body1, ReferenceCSys, out var area, out var tPin))
+                    if (Subsidiary.AnalysisSqrtEjPin(body1, ReferenceCSys, out var area, out var tPin))
                     {
                         value = Replace(sqrtEjPinRegexTl1, value, tPin);
                         value = Replace(sqrtEjPinRegexL1, value, area.X);
@@ -1468,8 +1477,12 @@ namespace OBRELIN.BOM.BOM
             var point = new Point3();
             var testPoints = lines.Select(obj => obj.BottomPoint).ToArray();
             double[] scorings = testPoints.Union(lines.Select(obj => obj.TopPoint)).Select(obj => obj.DistanceToPlane(point, testVec)).ToArray();
-            // Min and Max throw on an empty sequence. When no side faces qualify, the method fails
-            // with an exception, not false.
+            // Min and Max throw on an empty sequence, so with no qualifying side faces the method
+            // returns false first.
+            if (!scorings.Any())
+            {
+                return false;
+            }
             var min = scorings.Min();
             var max = scorings.Max();
             var minPoint = testPoints.First(obj => Math.Abs(obj.DistanceToPlane(point, testVec) - min) < 0.001);
@@ -1484,10 +1497,9 @@ namespace OBRELIN.BOM.BOM
                 var temps = lineTemps.Select(obj => obj.TestFace).ToArray();
                 var desiredRadians = FaceEx.AskFaceProps2(lineTemps.First().TestFace, 0.5, 0.5).UnitFaceNormal.AskAngleBetween(orientation.XAxis);
                 var matrix3 = Matrix3.UF_MTX3_rotate_about_axis(testVec, desiredRadians);
-                // This writes a rotated orientation into the CSys that was passed in, which is
-                // ReferenceCSys in every call. The frame used by later box placeholders changes
-                // after this runs.
-                orientation.Orientation = orientation.Orientation.Multiply(matrix3);
+                // The rotated frame is a new CSys, so ReferenceCSys, which is passed in here, and
+                // the frame of later box placeholders stay as they were.
+                orientation = new CSys(orientation.Origin, orientation.Orientation.Multiply(matrix3));
                 var positive = new BoundingBox(temps, orientation);
                 if (positive.Length > positive.Width)
                 {
@@ -1670,8 +1682,10 @@ namespace OBRELIN.BOM.BOM
                         var p = FaceEx.AskCylinderData(face);
                         var pVector = p.Axis;
                         // An adjacent feature already parallel or perpendicular to the current X
-                        // leaves X as it is, and the method returns at once.
-                        if (pVector.IsParallel(blankVectorX) || pVector.IsPerpendicular(blankVectorX))
+                        // leaves X as it is, and the method returns at once. A feature along the
+                        // turning axis, such as an end face, is perpendicular to any X and does not
+                        // count.
+                        if ((pVector.IsParallel(blankVectorX) || pVector.IsPerpendicular(blankVectorX)) && !pVector.IsParallel(csys.ZAxis))
                         {
                             return true;
                         }
@@ -1688,7 +1702,7 @@ namespace OBRELIN.BOM.BOM
                     {
                         var p = FaceEx.AskConeData(face);
                         var pVector = p.GetAxis().Axis;
-                        if (pVector.IsParallel(blankVectorX) || pVector.IsPerpendicular(blankVectorX))
+                        if ((pVector.IsParallel(blankVectorX) || pVector.IsPerpendicular(blankVectorX)) && !pVector.IsParallel(csys.ZAxis))
                         {
                             return true;
                         }
@@ -1701,7 +1715,7 @@ namespace OBRELIN.BOM.BOM
                     else if (face.SolidFaceType == Face.FaceType.Planar)
                     {
                         var p = FaceEx.AskFaceProps2(face, 0.5, 0.5);
-                        if (p.UnitFaceNormal.IsParallel(blankVectorX) || p.UnitFaceNormal.IsPerpendicular(blankVectorX))
+                        if ((p.UnitFaceNormal.IsParallel(blankVectorX) || p.UnitFaceNormal.IsPerpendicular(blankVectorX)) && !p.UnitFaceNormal.IsParallel(csys.ZAxis))
                         {
                             return true;
                         }
@@ -2083,8 +2097,11 @@ namespace OBRELIN.BOM.BOM
             var point = new Point3();
             var testPoints = virtualFaceData.Select(obj => obj.BottomPoint).ToArray();
             double[] scorings = testPoints.Union(virtualFaceData.Select(obj => obj.TopPoint)).Select(obj => obj.DistanceToPlane(point, testVec)).ToArray();
-            // With no qualifying side faces, Min throws rather than falling back to the default
-            // frame.
+            // With no qualifying side faces, Min would throw, so the default frame is returned.
+            if (!scorings.Any())
+            {
+                return referenceCys;
+            }
             var min = scorings.Min();
             var max = scorings.Max();
             var minPoint = testPoints.First(obj => Math.Abs(obj.DistanceToPlane(point, testVec) - min) < 0.001);
@@ -2367,21 +2384,26 @@ namespace OBRELIN.BOM.BOM
                     foreach (var temp in faces)
                     {
                         // Isoparametric curves are created as real features to measure arc length.
-                        // They are deleted right away so the part is left without them. An
-                        // exception skips deletion of any curves still pending.
+                        // They are deleted right away, even when measuring fails, so the part is
+                        // left without them.
                         var curves = GetParametricCurves(temp, isFaceType);
                         if (curves != null)
                         {
-                            if (curves.Length > 1)
+                            try
                             {
-                                ufSession.Curve.AskArcLength(curves[0].Tag, 0, 1, ModlUnits.ModlMmeter, out var m);
-                                ufSession.Curve.AskArcLength(curves[1].Tag, 0, 1, ModlUnits.ModlMmeter, out var m1);
-                                length += (m + m1) / 2;
+                                if (curves.Length > 1)
+                                {
+                                    ufSession.Curve.AskArcLength(curves[0].Tag, 0, 1, ModlUnits.ModlMmeter, out var m);
+                                    ufSession.Curve.AskArcLength(curves[1].Tag, 0, 1, ModlUnits.ModlMmeter, out var m1);
+                                    length += (m + m1) / 2;
+                                }
                             }
-
-                            foreach (var curve in curves)
+                            finally
                             {
-                                ufSession.Obj.DeleteObject(curve.Tag);
+                                foreach (var curve in curves)
+                                {
+                                    ufSession.Obj.DeleteObject(curve.Tag);
+                                }
                             }
                         }
                     }
@@ -2389,6 +2411,8 @@ namespace OBRELIN.BOM.BOM
                 catch (Exception e)
                 {
                     e.Data.Clear();
+                    // A length missing some faces is no length: it is left at 0, as not found.
+                    length = 0.0;
                 }
 
                 Length = length;
@@ -2414,8 +2438,15 @@ namespace OBRELIN.BOM.BOM
                 var point1 = new Point3d(435.789103157934, -497.040719764252, -6.21822879072021);
                 isoparametricCurvesBuilder1.SelectObject.SetValue(face, workPart.ModelingViews.WorkView, point1);
 
-                var isoparametricCurves1 = isoparametricCurvesBuilder1.Commit() as IsoparametricCurves;
-                isoparametricCurvesBuilder1.Destroy();
+                IsoparametricCurves isoparametricCurves1;
+                try
+                {
+                    isoparametricCurves1 = isoparametricCurvesBuilder1.Commit() as IsoparametricCurves;
+                }
+                finally
+                {
+                    isoparametricCurvesBuilder1.Destroy();
+                }
                 if (isoparametricCurves1 == null)
                 {
                     return null;

@@ -118,7 +118,8 @@ namespace NXOpen
 
         /// <summary>
         /// The part file's <c>shaft NAME x y z ax ay az d1 l1 [d2 l2 ...]</c> (a new body of coaxial steps from the
-        /// point along the axis), <c>hole NAME x y z ax ay az d1 l1 [d2 l2 ...]</c> and <c>hexsocket NAME x y z ax ay az
+        /// point along the axis, or steps joined to the body NAME when there is one, as a pin's head to its blade),
+        /// <c>hole NAME x y z ax ay az d1 l1 [d2 l2 ...]</c> and <c>hexsocket NAME x y z ax ay az
         /// s depth</c> (cut into body NAME from the point on one of its planar faces, along the axis into it). A hole's
         /// last step ends at the first face it reaches (a through hole), else in a flat floor. A step of negative length
         /// is a cone to the next step's diameter (a countersunk head).
@@ -129,7 +130,7 @@ namespace NXOpen
             var axis = new Vector3d(n[3], n[4], n[5]).Unit();
             if (words[0] == "shaft")
             {
-                var shaft = new Body(part) { Name = words[1] };
+                var shaft = named.TryGetValue(words[1], out var joined) ? (Body)joined : new Body(part) { Name = words[1] };
                 named[words[1]] = shaft;
                 shaft.Steps(new Face(shaft, Face.FaceType.Planar, start, axis.Times(-1), 0), start, axis, n.Skip(6).ToArray(), 1);
                 return;

@@ -32,6 +32,32 @@ namespace GarviVio.Tests
         }
 
         [Fact]
+        public void EachPlaceholderTakesItsOwnModifierMultiplyAndDivideIncluded()
+        {
+            using (var folder = new UserFolder(Parts))
+            {
+                Assert.Equal("200*15 100*110", Analysis(folder, "P").CalculateSize("<X*2>*<Y/4> <X>*<X+10>"));
+                Assert.Equal("30*35 60", Analysis(folder, "S").CalculateSize("<D1>*<D1+5> <D1*2>"));
+            }
+        }
+
+        [Fact]
+        public void PinSizesComeFromTheirOwnBodyAndLeaveTheFrameAsItWas()
+        {
+            // Q: a square pin, a 12 x 4 blade under a head of 10. E, F: ejector pins of three steps.
+            using (var folder = new UserFolder("block Q -6 -2 5 12 4 50\nshaft Q 0 0 0 0 0 1 10 5\n"
+                + "shaft E 0 50 0 0 0 1 20 5 10 50 8 30\nshaft F 50 50 0 0 0 1 12 3 6 20 4 10\n" + Parts))
+            {
+                var pin = Analysis(folder, "Q");
+                Assert.Equal("12*4*5 12*10", pin.CalculateSize("<SqrtEjPin.L>*<SqrtEjPin.W>*<SqrtEjPin.TL> <X>*<Y>"));
+                Assert.Equal("12*10", pin.CalculateSize("<X>*<Y>"));
+                var pins = new PieceAnalysis(new[] { folder.Body("E"), folder.Body("F") }, new CSys(), new PiecePart());
+                Assert.Equal("55 23 10", pins.CalculateSize("<EjPin.TL> <SEjPin.TL> <SStopPin.S>"));
+                Assert.Equal("<SqrtEjPin.L>", Analysis(folder, "S").CalculateSize("<SqrtEjPin.L>"));
+            }
+        }
+
+        [Fact]
         public void OrientationPutsXAlongTheLongerSideAndTellsABoxFromATurnedBlank()
         {
             // B lies turned in the XY plane, 40 along (0.6, 0.8) and 100 along (-0.8, 0.6).
@@ -48,6 +74,16 @@ namespace GarviVio.Tests
                 Assert.Equal(BodyAttribute.BlankTypes.Cylinder, new BodyAttribute(shaft.Body).BlankType);
                 Assert.Equal("(200, 0, 0) (0, 0, 1)", $"{shaft.ReferenceCSys.Origin} {shaft.ReferenceCSys.ZAxis}");
                 Assert.Equal("30*50", shaft.CalculateSize("<D>*<L>"));
+            }
+        }
+
+        [Fact]
+        public void LiftModeWithoutLongSideFacesGivesTheDefaultFrame()
+        {
+            using (var folder = new UserFolder(Parts))
+            {
+                var frame = Analysis(folder, "S", PiecePart.ReferenceCSYSs.Lift).CalculateOrientation();
+                Assert.Equal("(0, 0, 0) (1, 0, 0) (0, 0, 1)", $"{frame.Origin} {frame.XAxis} {frame.ZAxis}");
             }
         }
     }
