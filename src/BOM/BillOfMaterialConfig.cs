@@ -152,21 +152,20 @@ namespace OBRELIN.BOM.BOM
                                     string format = placeholder.Groups["s2"].Value;
                                     if (!string.IsNullOrEmpty(format))
                                     {
-                                        double doubleValue;
-                                        // Double parsing is tried first and uses the current
-                                        // culture. Because every integer string also parses as a
-                                        // double, the int branch only runs for text double
-                                        // rejects.
-                                        if (double.TryParse(groupValue, out doubleValue))
+                                        int intValue;
+                                        // Integer parsing is tried first, so a whole number takes
+                                        // integer-only formats such as D3 as well; other numbers
+                                        // are parsed as doubles. Both use the current culture.
+                                        if (int.TryParse(groupValue, out intValue))
                                         {
-                                            groupValue = doubleValue.ToString(format);
+                                            groupValue = intValue.ToString(format);
                                         }
                                         else
                                         {
-                                            int intValue;
-                                            if (int.TryParse(groupValue, out intValue))
+                                            double doubleValue;
+                                            if (double.TryParse(groupValue, out doubleValue))
                                             {
-                                                groupValue = intValue.ToString(format);
+                                                groupValue = doubleValue.ToString(format);
                                             }
                                         }
                                     }

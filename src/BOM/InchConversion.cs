@@ -29,9 +29,9 @@ namespace OBRELIN.BOM.BOM
         {
             unchecked
             {
-                // Metric is hashed as text with three decimals, e.g. 25.4 and 25.4001 both give
-                // 25.400.
-                return (ID?.GetHashCode() ?? 0)*397 ^ $"{Type}{Metric:F3}".GetHashCode();
+                // Metric is left out of the hash: Equals takes values closer than 0.001 as equal,
+                // and equal records must hash alike.
+                return (ID?.GetHashCode() ?? 0)*397 ^ $"{Type}".GetHashCode();
             }
         }
     }

@@ -131,7 +131,7 @@ namespace OBRELIN.BOM.BOM
                 {
                     var prototype = obj2.Prototype as NXOpen.Part;
                     if (prototype is null) return new DisplayableObject[0];
-                    return OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype).OfType<DisplayableObject>().ToArray();
+                    return (OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype) ?? new Component[0]).OfType<DisplayableObject>().ToArray();
                 })).ToArray();
                 _displayableObjectses = enumerable;
             }
@@ -186,10 +186,13 @@ namespace OBRELIN.BOM.BOM
 
         /// <summary>
         /// Stores the reference mode in the dialog and returns the orientation implied by it. Mode
-        /// 2 uses the first selected body. Null means no orientation could be derived.
+        /// 2 uses the first selected body; modes 0 (WCS) and 1 (absolute), as in
+        /// OnUpdateReferenceCSys, give their frame only when the mode changes. Null means no
+        /// orientation could be derived.
         /// </summary>
         private CSys? AskInferCSys(int reference)
         {
+            var previous = ReferenceCSys;
             ReferenceCSys = reference;
             if (reference == 2)
             {
@@ -200,13 +203,13 @@ namespace OBRELIN.BOM.BOM
                     return pieceAnalysis.CalculateOrientation();
                 }
             }
-            else if (reference != ReferenceCSys)
+            else if (reference != previous)
             {
                 switch (reference)
                 {
-                    case 0:
-                        return new CSys();
                     case 1:
+                        return new CSys();
+                    case 0:
                         var coordinateSystem = theSession.Parts.Display.WCS.CoordinateSystem;
                         return new CSys(coordinateSystem.Origin, coordinateSystem.Orientation.Element);
                 }
@@ -738,7 +741,7 @@ namespace OBRELIN.BOM.BOM
             }
             else if (block == toggle01)
             {
-                toggle01.Value = !toggle01.Value;
+                // The toggle already holds the user's choice; OnUpdateSlection reads it.
             }
             else if (block == this.enum1)
             {

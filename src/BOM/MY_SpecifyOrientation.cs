@@ -403,16 +403,32 @@ namespace OBRELIN.BOM.BOM
                             }
                     }
                 };
-                var plane0 = getPlane(selection0);
-                var plane1 = getPlane(selection01);
-                var plane2 = getPlane(selection02);
-                // The three planes define the frame: their intersection is the origin, and the
-                // planes set the axes.
-                var xform = workPart.Xforms.CreateXform(plane0, plane1, plane2, SmartObject.UpdateOption.WithinModeling, 1.0);
-                // Origin and orientation are read before the undo, while the xform still exists.
-                var origin = xform.Origin;
-                var orientation = xform.Orientation;
-                theSession.UndoToMark(mark, "End");
+                Point3d origin;
+                Matrix3x3 orientation;
+                try
+                {
+                    var plane0 = getPlane(selection0);
+                    var plane1 = getPlane(selection01);
+                    var plane2 = getPlane(selection02);
+                    // The three planes define the frame: their intersection is the origin, and
+                    // the planes set the axes.
+                    var xform = workPart.Xforms.CreateXform(plane0, plane1, plane2, SmartObject.UpdateOption.WithinModeling, 1.0);
+                    // Origin and orientation are read before the undo, while the xform still
+                    // exists.
+                    origin = xform.Origin;
+                    orientation = xform.Orientation;
+                }
+                catch
+                {
+                    // When no frame can be made the block still goes back to idle, and the error
+                    // is shown by the caller.
+                    SetButtonState(true);
+                    throw;
+                }
+                finally
+                {
+                    theSession.UndoToMark(mark, "End");
+                }
 
                 IsUpdate = true;
                 Origin = origin;

@@ -380,7 +380,8 @@ namespace OBRELIN.BOM.BOM
             MoldPartLibrary newPp = new MoldPartLibrary();
 
             // The stream is shared for reading so a workbook already open in a spreadsheet program
-            // can still be read. It is closed once NPOI has loaded the workbook into memory.
+            // can still be read. It is closed once NPOI has loaded the workbook into memory, or
+            // has failed to.
             FileStream fs = new FileStream(filePath, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
             NPOI.SS.UserModel.IWorkbook workbook = null;
 
@@ -388,17 +389,21 @@ namespace OBRELIN.BOM.BOM
 
             // The extension match is case-sensitive, so a file ending in ".XLS" gets no workbook
             // and a null workbook is passed to every collection.
-            if (fileExtension == ".xls")
+            try
             {
-                workbook = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
+                if (fileExtension == ".xls")
+                {
+                    workbook = new NPOI.HSSF.UserModel.HSSFWorkbook(fs);
+                }
+                if (fileExtension == ".xlsx")
+                {
+                    workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(fs);
+                }
             }
-            if (fileExtension == ".xlsx")
+            finally
             {
-                workbook = new NPOI.XSSF.UserModel.XSSFWorkbook(fs);
+                fs.Close();
             }
-
-
-            fs.Close();
             // Every public instance property that carries an XmlArray attribute and whose value
             // implements IFromRecordset fills itself from the workbook. A new catalogue collection
             // is picked up here without further code, as long as it has both of these.

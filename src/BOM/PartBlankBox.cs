@@ -689,8 +689,10 @@ namespace OBRELIN.BOM.BOM
                 // zero.
                 if (!(precision > 0 || precision < 0)) return d;
                 // Always rounds up to the next step, so the blank never ends up smaller than stock
-                // plus allowances. Example: 13.2 with step 0.5 -> 13.5.
-                return Math.Ceiling(d / precision) * precision;
+                // plus allowances. Example: 13.2 with step 0.5 -> 13.5. The quotient is rounded to
+                // six decimals first, so a value on a step (32.7 / 0.001 = 32700.000000000004)
+                // stays on it.
+                return Math.Ceiling(Math.Round(d / precision, 6)) * precision;
             }
             /// <summary>
             /// 先按小数位数再按精度取整
@@ -740,9 +742,9 @@ namespace OBRELIN.BOM.BOM
                 // [方法]
                 PartBlankBox newtPartBlankBox = UserObjectManager.CreateUserObject<PartBlankBox>(part);
 
-                // Every writable public property is copied by reflection; properties that throw
-                // are skipped and the rest still copied.
-                var types = newtPartBlankBox.GetType().GetProperties();
+                // Every writable property, public or not (the blank data is internal), is copied
+                // by reflection; properties that throw are skipped and the rest still copied.
+                var types = newtPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
                 foreach (var item in types)
                 {
                     try

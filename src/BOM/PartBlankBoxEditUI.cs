@@ -171,15 +171,15 @@ namespace OBRELIN.BOM.BOM
                             var findPartBlankBox = partBlankBoxes.FirstOrDefault(blankBox => blankBox.SelectBody.Contains(partInfo2));
                             if (this.PartBlankBox != null && findPartBlankBox != null)
                             {
-                                foreach (var type in findPartBlankBox.GetType().GetProperties())
+                                foreach (var type in findPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                                 {
                                     try
                                     {
                                         if (type.CanWrite)
                                         {
-                                            // Copying settings also copies corners and CSys; the
-                                            // link and orientation are reset just after so the
-                                            // copy fits its own part.
+                                            // Copying settings (non-public ones too) also copies
+                                            // the corners; the link and orientation are reset just
+                                            // after so the copy fits its own part.
                                             type.SetValue(findPartBlankBox, type.GetValue(this.PartBlankBox, null), null);
                                         }
                                     }

@@ -60,9 +60,10 @@ namespace OBRELIN.BOM.BOM
                 // writing.
                 using (var fileStream = new FileStream(path, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
-                    string extension = Path.GetExtension(path);
-                    // The extension test is case-sensitive. ".XLS" or any other extension leaves
-                    // the workbook null, and nothing is written.
+                    // The copy holds the template's bytes, so the template's extension tells its
+                    // format. The test is case-sensitive: ".XLS" or any other extension leaves the
+                    // workbook null, and nothing is written.
+                    string extension = Path.GetExtension(ExcelTemplate);
                     if (extension == ".xls")
                         workbook = new HSSFWorkbook(fileStream);
                     if (extension == ".xlsx")
@@ -101,16 +102,19 @@ namespace OBRELIN.BOM.BOM
 
         private string FilePath(string filePath)
         {
-            var saveFileDialog = new SaveFileDialog();
-            saveFileDialog.Filter = "Excel 2003 File|*.xls|Excel 2007 File|*.xlsx";
-            saveFileDialog.InitialDirectory = Path.GetDirectoryName(filePath);
-            saveFileDialog.FileName = filePath;
-            if (saveFileDialog.ShowDialog() == DialogResult.OK)
+            using (var saveFileDialog = new SaveFileDialog())
             {
-                filePath = saveFileDialog.FileName;
-                return filePath;
+                // Only the template's format is offered: the workbook is a copy of the template.
+                saveFileDialog.Filter = Path.GetExtension(ExcelTemplate) == ".xls" ? "Excel 2003 File|*.xls" : "Excel 2007 File|*.xlsx";
+                saveFileDialog.InitialDirectory = Path.GetDirectoryName(filePath);
+                saveFileDialog.FileName = filePath;
+                if (saveFileDialog.ShowDialog() == DialogResult.OK)
+                {
+                    filePath = saveFileDialog.FileName;
+                    return filePath;
+                }
+                return "";
             }
-            return "";
         }
 
         /// <summary>

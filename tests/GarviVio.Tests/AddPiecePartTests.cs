@@ -104,6 +104,19 @@ namespace GarviVio.Tests
         }
 
         [Fact]
+        public void APartOfAnotherReferenceModeTakesItsFrameAndTheAutoDetectToggleHoldsTheBlankType()
+        {
+            using (var folder = new UserFolder("block A 0 0 0 100 60 20 0 1 0 -1 0 0\nshaft R 300 0 0 0 0 1 20 50\n"))
+            {
+                // 材料 has reference mode 0 (WCS): the frame 模板 inferred from A gives way to it.
+                AddParts(folder, "ID=\"14\" PartCode=\"MS\" LocalName=\"材料\" SelectMode=\"1\"");
+                Show(folder, "mY_PartCategory0.list_box01=模板\nmY_BlankSize0.selection0=A\nmY_PartCategory0.list_box01=材料\nbutton0\n"
+                    + "mY_PartCategory0.list_box01=模板\nmY_BlankSize0.toggle01=true\nmY_BlankSize0.selection0=R\nbutton0\nok\n");
+                Assert.Equal(new[] { "64X104X24", "Ø26X54" }, Entries(folder).Select(e => e.BlankSize));
+            }
+        }
+
+        [Fact]
         public void AComponentGivesItsCodeAndItsNumberOfOccurrences()
         {
             using (var folder = new UserFolder())
@@ -157,6 +170,7 @@ namespace GarviVio.Tests
                 Assert.Equal(new[] { "PL01 PL A", "PL02 PL A2", "PL03 PL A3" }, entries.Select(Made));
                 var boxes = UserObjectManager.AskAllUserObjects<PartBlankBox>(folder.Part);
                 Assert.All(entries, e => Assert.Single(boxes, b => b.SelectBody.Contains(e)));
+                Assert.All(boxes, b => Assert.Equal("106X66X24", b.BlankSize));
             }
         }
 

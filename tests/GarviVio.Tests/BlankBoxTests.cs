@@ -22,7 +22,7 @@ namespace GarviVio.Tests
         [Fact]
         public void AllowancesPerSideAndRoundingGiveTheStockAndBlankSizes()
         {
-            using (var folder = new UserFolder("block P 0 0 0 100 60 20\nhole P 50 30 20 0 0 -1 10 100\nshaft R 300 0 0 0 0 1 6 25\n"))
+            using (var folder = new UserFolder("block P 0 0 0 100 60 20\nhole P 50 30 20 0 0 -1 10 100\nshaft R 300 0 0 0 0 1 6 25\nblock S 0 200 0 30.3 60 20\n"))
             {
                 // The box's own allowances: 1.4, 1.6, 1.5 on the negative sides and 1, 2, 3 on the positive ones.
                 var box = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
@@ -37,6 +37,11 @@ namespace GarviVio.Tests
                 box.Calculate(folder.Body("R"));
                 Assert.Equal("D6.0x25.0", box.StringStock);
                 Assert.Equal("Ø10.0x29.5", box.BlankSize);
+
+                // A blank already on a step stays on it: 30.3 + 1.4 + 1.0 = 32.7 with the default step 0.001.
+                var fine = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
+                fine.Calculate(folder.Body("S"));
+                Assert.Equal("32.700*63.600*24.500", fine.BlankSize);
             }
         }
 
@@ -91,6 +96,7 @@ namespace GarviVio.Tests
 
                 UserFolder.Answer("double0=5\nok\n", () => Session.GetSession().UserDefinedClassManager.EditUserDefinedObject(boxes[0]));
                 Assert.All(entries, e => Assert.Equal("106.400*63.600*24.500", e.BlankSize));
+                Assert.All(boxes, b => Assert.Equal("106.400*63.600*24.500", b.BlankSize));
             }
         }
     }

@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using NPOI.HSSF.UserModel;
@@ -32,6 +33,9 @@ namespace GarviVio.Tests
                 Assert.Equal("1/2\"", library.InchConversion.Find("", 12.7004).Inch);
                 Assert.Equal("1/2-13UNC", library.InchConversion.Find("M", 12).Inch);
                 Assert.False(library.InchConversion.Contains("m", 12));
+                // Rows equal within 0.001 hash alike, so a set finds them.
+                var half = library.InchConversion.Find("", 12.7);
+                Assert.Contains(new InchConversion { ID = half.ID, Type = "", Metric = 12.7006 }, new HashSet<InchConversion>(library.InchConversion));
             }
         }
 

@@ -46,6 +46,8 @@ namespace GarviVio.Tests
                 const string rules = @"{(?<n>\d+)\.0+(?!\d):Compose=<n>}{(?<n>\d+\.\d+):Compose=<n:0.0>}{\*:Replace=<0:x>}";
                 Assert.Equal("200x150.5x30", Resolver.Run("{PartInfo:Specification}", plate, ref id, rules));
                 Assert.Equal("D20x100", Resolver.Run("{PartInfo:Specification}", bar, ref id, rules));
+                // A whole number takes an integer-only format.
+                Assert.Equal("RB001", Resolver.Run("{PartInfo:Name}", bar, ref id, @"{(?<n>\d+):Compose=<n:D3>}"));
                 Assert.Equal("", Resolver.Run("{PartInfo:Name}", null, ref id));
             }
         }
@@ -80,6 +82,21 @@ namespace GarviVio.Tests
                 Assert.Equal(new[] { 12 }, Enumerable.Range(1, 20).Where(r => row(r).StartsWith("制表:")));
                 Assert.Equal(NPOI.SS.UserModel.BorderStyle.Thin, sheet.GetRow(10).GetCell(0).CellStyle.BorderTop);
                 Assert.Equal(4, screw.Count);
+            }
+        }
+
+        [Fact]
+        public void AUserBomIsWrittenInTheTemplatesFormatWhateverExtensionIsTyped()
+        {
+            using (var folder = new UserFolder())
+            {
+                Entry(folder.Part, "SC01", "外购", "杯头螺丝", "SC_M8*20", 4);
+                var config = BillOfMaterialConfig.FromFile(SessionEx.AskUserPath("Config", "GarviVioBillOfMaterial.xml")).Configs.Single();
+                // Without an extension the dialog gives the template's; a typed old-format name still gets the rows.
+                foreach (var name in new[] { "清单", "旧.xls" })
+                    UserFolder.Save(() => new UserPartBom(folder.Part.GetModlPartInfos().ToArray(), config).Commit(), name);
+                foreach (var file in new[] { "清单.xlsx", "旧.xls" })
+                    Assert.Equal("SC01", NPOI.SS.UserModel.WorkbookFactory.Create(Path.Combine(folder.Root, file)).GetSheetAt(0).GetRow(4).GetCell(1).ToString());
             }
         }
     }
