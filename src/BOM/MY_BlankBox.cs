@@ -190,10 +190,10 @@ namespace OBRELIN.BOM.BOM
 					                    select obj).FirstOrDefault();
 					if (PartBlankBox != null && boxMachining != null)
 					{
-						// Every writable property is copied, including SelectBody and CSys. Both
-						// are overwritten just below, and properties that throw on set are
-						// skipped.
-						foreach (var propertyInfo in boxMachining.GetType().GetProperties())
+						// Every writable property, public or not (the blank data is internal), is
+						// copied, including SelectBody and CSys. Both are overwritten just below,
+						// and properties that throw on set are skipped.
+						foreach (var propertyInfo in boxMachining.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
 						{
 							try
 							{

@@ -42,7 +42,7 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         [XmlAttribute("SelectMode")] public int SelectMode { get; set; }
         /// <summary>
-        /// 0 absolute, 1 WCS, 2 inferred from the body, ReferenceCSYSs.Lift inferred by the lift rule.
+        /// 0 WCS, 1 absolute, 2 inferred from the body, ReferenceCSYSs.Lift inferred by the lift rule.
         /// </summary>
         [XmlAttribute("ReferenceCSYS")] public int ReferenceCSYS { get; set; }
         /// <summary>

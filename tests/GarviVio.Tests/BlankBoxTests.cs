@@ -79,6 +79,26 @@ namespace GarviVio.Tests
         }
 
         [Fact]
+        public void EditingAnEntryCopiesItsBoxToTheOtherEntriesOfItsGroup()
+        {
+            using (var folder = new UserFolder("block P 0 0 0 100 60 20\nblock Q 200 0 0 100 60 20\n"))
+            {
+                var entries = new[] { Entry(folder, "P", "E1"), Entry(folder, "Q", "E2") };
+                var boxes = entries.Select(entry =>
+                {
+                    var box = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
+                    box.SelectBody = new DisplayableObject[] { entry };
+                    box.Calculate(entry);
+                    return box;
+                }).ToArray();
+                entries[0].PartCodesCongregation = "E1,E2";
+
+                UserFolder.Answer("expression0=5\nok\n", () => Session.GetSession().UserDefinedClassManager.EditUserDefinedObject(entries[0]));
+                Assert.All(entries.Select(e => e.BlankSize).Concat(boxes.Select(b => b.BlankSize)), size => Assert.Equal("110.000*70.000*30.000", size));
+            }
+        }
+
+        [Fact]
         public void OkCopiesTheBoxToEveryEntryOfTheGroupWhateverOrderTheEntriesWereMadeIn()
         {
             using (var folder = new UserFolder("block P 0 0 0 100 60 20\n"))
