@@ -19,6 +19,15 @@ namespace GarviVio.Tests
             return entry;
         }
 
+        /// <summary>The entry's stock size box, calculated.</summary>
+        private static PartBlankBox Box(UserFolder folder, PartInfo entry)
+        {
+            var box = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
+            box.SelectBody = new DisplayableObject[] { entry };
+            box.Calculate(entry);
+            return box;
+        }
+
         [Fact]
         public void AllowancesPerSideAndRoundingGiveTheStockAndBlankSizes()
         {
@@ -84,13 +93,7 @@ namespace GarviVio.Tests
             using (var folder = new UserFolder("block P 0 0 0 100 60 20\nblock Q 200 0 0 100 60 20\n"))
             {
                 var entries = new[] { Entry(folder, "P", "E1"), Entry(folder, "Q", "E2") };
-                var boxes = entries.Select(entry =>
-                {
-                    var box = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
-                    box.SelectBody = new DisplayableObject[] { entry };
-                    box.Calculate(entry);
-                    return box;
-                }).ToArray();
+                var boxes = entries.Select(entry => Box(folder, entry)).ToArray();
                 entries[0].PartCodesCongregation = "E1,E2";
 
                 UserFolder.Answer("expression0=5\nok\n", () => Session.GetSession().UserDefinedClassManager.EditUserDefinedObject(entries[0]));
@@ -105,13 +108,7 @@ namespace GarviVio.Tests
             {
                 // Nine entries (more than eight take the sorted walk), made from E9 down to E1, each with its box.
                 var entries = Enumerable.Range(1, 9).Reverse().Select(i => Entry(folder, "P", "E" + i)).ToArray();
-                var boxes = entries.Select(entry =>
-                {
-                    var box = UserObjectManager.CreateUserObject<PartBlankBox>(folder.Part);
-                    box.SelectBody = new DisplayableObject[] { entry };
-                    box.Calculate(entry);
-                    return box;
-                }).ToArray();
+                var boxes = entries.Select(entry => Box(folder, entry)).ToArray();
                 entries[0].PartCodesCongregation = string.Join(",", entries.Select(e => e.Name));
 
                 UserFolder.Answer("double0=5\nok\n", () => Session.GetSession().UserDefinedClassManager.EditUserDefinedObject(boxes[0]));
