@@ -161,14 +161,14 @@ namespace OBRELIN.BOM.FaceRecognition
                 }
             }
             AnalyticalHoleLevel(hole.Components);
-            var faceLength = _holeSteps.Count;
-            if (IsPocket || faceLength < 2)
+            var stepCount = _holeSteps.Count;
+            if (IsPocket || stepCount < 2)
             {
                 return;
             }
             // A through hole whose first step is narrower than its last is flipped, so its wider
             // end comes first and a counterbore is read from the entry side.
-            if (_holeSteps[0].Diameter < _holeSteps[faceLength - 1].Diameter)
+            if (_holeSteps[0].Diameter < _holeSteps[stepCount - 1].Diameter)
             {
                 Origin -= Matrix.ZAxis * TotalDepth;
                 Matrix = new Matrix3(Matrix.XAxis, -Matrix.YAxis, -Matrix.ZAxis);
@@ -186,7 +186,7 @@ namespace OBRELIN.BOM.FaceRecognition
                 EndFace= face;
             }
             // A step wider than the one before it, read from the entry, marks the hole as bored.
-            for (int i = 1; i < faceLength; i++)
+            for (int i = 1; i < stepCount; i++)
             {
                 if (_holeSteps[i-1].Diameter < _holeSteps[i].Diameter)
                 {
