@@ -116,16 +116,16 @@ namespace OBRELIN.BOM.FaceRecognition
 
                         // Components are reversed to match the new direction, and each depth is
                         // measured again as its min corner's distance from the moved origin.
-                        var arry = hole.Components.ToList();
-                        arry.Reverse(); 
-                        foreach (var item in arry)
+                        var reversed = hole.Components.ToList();
+                        reversed.Reverse(); 
+                        foreach (var item in reversed)
                         {
                             var displayobject = item.Entity as DisplayableObject;
                             var box = new BoundingBox(new DisplayableObject[] { displayobject }, new CSys(Origin, Matrix), true);
                             item.Depth = box.AskMinCorner().DistanceToPlane(Origin, Matrix.ZAxis);
                         }
-                        hole.Components = arry.ToArray();
-                        components = arry;
+                        hole.Components = reversed.ToArray();
+                        components = reversed;
                         hole.Position.Origin = Origin;
                         hole.Position.Orientation = Matrix;
                         // The second-to-last component gives the new total depth, so at least two
