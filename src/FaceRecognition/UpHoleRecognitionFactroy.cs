@@ -72,7 +72,7 @@ namespace OBRELIN.BOM.FaceRecognition
                     err = FACE.classify_details(count, faces, detail, &opts, &results);
                     PKException.TryCreate(err);
 
-                    var list2 = new UpDetailDefine[results.n_detail_defs];
+                    var defines = new UpDetailDefine[results.n_detail_defs];
                     try
                     {
                         for (int i = 0; i < results.n_detail_defs; i++)
@@ -81,7 +81,7 @@ namespace OBRELIN.BOM.FaceRecognition
                             // the Type and IsPerforated of the input set that holds its faces.
                             var defFaces = new UpFaceSet(detail_t.any, results.detail_defs[i].faces);
                             var faceSet = i < count && faceSets[i].Contains(defFaces) ? faceSets[i] : faceSets.First(obj => obj.Contains(defFaces));
-                            list2[i] = new UpDetailDefine(results.detail_defs[i], faceSet.Type, faceSet.IsPerforated);
+                            defines[i] = new UpDetailDefine(results.detail_defs[i], faceSet.Type, faceSet.IsPerforated);
                         }
                     }
                     finally
@@ -91,7 +91,7 @@ namespace OBRELIN.BOM.FaceRecognition
                         // Parasolid memory that is freed here.
                         PKException.TryCreate(FACE.classify_details_r_f(&results));
                     }
-                    list.AddRange(list2);
+                    list.AddRange(defines);
                 }
                 catch (Exception e)
                 {
@@ -113,19 +113,19 @@ namespace OBRELIN.BOM.FaceRecognition
                                 PKException.TryCreate(err);
                             }
 
-                            var list2 = new UpDetailDefine[results.n_detail_defs];
+                            var defines = new UpDetailDefine[results.n_detail_defs];
                             try
                             {
                                 for (int j = 0; j < results.n_detail_defs; j++)
                                 {
-                                    list2[j] = new UpDetailDefine(results.detail_defs[j], faceSets[i].Type, faceSets[i].IsPerforated);
+                                    defines[j] = new UpDetailDefine(results.detail_defs[j], faceSets[i].Type, faceSets[i].IsPerforated);
                                 }
                             }
                             finally
                             {
                                 PKException.TryCreate(FACE.classify_details_r_f(&results));
                             }
-                            list.AddRange(list2);
+                            list.AddRange(defines);
                         }
                         catch (Exception e2)
                         {
