@@ -168,9 +168,9 @@ namespace OBRELIN.BOM.FaceRecognition
         {
             if (actionHandle != null)
             {
-                var faces2 = UpFaceRecognitionFactroy.AskFaces(nFaces, faces);
+                var nxFaces = UpFaceRecognitionFactroy.AskFaces(nFaces, faces);
                 var hole_def = new UpDetailDefineHole(holeDef);
-                return actionHandle((int)nFaces, faces2, hole_def, (IntPtr)context.Value);
+                return actionHandle((int)nFaces, nxFaces, hole_def, (IntPtr)context.Value);
             }
             return holeDef.cb_result;
         }
