@@ -170,7 +170,7 @@ namespace OBRELIN.BOM.FaceRecognition
             {
                 var nxFaces = UpFaceRecognitionFactroy.AskFaces(nFaces, faces);
                 var hole_def = new UpDetailDefineHole(holeDef);
-                return actionHandle((int)nFaces, nxFaces, hole_def, (IntPtr)context.Value);
+                return actionHandle(nFaces, nxFaces, hole_def, (IntPtr)context.Value);
             }
             return holeDef.cb_result;
         }
