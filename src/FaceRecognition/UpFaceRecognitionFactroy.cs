@@ -189,17 +189,15 @@ namespace OBRELIN.BOM.FaceRecognition
             try
             {
                 var myData = GetDetails();
-                var length = myData.Length;
                 var options = GetOptions();
                 identify_details_r_t r;
                 // A failed call throws through PKException before r is filled, so the free call
                 // below runs only after success.
-                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, length, myData, &options, &r));
+                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, myData.Length, myData, &options, &r));
                 var data = new UpFaceSet[r.n_facesets];
                 for (int i = 0; i < r.n_facesets; i++)
                 {
-                    var set = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
-                    data[i] = set;
+                    data[i] = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
                 }
                 // The result arrays belong to Parasolid and are freed only after every face set
                 // has been copied out.
@@ -310,8 +308,7 @@ namespace OBRELIN.BOM.FaceRecognition
             var zdir = new Vector3(PK.Math.AskDoubleArray(pose.axis.coord, 3));
             // Y is Z crossed with X, giving a right-handed frame from the record's axis and
             // reference direction.
-            var csys = new CSys(origin, xdir, zdir * xdir, zdir);
-            return csys;
+            return new CSys(origin, xdir, zdir * xdir, zdir);
         }
 
         internal static unsafe NXOpen.Face[] AskFaces(FACE.array_t psFaces)
