@@ -102,25 +102,25 @@ namespace OBRELIN.BOM.FaceRecognition
         /// </summary>
         private detail_t[] GetDetails()
         {
-            var myData = new List<detail_t>();
+            var details = new List<detail_t>();
             if (ClassifyTypes != null)
             {
                 foreach (var item in ClassifyTypes)
                 {
-                    if (item == DetailTypes.Any) myData.Add(detail_t.any);
-                    else if (item == DetailTypes.Rubber) myData.Add(detail_t.rubber);
-                    else if (item == DetailTypes.AnyCylindricalHole) myData.Add(detail_t.any_hole);
-                    else if (item == DetailTypes.ThroughCylindricalHole) myData.Add(detail_t.thro_hole);
-                    else if (item == DetailTypes.BlindCylindricalHole) myData.Add(detail_t.blind_hole);
-                    else if (item == DetailTypes.ClosedCylindricalHole) myData.Add(detail_t.pocket);
-                    else if (item == DetailTypes.RollingBallBlend) myData.Add(detail_t.rb);
+                    if (item == DetailTypes.Any) details.Add(detail_t.any);
+                    else if (item == DetailTypes.Rubber) details.Add(detail_t.rubber);
+                    else if (item == DetailTypes.AnyCylindricalHole) details.Add(detail_t.any_hole);
+                    else if (item == DetailTypes.ThroughCylindricalHole) details.Add(detail_t.thro_hole);
+                    else if (item == DetailTypes.BlindCylindricalHole) details.Add(detail_t.blind_hole);
+                    else if (item == DetailTypes.ClosedCylindricalHole) details.Add(detail_t.pocket);
+                    else if (item == DetailTypes.RollingBallBlend) details.Add(detail_t.rb);
                 }
             }
-            if (myData.Count == 0)
+            if (details.Count == 0)
             {
-                myData.Add(detail_t.any);
+                details.Add(detail_t.any);
             }
-            return myData.ToArray();
+            return details.ToArray();
         }
 
         private hole_blended_t GetBlendeds()
@@ -188,21 +188,21 @@ namespace OBRELIN.BOM.FaceRecognition
             var theBody = PKObject.GetPsObject(body.Tag);
             try
             {
-                var myData = GetDetails();
+                var details = GetDetails();
                 var options = GetOptions();
                 identify_details_r_t r;
                 // A failed call throws through PKException before r is filled, so the free call
                 // below runs only after success.
-                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, myData.Length, myData, &options, &r));
-                var data = new UpFaceSet[r.n_facesets];
+                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, details.Length, details, &options, &r));
+                var faceSets = new UpFaceSet[r.n_facesets];
                 for (int i = 0; i < r.n_facesets; i++)
                 {
-                    data[i] = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
+                    faceSets[i] = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
                 }
                 // The result arrays belong to Parasolid and are freed only after every face set
                 // has been copied out.
                 PKException.TryCreate(UNCLASSED.identify_details_r_f(&r));
-                return data;
+                return faceSets;
             }
             catch (SEHException exc)
             {
