@@ -258,13 +258,13 @@ namespace OBRELIN.BOM.FaceRecognition
             var overlapPoro = new List<UpFaceSet>();
             // When two sets from the two passes contain each other, the ordinary hole keeps the
             // contained perforated set; a hole inside a perforated set is dropped in favour of it.
-            foreach (var temp in holes
+            foreach (var hole in holes
                 )
             {
-                foreach (var hole in porforates)
+                foreach (var perforated in porforates)
                 {
-                    if (temp.Contains(hole)) overlapPoro.Add(hole);
-                    else if (hole.Contains(temp)) overlap.Add(temp);
+                    if (hole.Contains(perforated)) overlapPoro.Add(perforated);
+                    else if (perforated.Contains(hole)) overlap.Add(hole);
                 }
             }
             foreach (var item in overlap)
