@@ -318,13 +318,13 @@ namespace OBRELIN.BOM.FaceRecognition
 
         internal static unsafe NXOpen.Face[] AskFaces(int n_faces, FACE_t* faces)
         {
-            var carry = new NXOpen.Face[n_faces];
+            var nxFaces = new NXOpen.Face[n_faces];
             for (int i = 0; i < n_faces; i++)
             {
                 // Faces that are not NX faces come through as null entries.
-                carry[i] = ((NXPK.Face)faces[i]).NxObejct as NXOpen.Face;
+                nxFaces[i] = ((NXPK.Face)faces[i]).NxObejct as NXOpen.Face;
             }
-            return carry;
+            return nxFaces;
         }
 
         #endregion
