@@ -102,25 +102,25 @@ namespace OBRELIN.BOM.FaceRecognition
         /// </summary>
         private detail_t[] GetDetails()
         {
-            var myData = new List<detail_t>();
+            var details = new List<detail_t>();
             if (ClassifyTypes != null)
             {
                 foreach (var item in ClassifyTypes)
                 {
-                    if (item == DetailTypes.Any) myData.Add(detail_t.any);
-                    else if (item == DetailTypes.Rubber) myData.Add(detail_t.rubber);
-                    else if (item == DetailTypes.AnyCylindricalHole) myData.Add(detail_t.any_hole);
-                    else if (item == DetailTypes.ThroughCylindricalHole) myData.Add(detail_t.thro_hole);
-                    else if (item == DetailTypes.BlindCylindricalHole) myData.Add(detail_t.blind_hole);
-                    else if (item == DetailTypes.ClosedCylindricalHole) myData.Add(detail_t.pocket);
-                    else if (item == DetailTypes.RollingBallBlend) myData.Add(detail_t.rb);
+                    if (item == DetailTypes.Any) details.Add(detail_t.any);
+                    else if (item == DetailTypes.Rubber) details.Add(detail_t.rubber);
+                    else if (item == DetailTypes.AnyCylindricalHole) details.Add(detail_t.any_hole);
+                    else if (item == DetailTypes.ThroughCylindricalHole) details.Add(detail_t.thro_hole);
+                    else if (item == DetailTypes.BlindCylindricalHole) details.Add(detail_t.blind_hole);
+                    else if (item == DetailTypes.ClosedCylindricalHole) details.Add(detail_t.pocket);
+                    else if (item == DetailTypes.RollingBallBlend) details.Add(detail_t.rb);
                 }
             }
-            if (myData.Count == 0)
+            if (details.Count == 0)
             {
-                myData.Add(detail_t.any);
+                details.Add(detail_t.any);
             }
-            return myData.ToArray();
+            return details.ToArray();
         }
 
         private hole_blended_t GetBlendeds()
@@ -188,23 +188,21 @@ namespace OBRELIN.BOM.FaceRecognition
             var theBody = PKObject.GetPsObject(body.Tag);
             try
             {
-                var myData = GetDetails();
-                var length = myData.Length;
+                var details = GetDetails();
                 var options = GetOptions();
                 identify_details_r_t r;
                 // A failed call throws through PKException before r is filled, so the free call
                 // below runs only after success.
-                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, length, myData, &options, &r));
-                var data = new UpFaceSet[r.n_facesets];
+                PKException.TryCreate(BODY.identify_details((BODY_t)theBody.Tag, details.Length, details, &options, &r));
+                var faceSets = new UpFaceSet[r.n_facesets];
                 for (int i = 0; i < r.n_facesets; i++)
                 {
-                    var set = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
-                    data[i] = set;
+                    faceSets[i] = new UpFaceSet(((detail_t*)r.details)[i], r.facesets[i]);
                 }
                 // The result arrays belong to Parasolid and are freed only after every face set
                 // has been copied out.
                 PKException.TryCreate(UNCLASSED.identify_details_r_f(&r));
-                return data;
+                return faceSets;
             }
             catch (SEHException exc)
             {
@@ -260,13 +258,13 @@ namespace OBRELIN.BOM.FaceRecognition
             var overlapPoro = new List<UpFaceSet>();
             // When two sets from the two passes contain each other, the ordinary hole keeps the
             // contained perforated set; a hole inside a perforated set is dropped in favour of it.
-            foreach (var temp in holes
+            foreach (var hole in holes
                 )
             {
-                foreach (var hole in porforates)
+                foreach (var perforated in porforates)
                 {
-                    if (temp.Contains(hole)) overlapPoro.Add(hole);
-                    else if (hole.Contains(temp)) overlap.Add(temp);
+                    if (hole.Contains(perforated)) overlapPoro.Add(perforated);
+                    else if (perforated.Contains(hole)) overlap.Add(hole);
                 }
             }
             foreach (var item in overlap)
@@ -310,8 +308,7 @@ namespace OBRELIN.BOM.FaceRecognition
             var zdir = new Vector3(PK.Math.AskDoubleArray(pose.axis.coord, 3));
             // Y is Z crossed with X, giving a right-handed frame from the record's axis and
             // reference direction.
-            var csys = new CSys(origin, xdir, zdir * xdir, zdir);
-            return csys;
+            return new CSys(origin, xdir, zdir * xdir, zdir);
         }
 
         internal static unsafe NXOpen.Face[] AskFaces(FACE.array_t psFaces)
@@ -321,13 +318,13 @@ namespace OBRELIN.BOM.FaceRecognition
 
         internal static unsafe NXOpen.Face[] AskFaces(int n_faces, FACE_t* faces)
         {
-            var carry = new NXOpen.Face[n_faces];
+            var nxFaces = new NXOpen.Face[n_faces];
             for (int i = 0; i < n_faces; i++)
             {
                 // Faces that are not NX faces come through as null entries.
-                carry[i] = ((NXPK.Face)faces[i]).NxObejct as NXOpen.Face;
+                nxFaces[i] = ((NXPK.Face)faces[i]).NxObejct as NXOpen.Face;
             }
-            return carry;
+            return nxFaces;
         }
 
         #endregion
