@@ -46,9 +46,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_SPECIFYBODYORDER", false);
 				// An empty value or the "-" placeholder written by FillAttribute both mean not
 				// set, and give -1. Any other non-numeric text makes int.Parse throw.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				int result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = int.Parse(stringAttribute);
 				}
@@ -71,9 +70,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_BODYORDER", false);
 				// Same rule as SpecifySameBodyOrder: empty or "-" gives -1, and other non-numeric
 				// text throws.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				int result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = int.Parse(stringAttribute);
 				}
@@ -468,9 +466,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP", false);
 				// Empty or "-" gives NaN, so callers must test with double.IsNaN rather than
 				// compare with a number. Parsing and formatting both use the current culture.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -491,9 +488,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_X", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -514,9 +510,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_Y", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -537,9 +532,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_Z", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -599,19 +593,16 @@ namespace OBRELIN.BOM
 				// When no type is stored, it is inferred from the stock size text. A leading 'D'
 				// or 'Φ' means a cylinder (2), and anything else non-empty means a box (1). For
 				// example, "D30L50" gives Cylinder.
-				bool flag = string.IsNullOrEmpty(text);
-				if (flag)
+				if (string.IsNullOrEmpty(text))
 				{
 					string blankSize = this.BlankSize;
-					bool flag2 = !string.IsNullOrEmpty(blankSize);
-					if (flag2)
+					if (!string.IsNullOrEmpty(blankSize))
 					{
 						text = ((blankSize[0] == 'D' || blankSize[0] == 'Φ') ? "2" : "1");
 					}
 				}
-				bool flag3 = !string.IsNullOrEmpty(text) && !(text == "-");
 				AttributeBase<T>.BlankTypes result;
-				if (flag3)
+				if (!string.IsNullOrEmpty(text) && text != "-")
 				{
 					// The stored text is cast to the enum without a range check. "5" yields an
 					// undefined BlankTypes value, and non-numeric text other than "-" throws.
@@ -642,15 +633,13 @@ namespace OBRELIN.BOM
 			// the second one.
 			Regex regex = new Regex("(?<x>\\d+\\.?\\d+)D|(?<x>\\d+)D");
 			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			if (regex.IsMatch(blankSize))
 			{
 				text = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (regex2.IsMatch(blankSize))
 				{
 					text = regex2.Match(blankSize).Groups["x"].Value;
 				}
@@ -668,8 +657,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_X", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeX();
 				}
@@ -691,15 +679,13 @@ namespace OBRELIN.BOM
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("D(?<x>\\d+\\.?\\d+)|D(?<x>\\d+)");
 			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			if (regex.IsMatch(blankSize))
 			{
 				text = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (regex2.IsMatch(blankSize))
 				{
 					text = regex2.Match(blankSize).Groups["x"].Value;
 				}
@@ -713,8 +699,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_D", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeD();
 				}
@@ -736,15 +721,13 @@ namespace OBRELIN.BOM
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<y>\\d+\\.?\\d+)D|(?<y>\\d+)D");
 			Regex regex2 = new Regex("(?<y>\\d+\\.?\\d+)W|(?<y>\\d+)W");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			if (regex.IsMatch(blankSize))
 			{
 				text = regex.Match(blankSize).Groups["y"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (regex2.IsMatch(blankSize))
 				{
 					text = regex2.Match(blankSize).Groups["y"].Value;
 				}
@@ -758,8 +741,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_Y", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeY();
 				}
@@ -780,8 +762,7 @@ namespace OBRELIN.BOM
 			string text = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<z>\\d+\\.?\\d+)T|(?<z>\\d+)T");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			if (regex.IsMatch(blankSize))
 			{
 				text = regex.Match(blankSize).Groups["z"].Value;
 			}
@@ -794,8 +775,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_Z", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeZ();
 				}
@@ -894,8 +874,7 @@ namespace OBRELIN.BOM
 					// A zero X or Y axis cannot define a frame, so identity is used. A zero Z axis
 					// alone is rebuilt from X and Y, which assumes that `*` on the axis type
 					// yields a perpendicular vector.
-					bool flag = matrix.XAxis.IsZero() || matrix.YAxis.IsZero();
-					if (flag)
+					if (matrix.XAxis.IsZero() || matrix.YAxis.IsZero())
 					{
 						matrix = new Matrix3(new double[]
 						{
@@ -912,8 +891,7 @@ namespace OBRELIN.BOM
 					}
 					else
 					{
-						bool flag2 = matrix.ZAxis.IsZero();
-						if (flag2)
+						if (matrix.ZAxis.IsZero())
 						{
 							matrix.ZAxis = matrix.XAxis * matrix.YAxis;
 						}
@@ -964,8 +942,7 @@ namespace OBRELIN.BOM
 						array[i] = Convert.ToDouble(this.GetStringAttribute("Position2", i + 3, true));
 					}
 					Matrix3 matrix = new Matrix3(array);
-					bool flag = matrix.XAxis.IsZero() || matrix.YAxis.IsZero();
-					if (flag)
+					if (matrix.XAxis.IsZero() || matrix.YAxis.IsZero())
 					{
 						matrix = new Matrix3(new double[]
 						{
@@ -982,8 +959,7 @@ namespace OBRELIN.BOM
 					}
 					else
 					{
-						bool flag2 = matrix.ZAxis.IsZero();
-						if (flag2)
+						if (matrix.ZAxis.IsZero())
 						{
 							matrix.ZAxis = matrix.XAxis * matrix.YAxis;
 						}
@@ -1025,8 +1001,7 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 0) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 1) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 2) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 3) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 4) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 5) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 6) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 7) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 8) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 9) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 10) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 11);
-				return flag;
+				return this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 0) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 1) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 2) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 3) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 4) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 5) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 6) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 7) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 8) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 9) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 10) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 11);
 			}
 		}
 
@@ -1042,9 +1017,8 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = !this.PositionIsExist;
 				CSys result;
-				if (flag)
+				if (!this.PositionIsExist)
 				{
 					// When any element is missing, a default CSys is returned instead of a partly
 					// filled frame.
@@ -1069,9 +1043,8 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = !this.Position2IsExist;
 				CSys result;
-				if (flag)
+				if (!this.Position2IsExist)
 				{
 					result = new CSys();
 				}
@@ -1107,8 +1080,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1129,8 +1101,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1160,8 +1131,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1185,8 +1155,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1214,8 +1183,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1233,8 +1201,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1252,16 +1219,14 @@ namespace OBRELIN.BOM
             System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             foreach (System.Reflection.PropertyInfo propertyInfo in properties)
             {
-                bool flag = propertyInfo.PropertyType == typeof(string);
-                if (flag)
+                if (propertyInfo.PropertyType == typeof(string))
                 {
                     try
                     {
                         // Reading SizeX, SizeY, SizeZ or SizeD here can first store a derived
                         // size, so those may end up derived rather than "-". Properties with no
                         // setter throw, and the exception is swallowed.
-                        bool flag2 = string.IsNullOrWhiteSpace((string)propertyInfo.GetValue(this, null));
-                        if (flag2)
+                        if (string.IsNullOrWhiteSpace((string)propertyInfo.GetValue(this, null)))
                         {
                             propertyInfo.SetValue(this, "-", new object[0]);
                         }
