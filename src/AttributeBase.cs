@@ -589,24 +589,24 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				string text = this.GetStringAttribute(this.AttributeObject, "DB_BLANK_TYPE", false);
+				string blankType = this.GetStringAttribute(this.AttributeObject, "DB_BLANK_TYPE", false);
 				// When no type is stored, it is inferred from the stock size text. A leading 'D'
 				// or 'Φ' means a cylinder (2), and anything else non-empty means a box (1). For
 				// example, "D30L50" gives Cylinder.
-				if (string.IsNullOrEmpty(text))
+				if (string.IsNullOrEmpty(blankType))
 				{
 					string blankSize = this.BlankSize;
 					if (!string.IsNullOrEmpty(blankSize))
 					{
-						text = ((blankSize[0] == 'D' || blankSize[0] == 'Φ') ? "2" : "1");
+						blankType = ((blankSize[0] == 'D' || blankSize[0] == 'Φ') ? "2" : "1");
 					}
 				}
 				AttributeBase<T>.BlankTypes result;
-				if (!string.IsNullOrEmpty(text) && text != "-")
+				if (!string.IsNullOrEmpty(blankType) && blankType != "-")
 				{
 					// The stored text is cast to the enum without a range check. "5" yields an
 					// undefined BlankTypes value, and non-numeric text other than "-" throws.
-					result = (AttributeBase<T>.BlankTypes)int.Parse(text);
+					result = (AttributeBase<T>.BlankTypes)int.Parse(blankType);
 				}
 				else
 				{
@@ -628,24 +628,24 @@ namespace OBRELIN.BOM
 		internal string GetSizeX()
 		{
 			string blankSize = this.BlankSize;
-			string text = "";
+			string sizeX = "";
 			// The first alternative needs at least two digits, so "2.5D" matches only "5" through
 			// the second one.
 			Regex regex = new Regex("(?<x>\\d+\\.?\\d+)D|(?<x>\\d+)D");
-			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
+			Regex fallbackRegex = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
 			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["x"].Value;
+				sizeX = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				if (regex2.IsMatch(blankSize))
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["x"].Value;
+					sizeX = fallbackRegex.Match(blankSize).Groups["x"].Value;
 				}
 			}
-			this.SizeX = text;
-			return text;
+			this.SizeX = sizeX;
+			return sizeX;
 		}
 
 		/// <summary>
@@ -675,23 +675,23 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeD()
 		{
-			string text = "";
+			string sizeD = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("D(?<x>\\d+\\.?\\d+)|D(?<x>\\d+)");
-			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
+			Regex fallbackRegex = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
 			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["x"].Value;
+				sizeD = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				if (regex2.IsMatch(blankSize))
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["x"].Value;
+					sizeD = fallbackRegex.Match(blankSize).Groups["x"].Value;
 				}
 			}
-			this.SizeD = text;
-			return text;
+			this.SizeD = sizeD;
+			return sizeD;
 		}
 
 		internal string SizeD
@@ -717,23 +717,23 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeY()
 		{
-			string text = "";
+			string sizeY = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<y>\\d+\\.?\\d+)D|(?<y>\\d+)D");
-			Regex regex2 = new Regex("(?<y>\\d+\\.?\\d+)W|(?<y>\\d+)W");
+			Regex fallbackRegex = new Regex("(?<y>\\d+\\.?\\d+)W|(?<y>\\d+)W");
 			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["y"].Value;
+				sizeY = regex.Match(blankSize).Groups["y"].Value;
 			}
 			else
 			{
-				if (regex2.IsMatch(blankSize))
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["y"].Value;
+					sizeY = fallbackRegex.Match(blankSize).Groups["y"].Value;
 				}
 			}
-			this.SizeY = text;
-			return text;
+			this.SizeY = sizeY;
+			return sizeY;
 		}
 
 		internal string SizeY
@@ -759,15 +759,15 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeZ()
 		{
-			string text = "";
+			string sizeZ = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<z>\\d+\\.?\\d+)T|(?<z>\\d+)T");
 			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["z"].Value;
+				sizeZ = regex.Match(blankSize).Groups["z"].Value;
 			}
-			this.SizeZ = text;
-			return text;
+			this.SizeZ = sizeZ;
+			return sizeZ;
 		}
 
 		internal string SizeZ
@@ -813,12 +813,12 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 0;
-				foreach (double num2 in value.GetData())
+				int index = 0;
+				foreach (double element in value.GetData())
 				{
 					// Each element is written with 12 decimals, so a read back can differ from the
 					// written value in the last digits.
-					this.SetStringAttribute("Position", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -845,10 +845,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 0;
-				foreach (double num2 in value.GetData())
+				int index = 0;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position2", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position2", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -864,13 +864,13 @@ namespace OBRELIN.BOM
 				Matrix3 result;
 				try
 				{
-					int num = 9;
-					double[] array = new double[num];
-					for (int i = 0; i < num; i++)
+					int count = 9;
+					double[] elements = new double[count];
+					for (int i = 0; i < count; i++)
 					{
-						array[i] = Convert.ToDouble(this.GetStringAttribute("Position", i + 3, true));
+						elements[i] = Convert.ToDouble(this.GetStringAttribute("Position", i + 3, true));
 					}
-					Matrix3 matrix = new Matrix3(array);
+					Matrix3 matrix = new Matrix3(elements);
 					// A zero X or Y axis cannot define a frame, so identity is used. A zero Z axis
 					// alone is rebuilt from X and Y, which assumes that `*` on the axis type
 					// yields a perpendicular vector.
@@ -917,10 +917,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 3;
-				foreach (double num2 in value.GetData())
+				int index = 3;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -935,13 +935,13 @@ namespace OBRELIN.BOM
 				Matrix3 result;
 				try
 				{
-					int num = 9;
-					double[] array = new double[num];
-					for (int i = 0; i < num; i++)
+					int count = 9;
+					double[] elements = new double[count];
+					for (int i = 0; i < count; i++)
 					{
-						array[i] = Convert.ToDouble(this.GetStringAttribute("Position2", i + 3, true));
+						elements[i] = Convert.ToDouble(this.GetStringAttribute("Position2", i + 3, true));
 					}
-					Matrix3 matrix = new Matrix3(array);
+					Matrix3 matrix = new Matrix3(elements);
 					if (matrix.XAxis.IsZero() || matrix.YAxis.IsZero())
 					{
 						matrix = new Matrix3(new double[]
@@ -985,10 +985,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 3;
-				foreach (double num2 in value.GetData())
+				int index = 3;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position2", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position2", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -1114,9 +1114,9 @@ namespace OBRELIN.BOM
 		{
 			try
 			{
-				int value2 = 0;
+				int integerValue = 0;
 				// Text that does not parse is stored as 0, since the TryParse result is ignored.
-				int.TryParse(value, out value2);
+				int.TryParse(value, out integerValue);
 				NXObject.AttributeInformation attributeInformation = new NXObject.AttributeInformation
 				{
 					Category = "OBRELIN",
@@ -1124,7 +1124,7 @@ namespace OBRELIN.BOM
 					Title = title,
 					Array = false,
 					ArrayElementIndex = -1,
-					IntegerValue = value2
+					IntegerValue = integerValue
 				};
 				// A null object is skipped silently. Update.Option.Later defers the model update.
 				obj?.SetUserAttribute(attributeInformation, Update.Option.Later);
