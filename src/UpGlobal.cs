@@ -92,8 +92,7 @@ namespace OBRELIN.BOM
             {
                 return new Body[0];
             }
-            var tempBodys = tagList.Select(obj => (Body)NXObjectManager.Get(obj)).ToArray();
-            return tempBodys;
+            return tagList.Select(obj => (Body)NXObjectManager.Get(obj)).ToArray();
         }
         /// <summary>
         /// 获取part中非实体的Tag
@@ -125,9 +124,7 @@ namespace OBRELIN.BOM
             {
                 return new DisplayableObject[0];
             }
-            var otherBodys =
-            tagList.Select(obj => NXObjectManager.Get(obj)).OfType<DisplayableObject>().ToArray();
-            return otherBodys;
+            return tagList.Select(obj => NXObjectManager.Get(obj)).OfType<DisplayableObject>().ToArray();
         }
         /// <summary>
         /// 获取指定种类的Body
@@ -319,8 +316,7 @@ namespace OBRELIN.BOM
             }
             if (stringOfCompName == value)
             {
-                Part part = toopComponent.Prototype as Part;
-                return part;
+                return toopComponent.Prototype as Part;
             }
 
             // Depth-first search: the first matching component found in child order wins.
@@ -516,8 +512,7 @@ namespace OBRELIN.BOM
             d += tol - 0.0005;
             // For negative d the % operator keeps the sign of d, so values below zero round toward
             // zero rather than up.
-            var double3 = d - d % tol;
-            return double3;
+            return d - d % tol;
         }
         #endregion
 
