@@ -176,8 +176,7 @@ namespace OBRELIN.BOM
             var pointX = ((B * B + C * C) * x0 - A * (B * y0 + C * z0 + D)) / ABC;
             var pointY = ((A * A + C * C) * y0 - B * (A * x0 + C * z0 + D)) / ABC;
             var pointZ = ((A * A + B * B) * z0 - C * (A * x0 + B * y0 + D)) / ABC;
-            var projectPoint = new Point3(pointX, pointY, pointZ);
-            return projectPoint;
+            return new Point3(pointX, pointY, pointZ);
         }
 
         /// <summary>
@@ -191,8 +190,7 @@ namespace OBRELIN.BOM
             var area = 0.5 * cross1.Magnitude;//三角形面积
             var bottomEdge = vectorOfLine.Magnitude;//平行四边形底边
             // A zero-length line divides by zero and gives NaN.
-            var numerical = area / (bottomEdge * 0.5);//三角形高度
-            return numerical;
+            return area / (bottomEdge * 0.5);//三角形高度
         }
 
         /// <summary>
