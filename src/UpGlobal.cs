@@ -35,10 +35,10 @@ namespace OBRELIN.BOM
         {
             // Unparsable, null or out-of-range text yields 0, so callers cannot tell a real zero
             // from a failed parse.
-            int k;
-            if (int.TryParse(value, out k))
+            int result;
+            if (int.TryParse(value, out result))
             {
-                return k;
+                return result;
             }
             return 0;
         }
@@ -51,10 +51,10 @@ namespace OBRELIN.BOM
         {
             // Parses with the current culture, so a decimal comma or point is read per the
             // machine's locale; failure yields 0.0.
-            double k;
-            if (double.TryParse(value, out k))
+            double result;
+            if (double.TryParse(value, out result))
             {
-                return k;
+                return result;
             }
             return 0.0;
 
@@ -399,16 +399,16 @@ namespace OBRELIN.BOM
             // on.
             SessionEx.GetUFSession().Group.AskGroupData(group.Tag, out objs, out count);
 
-            var obj1 = objs?.ToList().ConvertAll(NXObjectManager.Get).ToArray();
+            var members = objs?.ToList().ConvertAll(NXObjectManager.Get).ToArray();
 
             // Sub-groups themselves are left out; only their leaf members are returned through the
             // recursion below.
-            var ret1 = obj1?.Where(obj => !(obj is Group)).OfType<NXObject>()?.ToArray();
-            var ret2 = obj1?.OfType<Group>()?.SelectMany(obj => obj.AskPosterityObjects())?.ToArray();
+            var nonGroups = members?.Where(obj => !(obj is Group)).OfType<NXObject>()?.ToArray();
+            var subGroupObjects = members?.OfType<Group>()?.SelectMany(obj => obj.AskPosterityObjects())?.ToArray();
             // Union also removes duplicates, so an object that sits in several nested groups
             // appears once.
-            if (ret1 == null) return new NXObject[0];
-            return ret2?.Union(ret1)?.ToArray();
+            if (nonGroups == null) return new NXObject[0];
+            return subGroupObjects?.Union(nonGroups)?.ToArray();
         }
         internal static void Add(this Group group, DisplayableObject obj)
         {
