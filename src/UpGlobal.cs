@@ -80,7 +80,7 @@ namespace OBRELIN.BOM
                 theUfSession.Obj.AskTypeAndSubtype(j, out type, out subtype);
                 // Only subtype 0 of the solid type is kept, so other solid subtypes never reach
                 // the cast to Body below.
-                if (subtype == 0)
+                if (subtype == UFConstants.UF_solid_body_subtype)
                 {
                     tagList.Add(j);
                 }
@@ -199,7 +199,7 @@ namespace OBRELIN.BOM
                     while (lw != NXOpen.Tag.Null)
                     {
                         theUFSession.Obj.AskTypeAndSubtype(lw, out type, out subtype);
-                        if (subtype == 0)
+                        if (subtype == UFConstants.UF_solid_body_subtype)
                         {
                             foreach (var body in GetOccOfComponent(NXObjectManager.Get(lw) as Body, displayableComponent))
                             {
