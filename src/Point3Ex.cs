@@ -24,12 +24,12 @@ namespace OBRELIN.BOM
         internal static Point3 MapToDisplayPart(this Point3 workPartPoint)
         {
 
-            var point111 = workPartPoint.GetData();
-            var point112 = new double[3];
+            var workData = workPartPoint.GetData();
+            var displayData = new double[3];
             // Maps work coordinates to absolute (root) coordinates of the displayed part.
-            TheUfSession.Csys.MapPoint(UFConstants.UF_CSYS_WORK_COORDS, point111,
-                 UFConstants.UF_CSYS_ROOT_COORDS, point112);
-            return new Point3(point112);
+            TheUfSession.Csys.MapPoint(UFConstants.UF_CSYS_WORK_COORDS, workData,
+                 UFConstants.UF_CSYS_ROOT_COORDS, displayData);
+            return new Point3(displayData);
         }
         /// <summary>
         /// 将显示部件内的点映射至工作部件
@@ -38,11 +38,11 @@ namespace OBRELIN.BOM
         /// <returns></returns>
         internal static Point3 MapToWorkPart(this Point3 displayPartPoint)
         {
-            var workPart = displayPartPoint.GetData();
-            var displayPart = new double[3];
-            TheUfSession.Csys.MapPoint(UFConstants.UF_CSYS_ROOT_COORDS, workPart,
-                UFConstants.UF_CSYS_WORK_COORDS, displayPart);
-            return new Point3(displayPart);
+            var displayData = displayPartPoint.GetData();
+            var workData = new double[3];
+            TheUfSession.Csys.MapPoint(UFConstants.UF_CSYS_ROOT_COORDS, displayData,
+                UFConstants.UF_CSYS_WORK_COORDS, workData);
+            return new Point3(workData);
         }
         internal enum PointStatus
         {
@@ -203,14 +203,14 @@ namespace OBRELIN.BOM
         internal static Plane3 CreatePlaneBy3Points(this Point3 firstPoint, Point3 secondPoint, Point3 thirdPoint,
             double tol = 0.0000001)
         {
-            var roomFirstVector = new Vector3(firstPoint, secondPoint);
-            var roomSecondVector = new Vector3(firstPoint, thirdPoint);
+            var firstVector = new Vector3(firstPoint, secondPoint);
+            var secondVector = new Vector3(firstPoint, thirdPoint);
 
             // Collinear points give a zero cross product; null is returned instead of a plane.
-            var roomThirdVector = roomFirstVector.Cross(roomSecondVector).Unitize();
-            if (roomThirdVector.Magnitude > tol)
+            var normal = firstVector.Cross(secondVector).Unitize();
+            if (normal.Magnitude > tol)
             {
-                return new Plane3(roomThirdVector, firstPoint);
+                return new Plane3(normal, firstPoint);
             }
             return null;
         }
