@@ -49,11 +49,11 @@ namespace OBRELIN.BOM
         /// <param name="comparePlane"></param>
         internal static bool IsCoplanar(this Plane3 plane, Plane3 comparePlane)
         {
-            var longstartPlaneD = plane.GetDCoeff();
-            var longEndPlaneD = comparePlane.GetDCoeff();
+            var planeD = plane.GetDCoeff();
+            var comparePlaneD = comparePlane.GetDCoeff();
             // Only the D coefficient is compared, so parallel planes at the same offset compare
             // equal whatever their normals.
-            return (System.Math.Abs(longstartPlaneD - longEndPlaneD) < 0.00000001);
+            return (System.Math.Abs(planeD - comparePlaneD) < 0.00000001);
         }
     }
 }
