@@ -70,7 +70,7 @@ namespace OBRELIN.BOM
         /// </summary>
         private static void CSysMapPoint(double[] sourceOrigin, double[] sourceXAxis, double[] sourceYAxis, double[] sourceZAxis, double[] targetOrigin, double[] targetXAxis, double[] targetYAxis, double[] targetZAxis, double[] sourceData, out double[] targetData)
         {
-            double[] temp2 = new double[4];
+            double[] sourcePoint = new double[4];
             double[] A = new double[16];
             double[] matrixB = new double[16];
             A[3] = 0.0;
@@ -95,24 +95,24 @@ namespace OBRELIN.BOM
             // The result is inv(target) * source, which takes coordinates in the source frame into
             // coordinates in the target frame.
             double[] matrix = MatrixLeftDivision(matrixB, A);
-            double[] temp1 = new double[4];
+            double[] targetPoint = new double[4];
             for (int j = 0; j < 3; j++)
             {
-                temp2[j] = sourceData[j];
+                sourcePoint[j] = sourceData[j];
             }
             // Setting w = 1 lets the translation column act on the value; the fourth output
             // component is dropped.
-            temp2[3] = 1.0;
+            sourcePoint[3] = 1.0;
             for (int j = 0; j < 4; j++)
             {
-                temp1[j] = 0.0;
+                targetPoint[j] = 0.0;
                 for (int o = 0; o < 4; o++)
                 {
                     // o << 2 equals o * 4, which selects column o in the column-by-column layout.
-                    temp1[j] += matrix[j + (o << 2)] * temp2[o];
+                    targetPoint[j] += matrix[j + (o << 2)] * sourcePoint[o];
                 }
             }
-            targetData = new double[] { temp1[0], temp1[1], temp1[2] };
+            targetData = new double[] { targetPoint[0], targetPoint[1], targetPoint[2] };
         }
 
 
