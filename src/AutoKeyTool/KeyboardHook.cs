@@ -28,7 +28,7 @@ namespace OBRELIN.BOM.AutoKeyTool
 			this._proc = proc;
 		}
 
-		internal void SetinternalHook(int idHook)
+		internal void SetHook(int idHook)
 		{
 			this._hook = SetWindowsHookEx(idHook, this._proc, Marshal.GetHINSTANCE(typeof(KeyboardHook).Module), 0);
 		}

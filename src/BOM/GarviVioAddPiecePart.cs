@@ -193,7 +193,7 @@ namespace OBRELIN.BOM.BOM {
 			this._hook2 = new KeyboardHook(KeyboardHookProc2);
 			// WH_MOUSE_LL installs a low-level mouse hook, which feeds the middle-button timing in
 			// KeyboardHookProc2.
-			this._hook2.SetinternalHook(WH_MOUSE_LL);
+			this._hook2.SetHook(WH_MOUSE_LL);
 
 			MoldPartLibrary library = MoldPartLibrary.GetCurrentLibrary(false);
 
