@@ -46,9 +46,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_SPECIFYBODYORDER", false);
 				// An empty value or the "-" placeholder written by FillAttribute both mean not
 				// set, and give -1. Any other non-numeric text makes int.Parse throw.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				int result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = int.Parse(stringAttribute);
 				}
@@ -71,9 +70,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_BODYORDER", false);
 				// Same rule as SpecifySameBodyOrder: empty or "-" gives -1, and other non-numeric
 				// text throws.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				int result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = int.Parse(stringAttribute);
 				}
@@ -468,9 +466,8 @@ namespace OBRELIN.BOM
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP", false);
 				// Empty or "-" gives NaN, so callers must test with double.IsNaN rather than
 				// compare with a number. Parsing and formatting both use the current culture.
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -491,9 +488,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_X", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -514,9 +510,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_Y", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -537,9 +532,8 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "DB_CUSTOM_GAP_Z", false);
-				bool flag = !string.IsNullOrEmpty(stringAttribute) && !(stringAttribute == "-");
 				double result;
-				if (flag)
+				if (!string.IsNullOrEmpty(stringAttribute) && stringAttribute != "-")
 				{
 					result = double.Parse(stringAttribute);
 				}
@@ -595,27 +589,24 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				string text = this.GetStringAttribute(this.AttributeObject, "DB_BLANK_TYPE", false);
+				string blankType = this.GetStringAttribute(this.AttributeObject, "DB_BLANK_TYPE", false);
 				// When no type is stored, it is inferred from the stock size text. A leading 'D'
 				// or 'Φ' means a cylinder (2), and anything else non-empty means a box (1). For
 				// example, "D30L50" gives Cylinder.
-				bool flag = string.IsNullOrEmpty(text);
-				if (flag)
+				if (string.IsNullOrEmpty(blankType))
 				{
 					string blankSize = this.BlankSize;
-					bool flag2 = !string.IsNullOrEmpty(blankSize);
-					if (flag2)
+					if (!string.IsNullOrEmpty(blankSize))
 					{
-						text = ((blankSize[0] == 'D' || blankSize[0] == 'Φ') ? "2" : "1");
+						blankType = ((blankSize[0] == 'D' || blankSize[0] == 'Φ') ? "2" : "1");
 					}
 				}
-				bool flag3 = !string.IsNullOrEmpty(text) && !(text == "-");
 				AttributeBase<T>.BlankTypes result;
-				if (flag3)
+				if (!string.IsNullOrEmpty(blankType) && blankType != "-")
 				{
 					// The stored text is cast to the enum without a range check. "5" yields an
 					// undefined BlankTypes value, and non-numeric text other than "-" throws.
-					result = (AttributeBase<T>.BlankTypes)int.Parse(text);
+					result = (AttributeBase<T>.BlankTypes)int.Parse(blankType);
 				}
 				else
 				{
@@ -637,26 +628,24 @@ namespace OBRELIN.BOM
 		internal string GetSizeX()
 		{
 			string blankSize = this.BlankSize;
-			string text = "";
+			string sizeX = "";
 			// The first alternative needs at least two digits, so "2.5D" matches only "5" through
 			// the second one.
 			Regex regex = new Regex("(?<x>\\d+\\.?\\d+)D|(?<x>\\d+)D");
-			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			Regex fallbackRegex = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
+			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["x"].Value;
+				sizeX = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["x"].Value;
+					sizeX = fallbackRegex.Match(blankSize).Groups["x"].Value;
 				}
 			}
-			this.SizeX = text;
-			return text;
+			this.SizeX = sizeX;
+			return sizeX;
 		}
 
 		/// <summary>
@@ -668,8 +657,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_X", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeX();
 				}
@@ -687,25 +675,23 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeD()
 		{
-			string text = "";
+			string sizeD = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("D(?<x>\\d+\\.?\\d+)|D(?<x>\\d+)");
-			Regex regex2 = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			Regex fallbackRegex = new Regex("(?<x>\\d+\\.?\\d+)L|(?<x>\\d+)L");
+			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["x"].Value;
+				sizeD = regex.Match(blankSize).Groups["x"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["x"].Value;
+					sizeD = fallbackRegex.Match(blankSize).Groups["x"].Value;
 				}
 			}
-			this.SizeD = text;
-			return text;
+			this.SizeD = sizeD;
+			return sizeD;
 		}
 
 		internal string SizeD
@@ -713,8 +699,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_D", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeD();
 				}
@@ -732,25 +717,23 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeY()
 		{
-			string text = "";
+			string sizeY = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<y>\\d+\\.?\\d+)D|(?<y>\\d+)D");
-			Regex regex2 = new Regex("(?<y>\\d+\\.?\\d+)W|(?<y>\\d+)W");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			Regex fallbackRegex = new Regex("(?<y>\\d+\\.?\\d+)W|(?<y>\\d+)W");
+			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["y"].Value;
+				sizeY = regex.Match(blankSize).Groups["y"].Value;
 			}
 			else
 			{
-				bool flag2 = regex2.IsMatch(blankSize);
-				if (flag2)
+				if (fallbackRegex.IsMatch(blankSize))
 				{
-					text = regex2.Match(blankSize).Groups["y"].Value;
+					sizeY = fallbackRegex.Match(blankSize).Groups["y"].Value;
 				}
 			}
-			this.SizeY = text;
-			return text;
+			this.SizeY = sizeY;
+			return sizeY;
 		}
 
 		internal string SizeY
@@ -758,8 +741,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_Y", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeY();
 				}
@@ -777,16 +759,15 @@ namespace OBRELIN.BOM
 		/// </summary>
 		internal string GetSizeZ()
 		{
-			string text = "";
+			string sizeZ = "";
 			string blankSize = this.BlankSize;
 			Regex regex = new Regex("(?<z>\\d+\\.?\\d+)T|(?<z>\\d+)T");
-			bool flag = regex.IsMatch(blankSize);
-			if (flag)
+			if (regex.IsMatch(blankSize))
 			{
-				text = regex.Match(blankSize).Groups["z"].Value;
+				sizeZ = regex.Match(blankSize).Groups["z"].Value;
 			}
-			this.SizeZ = text;
-			return text;
+			this.SizeZ = sizeZ;
+			return sizeZ;
 		}
 
 		internal string SizeZ
@@ -794,8 +775,7 @@ namespace OBRELIN.BOM
 			get
 			{
 				string stringAttribute = this.GetStringAttribute(this.AttributeObject, "CPM_SIZE_Z", false);
-				bool flag = string.IsNullOrEmpty(stringAttribute);
-				if (flag)
+				if (string.IsNullOrEmpty(stringAttribute))
 				{
 					stringAttribute = this.GetSizeZ();
 				}
@@ -833,12 +813,12 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 0;
-				foreach (double num2 in value.GetData())
+				int index = 0;
+				foreach (double element in value.GetData())
 				{
 					// Each element is written with 12 decimals, so a read back can differ from the
 					// written value in the last digits.
-					this.SetStringAttribute("Position", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -865,10 +845,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 0;
-				foreach (double num2 in value.GetData())
+				int index = 0;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position2", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position2", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -884,18 +864,17 @@ namespace OBRELIN.BOM
 				Matrix3 result;
 				try
 				{
-					int num = 9;
-					double[] array = new double[num];
-					for (int i = 0; i < num; i++)
+					int count = 9;
+					double[] elements = new double[count];
+					for (int i = 0; i < count; i++)
 					{
-						array[i] = Convert.ToDouble(this.GetStringAttribute("Position", i + 3, true));
+						elements[i] = Convert.ToDouble(this.GetStringAttribute("Position", i + 3, true));
 					}
-					Matrix3 matrix = new Matrix3(array);
+					Matrix3 matrix = new Matrix3(elements);
 					// A zero X or Y axis cannot define a frame, so identity is used. A zero Z axis
 					// alone is rebuilt from X and Y, which assumes that `*` on the axis type
 					// yields a perpendicular vector.
-					bool flag = matrix.XAxis.IsZero() || matrix.YAxis.IsZero();
-					if (flag)
+					if (matrix.XAxis.IsZero() || matrix.YAxis.IsZero())
 					{
 						matrix = new Matrix3(new double[]
 						{
@@ -912,8 +891,7 @@ namespace OBRELIN.BOM
 					}
 					else
 					{
-						bool flag2 = matrix.ZAxis.IsZero();
-						if (flag2)
+						if (matrix.ZAxis.IsZero())
 						{
 							matrix.ZAxis = matrix.XAxis * matrix.YAxis;
 						}
@@ -939,10 +917,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 3;
-				foreach (double num2 in value.GetData())
+				int index = 3;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -957,15 +935,14 @@ namespace OBRELIN.BOM
 				Matrix3 result;
 				try
 				{
-					int num = 9;
-					double[] array = new double[num];
-					for (int i = 0; i < num; i++)
+					int count = 9;
+					double[] elements = new double[count];
+					for (int i = 0; i < count; i++)
 					{
-						array[i] = Convert.ToDouble(this.GetStringAttribute("Position2", i + 3, true));
+						elements[i] = Convert.ToDouble(this.GetStringAttribute("Position2", i + 3, true));
 					}
-					Matrix3 matrix = new Matrix3(array);
-					bool flag = matrix.XAxis.IsZero() || matrix.YAxis.IsZero();
-					if (flag)
+					Matrix3 matrix = new Matrix3(elements);
+					if (matrix.XAxis.IsZero() || matrix.YAxis.IsZero())
 					{
 						matrix = new Matrix3(new double[]
 						{
@@ -982,8 +959,7 @@ namespace OBRELIN.BOM
 					}
 					else
 					{
-						bool flag2 = matrix.ZAxis.IsZero();
-						if (flag2)
+						if (matrix.ZAxis.IsZero())
 						{
 							matrix.ZAxis = matrix.XAxis * matrix.YAxis;
 						}
@@ -1009,10 +985,10 @@ namespace OBRELIN.BOM
 			}
 			set
 			{
-				int num = 3;
-				foreach (double num2 in value.GetData())
+				int index = 3;
+				foreach (double element in value.GetData())
 				{
-					this.SetStringAttribute("Position2", string.Format("{0:F12}", num2), num++, false);
+					this.SetStringAttribute("Position2", string.Format("{0:F12}", element), index++, false);
 				}
 			}
 		}
@@ -1025,8 +1001,7 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 0) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 1) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 2) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 3) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 4) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 5) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 6) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 7) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 8) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 9) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 10) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 11);
-				return flag;
+				return this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 0) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 1) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 2) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 3) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 4) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 5) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 6) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 7) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 8) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 9) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 10) && this.AttributeObject.HasUserAttribute("Position", NXObject.AttributeType.String, 11);
 			}
 		}
 
@@ -1042,9 +1017,8 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = !this.PositionIsExist;
 				CSys result;
-				if (flag)
+				if (!this.PositionIsExist)
 				{
 					// When any element is missing, a default CSys is returned instead of a partly
 					// filled frame.
@@ -1069,9 +1043,8 @@ namespace OBRELIN.BOM
 		{
 			get
 			{
-				bool flag = !this.Position2IsExist;
 				CSys result;
-				if (flag)
+				if (!this.Position2IsExist)
 				{
 					result = new CSys();
 				}
@@ -1107,8 +1080,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1129,8 +1101,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1143,9 +1114,9 @@ namespace OBRELIN.BOM
 		{
 			try
 			{
-				int value2 = 0;
+				int integerValue = 0;
 				// Text that does not parse is stored as 0, since the TryParse result is ignored.
-				int.TryParse(value, out value2);
+				int.TryParse(value, out integerValue);
 				NXObject.AttributeInformation attributeInformation = new NXObject.AttributeInformation
 				{
 					Category = "OBRELIN",
@@ -1153,15 +1124,14 @@ namespace OBRELIN.BOM
 					Title = title,
 					Array = false,
 					ArrayElementIndex = -1,
-					IntegerValue = value2
+					IntegerValue = integerValue
 				};
 				// A null object is skipped silently. Update.Option.Later defers the model update.
 				obj?.SetUserAttribute(attributeInformation, Update.Option.Later);
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1185,8 +1155,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1214,8 +1183,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1233,8 +1201,7 @@ namespace OBRELIN.BOM
 			}
 			catch (Exception)
 			{
-				bool flag = isThrowError;
-				if (flag)
+				if (isThrowError)
 				{
 					throw;
 				}
@@ -1252,16 +1219,14 @@ namespace OBRELIN.BOM
             System.Reflection.PropertyInfo[] properties = this.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
             foreach (System.Reflection.PropertyInfo propertyInfo in properties)
             {
-                bool flag = propertyInfo.PropertyType == typeof(string);
-                if (flag)
+                if (propertyInfo.PropertyType == typeof(string))
                 {
                     try
                     {
                         // Reading SizeX, SizeY, SizeZ or SizeD here can first store a derived
                         // size, so those may end up derived rather than "-". Properties with no
                         // setter throw, and the exception is swallowed.
-                        bool flag2 = string.IsNullOrWhiteSpace((string)propertyInfo.GetValue(this, null));
-                        if (flag2)
+                        if (string.IsNullOrWhiteSpace((string)propertyInfo.GetValue(this, null)))
                         {
                             propertyInfo.SetValue(this, "-", new object[0]);
                         }

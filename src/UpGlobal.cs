@@ -35,10 +35,10 @@ namespace OBRELIN.BOM
         {
             // Unparsable, null or out-of-range text yields 0, so callers cannot tell a real zero
             // from a failed parse.
-            int k;
-            if (int.TryParse(value, out k))
+            int result;
+            if (int.TryParse(value, out result))
             {
-                return k;
+                return result;
             }
             return 0;
         }
@@ -51,10 +51,10 @@ namespace OBRELIN.BOM
         {
             // Parses with the current culture, so a decimal comma or point is read per the
             // machine's locale; failure yields 0.0.
-            double k;
-            if (double.TryParse(value, out k))
+            double result;
+            if (double.TryParse(value, out result))
             {
-                return k;
+                return result;
             }
             return 0.0;
 
@@ -80,7 +80,7 @@ namespace OBRELIN.BOM
                 theUfSession.Obj.AskTypeAndSubtype(j, out type, out subtype);
                 // Only subtype 0 of the solid type is kept, so other solid subtypes never reach
                 // the cast to Body below.
-                if (subtype == 0)
+                if (subtype == UFConstants.UF_solid_body_subtype)
                 {
                     tagList.Add(j);
                 }
@@ -92,8 +92,7 @@ namespace OBRELIN.BOM
             {
                 return new Body[0];
             }
-            var tempBodys = tagList.Select(obj => (Body)NXObjectManager.Get(obj)).ToArray();
-            return tempBodys;
+            return tagList.Select(obj => (Body)NXObjectManager.Get(obj)).ToArray();
         }
         /// <summary>
         /// 获取part中非实体的Tag
@@ -125,9 +124,7 @@ namespace OBRELIN.BOM
             {
                 return new DisplayableObject[0];
             }
-            var otherBodys =
-            tagList.Select(obj => NXObjectManager.Get(obj)).OfType<DisplayableObject>().ToArray();
-            return otherBodys;
+            return tagList.Select(obj => NXObjectManager.Get(obj)).OfType<DisplayableObject>().ToArray();
         }
         /// <summary>
         /// 获取指定种类的Body
@@ -202,7 +199,7 @@ namespace OBRELIN.BOM
                     while (lw != NXOpen.Tag.Null)
                     {
                         theUFSession.Obj.AskTypeAndSubtype(lw, out type, out subtype);
-                        if (subtype == 0)
+                        if (subtype == UFConstants.UF_solid_body_subtype)
                         {
                             foreach (var body in GetOccOfComponent(NXObjectManager.Get(lw) as Body, displayableComponent))
                             {
@@ -319,8 +316,7 @@ namespace OBRELIN.BOM
             }
             if (stringOfCompName == value)
             {
-                Part part = toopComponent.Prototype as Part;
-                return part;
+                return toopComponent.Prototype as Part;
             }
 
             // Depth-first search: the first matching component found in child order wins.
@@ -403,16 +399,16 @@ namespace OBRELIN.BOM
             // on.
             SessionEx.GetUFSession().Group.AskGroupData(group.Tag, out objs, out count);
 
-            var obj1 = objs?.ToList().ConvertAll(NXObjectManager.Get).ToArray();
+            var members = objs?.ToList().ConvertAll(NXObjectManager.Get).ToArray();
 
             // Sub-groups themselves are left out; only their leaf members are returned through the
             // recursion below.
-            var ret1 = obj1?.Where(obj => !(obj is Group)).OfType<NXObject>()?.ToArray();
-            var ret2 = obj1?.OfType<Group>()?.SelectMany(obj => obj.AskPosterityObjects())?.ToArray();
+            var nonGroups = members?.Where(obj => !(obj is Group)).OfType<NXObject>()?.ToArray();
+            var subGroupObjects = members?.OfType<Group>()?.SelectMany(obj => obj.AskPosterityObjects())?.ToArray();
             // Union also removes duplicates, so an object that sits in several nested groups
             // appears once.
-            if (ret1 == null) return new NXObject[0];
-            return ret2?.Union(ret1)?.ToArray();
+            if (nonGroups == null) return new NXObject[0];
+            return subGroupObjects?.Union(nonGroups)?.ToArray();
         }
         internal static void Add(this Group group, DisplayableObject obj)
         {
@@ -516,8 +512,7 @@ namespace OBRELIN.BOM
             d += tol - 0.0005;
             // For negative d the % operator keeps the sign of d, so values below zero round toward
             // zero rather than up.
-            var double3 = d - d % tol;
-            return double3;
+            return d - d % tol;
         }
         #endregion
 
