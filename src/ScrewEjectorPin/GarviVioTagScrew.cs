@@ -62,7 +62,7 @@ namespace OBRELIN.BOM.ScrewEjectorPin
       // The bodies of existing part infos are gathered once here. Bodies added later are not
       // excluded from selection.
       _partInfoBodies = theSession.Parts.Work.GetModlPartInfos().SelectMany(obj => obj.GetAllBodies()).ToArray();
-      selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[] { new Selection.MaskTriple((int)UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, (int)UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY) });
+      selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[] { new Selection.MaskTriple(UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY) });
 
       string2.ListItems = BOM.MoldPartLibrary.GetCurrentLibrary(false).Materials.GetLocalNameList();
 
