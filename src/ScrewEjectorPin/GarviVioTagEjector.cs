@@ -56,7 +56,7 @@ namespace OBRELIN.BOM.ScrewEjectorPin
       // What existing part infos are made of is gathered once, as TagScrew does.
       _partInfoObjects = theSession.Parts.Work.GetModlPartInfos().SelectMany(obj => obj.GetSelectObject()).ToArray();
       selection0.SelectMode = _onePin ? SelectObject.SelectModeType.Single : SelectObject.SelectModeType.Multiple;
-      var masks = new Selection.MaskTriple[] { new Selection.MaskTriple((int)UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, (int)UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY), new Selection.MaskTriple(UFConstants.UF_component_type, 0, 0) };
+      var masks = new Selection.MaskTriple[] { new Selection.MaskTriple(UFConstants.UF_solid_type, UFConstants.UF_solid_body_subtype, UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY), new Selection.MaskTriple(UFConstants.UF_component_type, 0, 0) };
       selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, _onePin ? masks : masks.Take(1).ToArray());
 
       _tagEjectorConfig = GarviVioTagEjectorConfig.FromFile(SessionEx.AskUserPath("Config", "GarviVioTagEjector.xml"));
