@@ -167,7 +167,7 @@ namespace OBRELIN.BOM.ProjectManagement
                 VerticalFaces = faces1.Intersect(faces2).ToArray();
                 // The convexity of the first edge at the start decides which set gives the start
                 // faces and which gives the end faces.
-                if ((int)((Edge)NXObjectManager.Get(edges1.First())).AskConvexity(0.5) == 23598)
+                if (((Edge)NXObjectManager.Get(edges1.First())).AskConvexity(0.5) == EdgeConvexity.Concave)
                 {
                     StartFaces = faces1.Except(VerticalFaces).ToArray();
                     EndFaces = faces2.Except(VerticalFaces).ToArray();
