@@ -97,7 +97,7 @@ namespace OBRELIN.BOM.ProjectManagement
                 {
                     ef.AddRange(exb.ExcludeFaces);
                 }//记录中没有本body，且类型不是Now时重新计算
-                else if (((int)excludeFaceType) != (int)ExcludeFaceType.Now)
+                else if (excludeFaceType != ExcludeFaceType.Now)
                 {
                     List<Face> list = new List<Face>();
                     //文字面
