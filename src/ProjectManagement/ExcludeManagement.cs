@@ -132,9 +132,9 @@ namespace OBRELIN.BOM.ProjectManagement
                     {
                         // The cache is rebuilt as a new array each time, so a call with n uncached
                         // bodies copies it n times.
-                        var guides = this._excludeBodyFaces.ToList();
-                        guides.Add(new ExcludeBodyFace(entity, list.ToArray()));
-                        this._excludeBodyFaces = guides.ToArray();
+                        var excludeBodyFaces = this._excludeBodyFaces.ToList();
+                        excludeBodyFaces.Add(new ExcludeBodyFace(entity, list.ToArray()));
+                        this._excludeBodyFaces = excludeBodyFaces.ToArray();
                     }
                     ef.AddRange(list);
                 }
