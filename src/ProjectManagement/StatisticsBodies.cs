@@ -66,16 +66,14 @@ namespace OBRELIN.BOM.ProjectManagement
             if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.ExcludeTextFace && GarviVioData.OBRELINDfConfig.Exclude.TextFaces.Activity)
             {
                 //基于数据集排除文本特征
-                var temp = (new OBRELINTextFace(body)).OBRELINTexts.SelectMany(obj => obj.Faces);
-                exlcuds.AddRange(temp);
+                exlcuds.AddRange((new OBRELINTextFace(body)).OBRELINTexts.SelectMany(obj => obj.Faces));
             }
 
             if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.ExcludeColorFace)
             {
                 //基于指定的颜色特征
                 int[] colors = GarviVioData.OBRELINDfConfig.Exclude.GetExcludeFaceColors();
-                var temp = body.GetFaces().Where(obj => colors.Contains(obj.Color)).ToArray();
-                exlcuds.AddRange(temp);
+                exlcuds.AddRange(body.GetFaces().Where(obj => colors.Contains(obj.Color)).ToArray());
             }
 
             return exlcuds.Distinct().ToArray();
