@@ -88,7 +88,7 @@ namespace OBRELIN.BOM.ProjectManagement
             Body[] bodies = (mirrorBodies == null ? compareBodies : compareBodies.Union(mirrorBodies).ToArray());
             // A body counts as still unassigned while its SameBodyOrder attribute converts to a
             // negative number; the reset below sets every body to -1 before grouping.
-            Func<Body, bool> predicate = (theBody => Convert.ToInt32((new BodyAttribute(theBody)).SameBodyOrder) < 0);
+            Func<Body, bool> predicate = (theBody => (new BodyAttribute(theBody)).SameBodyOrder < 0);
 
             int count = bodies.Length;
             Dictionary<int, List<BoundingBox>> result = new Dictionary<int, List<BoundingBox>>();
