@@ -131,7 +131,7 @@ namespace OBRELIN.BOM.ProjectManagement
                     {
                         if (userAttribute.Name == String.Label)
                         {
-                            new ObjAttribute(part.AttributeObject).SetStringAttribute((NXObject)part.AttributeObject, userAttribute.AttributeTitle, String.Value, false);
+                            new ObjAttribute(part.AttributeObject).SetStringAttribute(part.AttributeObject, userAttribute.AttributeTitle, String.Value, false);
                         }
                     }
                 }
