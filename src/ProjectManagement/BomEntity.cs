@@ -71,8 +71,7 @@ namespace OBRELIN.BOM.ProjectManagement
             {
                 // A default CSys is passed, so the box is taken in that frame rather than the
                 // body's own.
-                MyNX.Numerics.CSys setMatrix = new MyNX.Numerics.CSys();
-                return new BoundingBox(new DisplayableObject[] { Prototype }, setMatrix, true);
+                return new BoundingBox(new DisplayableObject[] { Prototype }, new MyNX.Numerics.CSys(), true);
             }
         }
 
