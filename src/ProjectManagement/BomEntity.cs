@@ -24,9 +24,9 @@ namespace OBRELIN.BOM.ProjectManagement
         /// Body进来后，找到[org同模号，spec同模号，body类型]相同的其他body
         internal BomEntity(Body body, Body[] bodySet) : base(body)
         {
-            var select = new BodyAttribute(body);
-            int same = select.SameBodyOrder;
-            int spec = select.SpecifySameBodyOrder;
+            var attribute = new BodyAttribute(body);
+            int same = attribute.SameBodyOrder;
+            int spec = attribute.SpecifySameBodyOrder;
             this.FileName = Path.GetFileNameWithoutExtension(body.OwningPart.FullPath);
             this.Prototype = body;
             this.AttributeObject = body;
@@ -39,8 +39,8 @@ namespace OBRELIN.BOM.ProjectManagement
         /// Body进来后，找到[org同模号，body类型]相同的其他body
         internal BomEntity(Body body) : base(body)
         {
-            var select = new BodyAttribute(body);
-            int same = select.SameBodyOrder;
+            var attribute = new BodyAttribute(body);
+            int same = attribute.SameBodyOrder;
             this.FileName = Path.GetFileNameWithoutExtension(body.OwningPart.FullPath);
             this.Prototype = body;
             this.AttributeObject = body;
@@ -102,11 +102,11 @@ namespace OBRELIN.BOM.ProjectManagement
             var proPos = new BodyAttribute(Prototype).Position;
             foreach (var body in SameBodys)
             {
-                var select = new BodyAttribute(body);
-                var former = select.Position;
+                var attribute = new BodyAttribute(body);
+                var former = attribute.Position;
                 // Each member's position is recomputed from the prototype's position and its own
                 // former position. The prototype is updated too when it is in the group.
-                select.Position = csys.Transform(proPos, former);
+                attribute.Position = csys.Transform(proPos, former);
             }
         }
 
@@ -116,9 +116,9 @@ namespace OBRELIN.BOM.ProjectManagement
             var proPos = new BodyAttribute(Prototype).Position2;
             foreach (var body in SameBodys)
             {
-                var select = new BodyAttribute(body);
-                var former = select.Position2;
-                select.Position2 = csys.Transform(proPos, former);
+                var attribute = new BodyAttribute(body);
+                var former = attribute.Position2;
+                attribute.Position2 = csys.Transform(proPos, former);
             }
         }
 
@@ -159,19 +159,19 @@ namespace OBRELIN.BOM.ProjectManagement
         {
             foreach (var item in SameBodys)
             {
-                var select = new BodyAttribute(item);
-                select.CustomGap = tol;
+                var attribute = new BodyAttribute(item);
+                attribute.CustomGap = tol;
                 if (!double.IsNaN(tolX))
                 {
-                    select.CustomGapX = tolX;
+                    attribute.CustomGapX = tolX;
                 }
                 if (!double.IsNaN(tolY))
                 {
-                    select.CustomGapY = tolY;
+                    attribute.CustomGapY = tolY;
                 }
                 if (!double.IsNaN(tolZ))
                 {
-                    select.CustomGapZ = tolZ;
+                    attribute.CustomGapZ = tolZ;
                 }
             }
 
