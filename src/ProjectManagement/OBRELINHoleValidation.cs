@@ -31,8 +31,7 @@ namespace OBRELIN.BOM.ProjectManagement
         {
             if (bodys.Length == 0) return;
             _ = theSession.Parts.Work;
-            Body[] transformedBodys = bodys;
-            bodyHolesManager = new BodyHolesManager(transformedBodys);
+            bodyHolesManager = new BodyHolesManager(bodys);
         }
 
         internal class BodyHolesManager : IEnumerable<BodyHoles>
