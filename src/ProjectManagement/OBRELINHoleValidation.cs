@@ -69,14 +69,14 @@ namespace OBRELIN.BOM.ProjectManagement
                 {
                     foreach (BodyHole hole in item)
                     {
-                        UpFeatureHole max = hole.ProgressHole.DetailDefine?.FeatureHole;
+                        UpFeatureHole featureHole = hole.ProgressHole.DetailDefine?.FeatureHole;
                         // This stops the whole body at the first hole without a feature
                         // definition, and later holes of that body get no standard lookup.
-                        if (max == null) break;
-                        double diameter = max.Diameter;
+                        if (featureHole == null) break;
+                        double diameter = featureHole.Diameter;
                         // Only through holes (not pockets) are looked up as screw clearance holes,
                         // while every hole is tried as a tap drill size.
-                        if (!max.IsPocket)
+                        if (!featureHole.IsPocket)
                         {
                             hole.ScrewClearanceStandard =
                                         ScrewClearanceStandard.FirstOrDefault(obj => CompareDouble(obj.HoleDiameter, diameter));
@@ -169,8 +169,8 @@ namespace OBRELIN.BOM.ProjectManagement
 
         internal class BodyHoles : IEnumerable<BodyHole>
         {
-            private readonly List<BodyHole> _theDetailDefines;
-            internal BodyHoles(Body body, UpFaceRecognitionFactroy factroy1, UpHoleRecognitionFactroy factroy2)
+            private readonly List<BodyHole> _theHoles;
+            internal BodyHoles(Body body, UpFaceRecognitionFactroy faceRecognition, UpHoleRecognitionFactroy holeRecognition)
             {
                 Part owningPart = null;
                 Component owningComponent = null;
@@ -189,22 +189,22 @@ namespace OBRELIN.BOM.ProjectManagement
                     owningPart = body.OwningPart as Part;
                 }
 
-                _theDetailDefines = new List<BodyHole>();
+                _theHoles = new List<BodyHole>();
                 // A failure in recognition is written to the listing window and leaves the body
                 // with the holes added so far, or none.
                 try
                 {
-                    UpFaceSet[] upFaceSet1 = factroy1.RecognizeHoles(body);
-                    upFaceSet1 = FiterFace_cb(upFaceSet1);
+                    UpFaceSet[] upFaceSets = faceRecognition.RecognizeHoles(body);
+                    upFaceSets = FiterFace_cb(upFaceSets);
 
                     int ID = 0;
                     // A fresh cache list per body is passed by reference to every hole of that
                     // body.
                     List<BodyHole.HoleInstructionTypeCache> caches = new List<BodyHole.HoleInstructionTypeCache>();
-                    UpDetailDefine[] detailDefines2 = factroy2.Recognize(upFaceSet1).Where(FiterHole_cb).ToArray();
-                    foreach (UpDetailDefine item in detailDefines2)
+                    UpDetailDefine[] detailDefines = holeRecognition.Recognize(upFaceSets).Where(FiterHole_cb).ToArray();
+                    foreach (UpDetailDefine item in detailDefines)
                     {
-                        _theDetailDefines.Add(new BodyHole(ID, item, body, owningPart, owningComponent, transform, ref caches));
+                        _theHoles.Add(new BodyHole(ID, item, body, owningPart, owningComponent, transform, ref caches));
                         ID++;
                     }
                 }
@@ -215,12 +215,12 @@ namespace OBRELIN.BOM.ProjectManagement
                 }
                 // Sorting uses BodyHole.CompareTo, which orders holes by their feature
                 // definitions.
-                _theDetailDefines.Sort();
+                _theHoles.Sort();
                 Body = body;
                 OwningComponent = owningComponent;
                 OwningPart = owningPart;
             }
-            internal BodyHoles(Body body, UpFaceSet[] facesets, UpHoleRecognitionFactroy factroy2)
+            internal BodyHoles(Body body, UpFaceSet[] facesets, UpHoleRecognitionFactroy holeRecognition)
             {
                 Part owningPart = null;
                 Component owningComponent = null;
@@ -237,15 +237,15 @@ namespace OBRELIN.BOM.ProjectManagement
                     owningPart = body.OwningPart as Part;
                 }
 
-                _theDetailDefines = new List<BodyHole>();
+                _theHoles = new List<BodyHole>();
                 try
                 {
                     int ID = 0;
                     List<BodyHole.HoleInstructionTypeCache> caches = new List<BodyHole.HoleInstructionTypeCache>();
-                    UpDetailDefine[] detailDefines2 = factroy2.Recognize(facesets).Where(FiterHole_cb).ToArray();
-                    foreach (UpDetailDefine item in detailDefines2)
+                    UpDetailDefine[] detailDefines = holeRecognition.Recognize(facesets).Where(FiterHole_cb).ToArray();
+                    foreach (UpDetailDefine item in detailDefines)
                     {
-                        _theDetailDefines.Add(new BodyHole(ID, item, body, owningPart, owningComponent, transform, ref caches));
+                        _theHoles.Add(new BodyHole(ID, item, body, owningPart, owningComponent, transform, ref caches));
                         ID++;
                     }
                 }
@@ -254,7 +254,7 @@ namespace OBRELIN.BOM.ProjectManagement
                     ListingWindowEx.WriteToListingWindow(ee);
                     ee.Data.Clear();
                 }
-                _theDetailDefines.Sort();
+                _theHoles.Sort();
                 Body = body;
                 OwningComponent = owningComponent;
                 OwningPart = owningPart;
@@ -431,29 +431,29 @@ namespace OBRELIN.BOM.ProjectManagement
             internal Body Body { get; }
             internal Component OwningComponent { get; }
             internal Part OwningPart { get; }
-            internal int Count => _theDetailDefines.Count;
-            internal BodyHole[] Holes => _theDetailDefines.ToArray();
+            internal int Count => _theHoles.Count;
+            internal BodyHole[] Holes => _theHoles.ToArray();
             internal string Icon => "hole_geom";
             IEnumerator IEnumerable.GetEnumerator() => GetEnumerator();
             public IEnumerator<BodyHole> GetEnumerator()
             {
-                foreach (var feature in _theDetailDefines)
+                foreach (var feature in _theHoles)
                 {
                     yield return feature;
                 }
             }
             public override string ToString()
             {
-                string text = Body.Name;
-                if (string.IsNullOrWhiteSpace(text))
+                string name = Body.Name;
+                if (string.IsNullOrWhiteSpace(name))
                 {
-                    text = Body.JournalIdentifier;
+                    name = Body.JournalIdentifier;
                 }
                 if (OwningComponent != null)
                 {
-                    text = $"{OwningComponent.DisplayName} {text}";
+                    name = $"{OwningComponent.DisplayName} {name}";
                 }
-                return text;
+                return name;
             }
         }
         internal class BodyHole : IComparable
@@ -683,11 +683,11 @@ namespace OBRELIN.BOM.ProjectManagement
                         FaceProps props = face.AskFaceProps2();
                         if (props.UnitFaceNormal.IsParallel(recVector))
                         {
-                            double TD = props.Point.DistanceToPlane(spt, recVector);
-                            double BD = props.Point.DistanceToPlane(ept, recVector);
+                            double bottomDistance = props.Point.DistanceToPlane(spt, recVector);
+                            double topDistance = props.Point.DistanceToPlane(ept, recVector);
                             // A face on the min plane is taken as the bottom, and one on the max
                             // plane as the top; the largest one by its box footprint wins.
-                            if (Math.Abs(TD) < zTolerance)
+                            if (Math.Abs(bottomDistance) < zTolerance)
                             {
                                 BoundingBox Box1 = new BoundingBox(new[] { face }, new CSys(origin, matrix));
                                 double areaScale1 = Box1.Length * Box1.Width;
@@ -697,7 +697,7 @@ namespace OBRELIN.BOM.ProjectManagement
                                     bottomface = face;
                                 }
                             }
-                            if (Math.Abs(BD) < zTolerance)
+                            if (Math.Abs(topDistance) < zTolerance)
                             {
                                 BoundingBox Box2 = new BoundingBox(new[] { face }, new CSys(origin, matrix));
                                 double areaScale2 = Box2.Length * Box2.Width;
