@@ -238,7 +238,6 @@ namespace OBRELIN.BOM.ProjectManagement
             }
             Matrix3 matrix3 = box.Orientation.Orientation;
             List<TestBoundingBoxFaceData> list = new List<TestBoundingBoxFaceData>();
-            int num = 0;
             bool[] flags = new bool[3];
             foreach (Face face in body.GetFaces())
             {
@@ -249,7 +248,6 @@ namespace OBRELIN.BOM.ProjectManagement
                     if (testBoundingBoxFaceData.IsOrthogonal
                         && !testBoundingBoxFaceData.IsCylindrical)
                     {
-                        num++;
                         if (matrix3.XAxis.IsParallel(testBoundingBoxFaceData.RefNormal))
                             flags[0] = true;
                         else if (matrix3.YAxis.IsParallel(testBoundingBoxFaceData.RefNormal))
