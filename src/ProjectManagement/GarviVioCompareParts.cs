@@ -280,12 +280,12 @@ namespace OBRELIN.BOM.ProjectManagement
                 // first.
                 if (testBoundingBoxFaceDatas.Length <= 2) continue;
                 TestBoundingBoxFaceData first = testBoundingBoxFaceDatas.First();
-                TestBoundingBoxFaceData orDefault = testBoundingBoxFaceDatas.FirstOrDefault(obj => obj.Normal.IsPerpendicular(first.Normal));
-                if (orDefault == null) continue;
+                TestBoundingBoxFaceData perpendicular = testBoundingBoxFaceDatas.FirstOrDefault(obj => obj.Normal.IsPerpendicular(first.Normal));
+                if (perpendicular == null) continue;
                 res = true;
                 // The Z axis of the new frame comes from the first face's normal, and the frame is
                 // built from two perpendicular face directions.
-                return new NXOpen.BoundingBox(box.Proptype, new CSys(new Point3(), first.Normal, orDefault.Normal),true);
+                return new NXOpen.BoundingBox(box.Proptype, new CSys(new Point3(), first.Normal, perpendicular.Normal),true);
             }
             foreach (var result in results1)
             {
@@ -296,10 +296,10 @@ namespace OBRELIN.BOM.ProjectManagement
                 TestBoundingBoxFaceData first = testBoundingBoxFaceDatas.First();
                 // The perpendicular partner is looked for among every face in the group, planar
                 // ones included, not only among the cylinders.
-                TestBoundingBoxFaceData orDefault = result.FirstOrDefault(obj => obj.Normal.IsPerpendicular(first.Normal));
-                if (orDefault == null) continue;
+                TestBoundingBoxFaceData perpendicular = result.FirstOrDefault(obj => obj.Normal.IsPerpendicular(first.Normal));
+                if (perpendicular == null) continue;
                 res = true;
-                return new NXOpen.BoundingBox(box.Proptype, new CSys(new Point3(), first.Normal, orDefault.Normal),true);
+                return new NXOpen.BoundingBox(box.Proptype, new CSys(new Point3(), first.Normal, perpendicular.Normal),true);
             }
             var results2 = list.GroupBy(obj => obj.Product).ToArray();
             // Each pass tries the most populous product groups first. Those groups are then
@@ -325,8 +325,8 @@ namespace OBRELIN.BOM.ProjectManagement
                             continue;
                         // Only a third face perpendicular to either of the first two is required.
                         // The frame itself is built from the first two alone.
-                        TestBoundingBoxFaceData orDefault = raw.FirstOrDefault(obj => obj.Normal.IsPerpendicular(testBoundingBoxFaceData1.Normal) || obj.Normal.IsPerpendicular(testBoundingBoxFaceData2.Normal));
-                        if (orDefault != null)
+                        TestBoundingBoxFaceData perpendicular = raw.FirstOrDefault(obj => obj.Normal.IsPerpendicular(testBoundingBoxFaceData1.Normal) || obj.Normal.IsPerpendicular(testBoundingBoxFaceData2.Normal));
+                        if (perpendicular != null)
                         {
                             res = true;
                             return new NXOpen.BoundingBox(box.Proptype, new CSys(new Point3(), testBoundingBoxFaceData1.Normal, testBoundingBoxFaceData2.Normal),true);
@@ -428,10 +428,10 @@ namespace OBRELIN.BOM.ProjectManagement
             if (displayableObjects == null || !displayableObjects.Any()) return;
             Layer.StateCollection states = theSession.Parts.Work.Layers.GetStates();
             int workLayer = theSession.Parts.Work.Layers.WorkLayer;
-            int[] array = displayableObjects.Select(obj => obj.Layer).Distinct().ToArray();
-            foreach (int num in array)
+            int[] layers = displayableObjects.Select(obj => obj.Layer).Distinct().ToArray();
+            foreach (int layer in layers)
             {
-                if (workLayer != num) states.SetState(num, Layer.State.Selectable);
+                if (workLayer != layer) states.SetState(layer, Layer.State.Selectable);
             }
             theSession.Parts.Work.Layers.SetStates(states);
             theSession.DisplayManager.UnblankObjects(displayableObjects);
@@ -623,11 +623,11 @@ namespace OBRELIN.BOM.ProjectManagement
                         double maxNum = evalLineDatas.Max(obj => obj.Length);
                         // The in-plane rotation is taken from the longest straight edge lying
                         // across Z. Among edges of equal length within 0.001, the first one wins.
-                        EvalLineData<NXOpen.Edge> orDefault = evalLineDatas.First(obj => Math.Abs(obj.Length - maxNum) < 0.001);
-                        double angle_1 = orDefault.UnitVector.AskAngleBetween(cSys3.XAxis, cSys3.ZAxis);
-                        double[] csys2 = new double[9];
-                        theUfSession.Mtx3.RotateAboutAxis((double[])cSys3.ZAxis, angle_1, csys2);
-                        cSys3.Orientation = cSys3.Orientation.Multiply(new Matrix3(csys2));
+                        EvalLineData<NXOpen.Edge> longestEdge = evalLineDatas.First(obj => Math.Abs(obj.Length - maxNum) < 0.001);
+                        double angle_1 = longestEdge.UnitVector.AskAngleBetween(cSys3.XAxis, cSys3.ZAxis);
+                        double[] rotation = new double[9];
+                        theUfSession.Mtx3.RotateAboutAxis((double[])cSys3.ZAxis, angle_1, rotation);
+                        cSys3.Orientation = cSys3.Orientation.Multiply(new Matrix3(rotation));
                     }
                 }
 
@@ -676,11 +676,11 @@ namespace OBRELIN.BOM.ProjectManagement
                 // Z to follow the majority of hole directions along it.
                 if (SmartCorrection.FeatureAuxiliary == 1 || SmartCorrection.FeatureAuxiliary == 2)
                 {
-                    var s = new OBRELINHoleValidation(new[] { body }).Holes?.FirstOrDefault();
-                    if (s != null)
+                    var bodyHoles = new OBRELINHoleValidation(new[] { body }).Holes?.FirstOrDefault();
+                    if (bodyHoles != null)
                     {
                         int[] nums = new int[3];
-                        foreach (var bodyHole in s.Holes)
+                        foreach (var bodyHole in bodyHoles.Holes)
                         {
                             var axis = bodyHole.Orientation.ZAxis;
                             if (axis.IsParallel(cSys3.XAxis))
@@ -696,14 +696,14 @@ namespace OBRELIN.BOM.ProjectManagement
                                 nums[2]++;
                             }
                         }
-                        int res = nums.Max();
+                        int maxCount = nums.Max();
                         // On a tie in hole counts Z is kept, and after that Y is preferred over X.
-                        if (res == nums[2])
+                        if (maxCount == nums[2])
                         {
                             if (SmartCorrection.FeatureAuxiliary == 2)
                             {
                                 int[] numsPlus = new int[2];
-                                foreach (var onlyHole in s.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.ZAxis)))
+                                foreach (var onlyHole in bodyHoles.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.ZAxis)))
                                 {
                                     if (onlyHole.Orientation.ZAxis.IsNegated(cSys3.ZAxis))
                                     {
@@ -720,10 +720,10 @@ namespace OBRELIN.BOM.ProjectManagement
                                 }
                             }
                         }
-                        else if (res == nums[1])
+                        else if (maxCount == nums[1])
                         {
                             int[] numsPlus = new int[2];
-                            foreach (var onlyHole in s.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.YAxis)))
+                            foreach (var onlyHole in bodyHoles.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.YAxis)))
                             {
                                 if (onlyHole.Orientation.ZAxis.IsNegated(cSys3.YAxis))
                                 {
@@ -746,7 +746,7 @@ namespace OBRELIN.BOM.ProjectManagement
                         else
                         {
                             int[] numsPlus = new int[2];
-                            foreach (var onlyHole in s.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.XAxis)))
+                            foreach (var onlyHole in bodyHoles.Holes.Where(obj => obj.Orientation.ZAxis.IsParallel(cSys3.XAxis)))
                             {
                                 if (onlyHole.Orientation.ZAxis.IsNegated(cSys3.XAxis))
                                 {
