@@ -356,14 +356,14 @@ namespace OBRELIN.BOM.ProjectManagement
                 Func<SelectionEx, Plane> funPlane = (selection) =>
                 {
                     Face[] planes = selection.SelectedObjects.OfType<Face>().ToArray();
-                    int num = planes.Length;
+                    int faceCount = planes.Length;
                     // A selection with no faces yields null. Apply is enabled only when all three
                     // selections are non-empty, so this case is not reached through the button.
-                    if (num == 0)
+                    if (faceCount == 0)
                     {
                         return null;
                     }
-                    else if (num > 1)
+                    else if (faceCount > 1)
                     {
                         // The point and normal given at creation are placeholders, because the
                         // method and geometry set afterwards determine the plane.
