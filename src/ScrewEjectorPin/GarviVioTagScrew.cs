@@ -332,8 +332,8 @@ namespace OBRELIN.BOM.ScrewEjectorPin
         // When toggle01 is on, only bodies with a found hex socket pass the filter.
         if (toggle01.Value)
         {
-          var re = FindHexagon(body);
-          if (re.IsSuccess)
+          var hexagon = FindHexagon(body);
+          if (hexagon.IsSuccess)
             return true;
           else
             return false;
