@@ -37,7 +37,6 @@ namespace OBRELIN.BOM.ProjectManagement
             {
                 Body obj = bodys[objid];
                 int sameBodyOrder = new BodyAttribute(obj).SameBodyOrder;
-                PartInfoBase.Categorys objCategorys = obj.AskBodyType();
                 // A negative order means the body is not grouped, so it gets no entry.
                 if (sameBodyOrder <= -1) continue;
 
