@@ -66,16 +66,14 @@ namespace OBRELIN.BOM.ProjectManagement
             if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.ExcludeTextFace && GarviVioData.OBRELINDfConfig.Exclude.TextFaces.Activity)
             {
                 //基于数据集排除文本特征
-                var temp = (new OBRELINTextFace(body)).OBRELINTexts.SelectMany(obj => obj.Faces);
-                exlcuds.AddRange(temp);
+                exlcuds.AddRange((new OBRELINTextFace(body)).OBRELINTexts.SelectMany(obj => obj.Faces));
             }
 
             if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.ExcludeColorFace)
             {
                 //基于指定的颜色特征
                 int[] colors = GarviVioData.OBRELINDfConfig.Exclude.GetExcludeFaceColors();
-                var temp = body.GetFaces().Where(obj => colors.Contains(obj.Color)).ToArray();
-                exlcuds.AddRange(temp);
+                exlcuds.AddRange(body.GetFaces().Where(obj => colors.Contains(obj.Color)).ToArray());
             }
 
             return exlcuds.Distinct().ToArray();
@@ -90,7 +88,7 @@ namespace OBRELIN.BOM.ProjectManagement
             Body[] bodies = (mirrorBodies == null ? compareBodies : compareBodies.Union(mirrorBodies).ToArray());
             // A body counts as still unassigned while its SameBodyOrder attribute converts to a
             // negative number; the reset below sets every body to -1 before grouping.
-            Func<Body, bool> predicate = (theBody => Convert.ToInt32((new BodyAttribute(theBody)).SameBodyOrder) < 0);
+            Func<Body, bool> predicate = (theBody => (new BodyAttribute(theBody)).SameBodyOrder < 0);
 
             int count = bodies.Length;
             Dictionary<int, List<BoundingBox>> result = new Dictionary<int, List<BoundingBox>>();
