@@ -33,14 +33,14 @@ namespace OBRELIN.BOM.BOM
 
             // 考虑底面可能有圆角情况
             Axis3 axis = new Axis3(Position, MajorAxis);
-            // Conical neighbours on the same axis, joined by edges whose convexity code is 23597,
+            // Conical neighbours on the same axis, joined by convex edges only,
             // add their length to the height.
             foreach (var item in face.AskAdjacFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Conical))
             {
                 ConeData coneData = item.AskConeData();
                 if (coneData.GetAxis() != axis) continue;
                 var edges = face.AskSharedEdges(item);
-                if (edges.Any(obj => !((int)obj.AskConvexity(0.5) == 23597))) continue;
+                if (edges.Any(obj => obj.AskConvexity(0.5) != EdgeConvexity.Convex)) continue;
 
                 height += (coneData.TopPosition - coneData.BottomPoint).Magnitude;
             }
