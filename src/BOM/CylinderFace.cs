@@ -129,7 +129,7 @@ namespace OBRELIN.BOM.BOM
             // cycles.
             if (!edges.Any()) return new Face[0];
 
-            List<Face> tols = new List<Face>();
+            List<Face> planarFaces = new List<Face>();
             foreach (var edge in edges)
             {
                 var faceArray = edge.GetFaces().Except(faces).ToArray();
@@ -139,18 +139,18 @@ namespace OBRELIN.BOM.BOM
                 {
                     if (item.SolidFaceType == Face.FaceType.Planar)
                     {
-                        tols.Add(item);
+                        planarFaces.Add(item);
                         // The first planar face ends that edge's search; later faces on the same
                         // edge are not followed.
                         break;
                     }
 
                     var subEdges = item.GetEdges().Where(obj => obj.SolidEdgeType == Edge.EdgeType.Circular).ToArray();
-                    tols.AddRange(TrackPlanar(subEdges, ref faces));
+                    planarFaces.AddRange(TrackPlanar(subEdges, ref faces));
                 }
             }
 
-            return tols.ToArray();
+            return planarFaces.ToArray();
         }
 
         internal string GetDiameterString()
