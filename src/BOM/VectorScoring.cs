@@ -102,12 +102,12 @@ namespace OBRELIN.BOM.BOM
         /// subset of Parallel, and Parallel a subset of Score, so the numerator is then 0 as well
         /// and the ratio comes out as 0.
         /// </summary>
-        private double AskRatio(int num1, int num2)
+        private double AskRatio(int numerator, int denominator)
         {
-            if (num2 != 0)
-                return (double)num1 / (double)num2;
+            if (denominator != 0)
+                return (double)numerator / (double)denominator;
             else
-                return num1;
+                return numerator;
         }
 
         /// <summary>
@@ -117,37 +117,37 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         public int CompareTo(VectorScoring other)
         {
-            double vDouble;
-            int vBack;
+            double difference;
+            int result;
 
-            vDouble = ParallelRatio - other.ParallelRatio;
+            difference = ParallelRatio - other.ParallelRatio;
 
-            if (vDouble > 0.01)
-                vBack = 1;
+            if (difference > 0.01)
+                result = 1;
             else
-                if (vDouble < -0.01)
-                    vBack = -1;
+                if (difference < -0.01)
+                    result = -1;
                 else
                 {
-                    vDouble = SameRatio - other.SameRatio;
+                    difference = SameRatio - other.SameRatio;
 
-                    if (vDouble > 0.01)
-                        vBack = 1;
+                    if (difference > 0.01)
+                        result = 1;
                     else
-                        if (vDouble < -0.01)
-                            vBack = -1;
+                        if (difference < -0.01)
+                            result = -1;
                         else
                         {
                             if (SameScore > other.SameScore)
-                                vBack = 1;
+                                result = 1;
                             else if (SameScore < other.SameScore)
-                                vBack = -1;
+                                result = -1;
                             else
-                                vBack = 0;
+                                result = 0;
                         }
                 }
 
-            return vBack;
+            return result;
         }
 
         public override string ToString()
@@ -161,7 +161,7 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         internal static VectorScoring[] GetScorings(CSys cSys, FaceAndVector[] faces)
         {
-            List<VectorScoring> list = new List<VectorScoring>()
+            List<VectorScoring> scorings = new List<VectorScoring>()
             {
                 new VectorScoring(cSys.XAxis, faces),
                 new VectorScoring(cSys.YAxis, faces),
@@ -169,9 +169,9 @@ namespace OBRELIN.BOM.BOM
             };
             // Sort is ascending by CompareTo, so Reverse puts the best-aligned axis at index 0.
             // Sort is not stable, so the order of fully tied axes is not guaranteed.
-            list.Sort();
-            list.Reverse();
-            return list.ToArray();
+            scorings.Sort();
+            scorings.Reverse();
+            return scorings.ToArray();
         }
     }
 }
