@@ -473,8 +473,7 @@ namespace OBRELIN.BOM.BOM
             // A linked PartInfo takes precedence; otherwise all linked bodies are measured
             // together.
             PartInfo partInfo = bodies.OfType<PartInfo>().FirstOrDefault();
-            var tempObj = partInfo;
-            if (tempObj != null)
+            if (partInfo != null)
             {
                 this.Calculate(partInfo);
             }
