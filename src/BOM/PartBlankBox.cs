@@ -243,12 +243,12 @@ namespace OBRELIN.BOM.BOM
                     {
                         // 计算最小顶点与坐标系
                         CSys valueCSys = this.CSys.ToCSys();
-                        Point3 minCorner = valueCSys.Origin;
+                        Point3 origin = valueCSys.Origin;
                         Matrix3 matrix = valueCSys.Orientation;
                         // BlankMin values are in CSys coordinates, so the corner is origin plus
                         // each axis times its BlankMin. Example: BlankMin X = -1.4 places the
                         // corner 1.4 along -X from the origin.
-                        Point3 ptMin = minCorner + matrix.XAxis * lineRounds[0].BlankMin + matrix.YAxis * lineRounds[1].BlankMin + matrix.ZAxis * lineRounds[2].BlankMin;
+                        Point3 ptMin = origin + matrix.XAxis * lineRounds[0].BlankMin + matrix.YAxis * lineRounds[1].BlankMin + matrix.ZAxis * lineRounds[2].BlankMin;
                         // 开始显示
                         this.DisplayBlock(eventObject.DisplayContext, ptMin, matrix, lineRounds[0].BlankValue, lineRounds[1].BlankValue, lineRounds[2].BlankValue);
                     }
@@ -265,12 +265,12 @@ namespace OBRELIN.BOM.BOM
                     {
                         // 计算最小顶点与坐标系
                         CSys valueCSys = this.CSys.ToCSys();
-                        Point3 minCorner = valueCSys.Origin;
+                        Point3 origin = valueCSys.Origin;
                         Matrix3 matrix = valueCSys.Orientation;
                         // Only Z is shifted for the cylinder: by the blank's lower Z relative to
                         // MinCorner.Z, i.e. by minus the negative Z allowance and its rounding
                         // share.
-                        Point3 ptMin = minCorner + matrix.ZAxis * (lineRounds[2].BlankMin - this.MinCorner.Z);
+                        Point3 ptMin = origin + matrix.ZAxis * (lineRounds[2].BlankMin - this.MinCorner.Z);
                         // 开始显示
                         this.DisplayCylinder(eventObject.DisplayContext, new CSys(ptMin, matrix), lineRounds[3].BlankValue, lineRounds[2].BlankValue);
                     }
@@ -293,20 +293,20 @@ namespace OBRELIN.BOM.BOM
         {
             // Degenerate boxes are skipped so no zero-length polylines are drawn.
             if (length < 1.0E-9 || width < 1.0E-9 || height < 1.0E-9) return;
-            Point3[] ptMax = new Point3[8];
-            ptMax[0] = minCorner;
-            ptMax[1] = minCorner + matrix.XAxis * length;
-            ptMax[2] = minCorner + matrix.XAxis * length + matrix.YAxis * width;
-            ptMax[3] = minCorner + matrix.YAxis * width;
-            ptMax[4] = minCorner + matrix.ZAxis * height;
-            ptMax[5] = minCorner + matrix.XAxis * length + matrix.ZAxis * height;
-            ptMax[6] = minCorner + matrix.XAxis * length + matrix.YAxis * width + matrix.ZAxis * height;
-            ptMax[7] = minCorner + matrix.YAxis * width + matrix.ZAxis * height;
+            Point3[] corners = new Point3[8];
+            corners[0] = minCorner;
+            corners[1] = minCorner + matrix.XAxis * length;
+            corners[2] = minCorner + matrix.XAxis * length + matrix.YAxis * width;
+            corners[3] = minCorner + matrix.YAxis * width;
+            corners[4] = minCorner + matrix.ZAxis * height;
+            corners[5] = minCorner + matrix.XAxis * length + matrix.ZAxis * height;
+            corners[6] = minCorner + matrix.XAxis * length + matrix.YAxis * width + matrix.ZAxis * height;
+            corners[7] = minCorner + matrix.YAxis * width + matrix.ZAxis * height;
             // 显示
-            displayContext.DisplayPolyline(new Point3d[] { (Point3d)ptMax[0], (Point3d)ptMax[1], (Point3d)ptMax[5], (Point3d)ptMax[4] });
-            displayContext.DisplayPolyline(new Point3d[] { (Point3d)ptMax[1], (Point3d)ptMax[2], (Point3d)ptMax[6], (Point3d)ptMax[5] });
-            displayContext.DisplayPolyline(new Point3d[] { (Point3d)ptMax[2], (Point3d)ptMax[3], (Point3d)ptMax[7], (Point3d)ptMax[6] });
-            displayContext.DisplayPolyline(new Point3d[] { (Point3d)ptMax[3], (Point3d)ptMax[0], (Point3d)ptMax[4], (Point3d)ptMax[7] });
+            displayContext.DisplayPolyline(new Point3d[] { (Point3d)corners[0], (Point3d)corners[1], (Point3d)corners[5], (Point3d)corners[4] });
+            displayContext.DisplayPolyline(new Point3d[] { (Point3d)corners[1], (Point3d)corners[2], (Point3d)corners[6], (Point3d)corners[5] });
+            displayContext.DisplayPolyline(new Point3d[] { (Point3d)corners[2], (Point3d)corners[3], (Point3d)corners[7], (Point3d)corners[6] });
+            displayContext.DisplayPolyline(new Point3d[] { (Point3d)corners[3], (Point3d)corners[0], (Point3d)corners[4], (Point3d)corners[7] });
         }
         /// <summary>
         /// 圆柱显示
@@ -355,20 +355,20 @@ namespace OBRELIN.BOM.BOM
         {
             get
             {
-                var tempValue = this.ConnectionString;
+                var connector = this.ConnectionString;
                 // An empty or blank connector falls back to "X", e.g. "100.000X50.000X20.000".
-                if (string.IsNullOrWhiteSpace(tempValue)) tempValue = "X";
+                if (string.IsNullOrWhiteSpace(connector)) connector = "X";
                 if (this.Type == Types.Block)
                 {
                     LinearRound[] lineRounds = this.GetLinearRounds();
-                    return lineRounds[0].GetSizeString() + tempValue + lineRounds[1].GetSizeString() + tempValue + lineRounds[2].GetSizeString();
+                    return lineRounds[0].GetSizeString() + connector + lineRounds[1].GetSizeString() + connector + lineRounds[2].GetSizeString();
                 }
                 else if (this.Type == Types.Cylinder)
                 {
                     LinearRound[] lineRounds = this.GetLinearRounds();
                     // Cylinder stock reads as "D" + diameter + connector + height; the blank
                     // string below uses "Ø" instead.
-                    return "D" + lineRounds[3].GetSizeString() + tempValue + lineRounds[2].GetSizeString();
+                    return "D" + lineRounds[3].GetSizeString() + connector + lineRounds[2].GetSizeString();
                 }
                 return "";
             }
@@ -418,17 +418,17 @@ namespace OBRELIN.BOM.BOM
         {
             get
             {
-                var tempValue = this.ConnectionString;
-                if (string.IsNullOrWhiteSpace(tempValue)) tempValue = "X";
+                var connector = this.ConnectionString;
+                if (string.IsNullOrWhiteSpace(connector)) connector = "X";
                 if (this.Type == Types.Block)
                 {
                     LinearRound[] lineRounds = this.GetLinearRounds();
-                    return lineRounds[0].GetBlankString() + tempValue + lineRounds[1].GetBlankString() + tempValue + lineRounds[2].GetBlankString();
+                    return lineRounds[0].GetBlankString() + connector + lineRounds[1].GetBlankString() + connector + lineRounds[2].GetBlankString();
                 }
                 else if (this.Type == Types.Cylinder)
                 {
                     LinearRound[] lineRounds = this.GetLinearRounds();
-                    return "Ø" + lineRounds[3].GetBlankString() + tempValue + lineRounds[2].GetBlankString();
+                    return "Ø" + lineRounds[3].GetBlankString() + connector + lineRounds[2].GetBlankString();
                 }
                 return "";
             }
@@ -743,8 +743,8 @@ namespace OBRELIN.BOM.BOM
 
                 // Every writable property, public or not (the blank data is internal), is copied
                 // by reflection; properties that throw are skipped and the rest still copied.
-                var types = newtPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
-                foreach (var item in types)
+                var properties = newtPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic);
+                foreach (var item in properties)
                 {
                     try
                     {
