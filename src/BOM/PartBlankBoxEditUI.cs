@@ -29,13 +29,13 @@ namespace OBRELIN.BOM.BOM
 
             // 窗口
             this.enum2.EnumVisibility = new int[] { 0, 1, 1 };
-            this.enum2.Value = 1;   // Block
+            this.enum2.Value = (int)PartBlankBox.Types.Block;
             this.string0.Show = true;
             this.group.Show = true;
             this.toggle0.Show = false;
             this.toggle0.Value = false;
 
-            this.selection0.SelectMode = 1;
+            this.selection0.SelectMode = NXOpen.BlockStyler.SelectObject.SelectModeType.Multiple;
             this.selection0.MaximumScopeAsString = "Entire Assembly";   // EntireAssemblies
         }
 
