@@ -156,7 +156,7 @@ namespace OBRELIN.BOM.BOM
                 if (obj is PartInfo partInfo1)
                 {
                     // 信息
-                    MyNX.Numerics.CSys partInfo1_tempCSys = partInfo1.ToCSys();
+                    MyNX.Numerics.CSys sourceCSys = partInfo1.ToCSys();
                     partInfo1.BlankSize = blankString;
                     partInfo1.SetOrientation(this.PartBlankBox.CSys.ToCSys());
                     // 对象
@@ -171,16 +171,16 @@ namespace OBRELIN.BOM.BOM
                             var findPartBlankBox = partBlankBoxes.FirstOrDefault(blankBox => blankBox.SelectBody.Contains(partInfo2));
                             if (this.PartBlankBox != null && findPartBlankBox != null)
                             {
-                                foreach (var type in findPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
+                                foreach (var property in findPartBlankBox.GetType().GetProperties(System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic))
                                 {
                                     try
                                     {
-                                        if (type.CanWrite)
+                                        if (property.CanWrite)
                                         {
                                             // Copying settings (non-public ones too) also copies
                                             // the corners; the link and orientation are reset just
                                             // after so the copy fits its own part.
-                                            type.SetValue(findPartBlankBox, type.GetValue(this.PartBlankBox, null), null);
+                                            property.SetValue(findPartBlankBox, property.GetValue(this.PartBlankBox, null), null);
                                         }
                                     }
                                     catch (Exception ex)
@@ -191,10 +191,10 @@ namespace OBRELIN.BOM.BOM
                                 findPartBlankBox.SelectBody = new NXOpen.PartInfo[] { partInfo2 };
                                 // The box frame is carried over with the same relation to
                                 // partInfo2 that it has to partInfo1.
-                                var partInfo2_tempCSys = this.PartBlankBox.CSys.ToCSys().Transform(partInfo1_tempCSys, partInfo2.ToCSys());
-                                findPartBlankBox.CSys.SetOrientation(partInfo2_tempCSys);
+                                var targetCSys = this.PartBlankBox.CSys.ToCSys().Transform(sourceCSys, partInfo2.ToCSys());
+                                findPartBlankBox.CSys.SetOrientation(targetCSys);
                                 partInfo2.BlankSize = this.PartBlankBox.BlankSize;
-                                partInfo2.SetOrientation(partInfo2_tempCSys);
+                                partInfo2.SetOrientation(targetCSys);
                             }
                         }                        
                     }
