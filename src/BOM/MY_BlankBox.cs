@@ -151,8 +151,7 @@ namespace OBRELIN.BOM.BOM
 				{
 					foreach (var partCode in partCodes)
 					{
-						var currentCode = partCode;
-						PartInfo found = allPartInfos.FirstOrDefault(obj => obj.Name == currentCode);
+						PartInfo found = allPartInfos.FirstOrDefault(obj => obj.Name == partCode);
 						if (found != null)
 						{
 							list.Add(found);
