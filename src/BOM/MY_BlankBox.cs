@@ -221,9 +221,9 @@ namespace OBRELIN.BOM.BOM
 				theSession.UpdateManager.ClearErrorList();
 				// Deleting the box keeps its size and orientation already written to the parts
 				// above.
-				var properties = theSession.SetUndoMark(Session.MarkVisibility.Invisible, "Delete");
+				var markId = theSession.SetUndoMark(Session.MarkVisibility.Invisible, "Delete");
 				theSession.UpdateManager.AddToDeleteList(PartBlankBox);
-				theSession.UpdateManager.DoUpdate(properties);
+				theSession.UpdateManager.DoUpdate(markId);
 			}
 			theUfSession.Disp.Refresh();
 			return 0;
