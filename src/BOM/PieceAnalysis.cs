@@ -195,7 +195,6 @@ namespace OBRELIN.BOM.BOM
             var value = expression;
             if (!string.IsNullOrEmpty(expression))
             {
-                value = expression;
                 // The pattern allows only word characters and dots on each side of a single
                 // optional colon. Tokens with operators inside the braces, such as {X+2}, do not
                 // match here and are left untouched.
@@ -258,9 +257,8 @@ namespace OBRELIN.BOM.BOM
                 var matches = stringRegex.Matches(name);
                 foreach (Match match in matches)
                 {
-                    string result;
                     var requirement = match.Groups["requirement"].Value;
-                    result = StringValue($"{{{requirement}}}");
+                    var result = StringValue($"{{{requirement}}}");
                     name = name.Replace(match.Value, result);
                 }
             }
@@ -2078,7 +2076,7 @@ namespace OBRELIN.BOM.BOM
         {
             var referenceCys = new CSys();
             //预测长方体建立坐标系
-            var minBox = new BoundingBox(new DisplayableObject[] { (Body)Body }, false);
+            var minBox = new BoundingBox(new DisplayableObject[] { Body }, false);
             var testVec = minBox.Orientation.ZAxis;
             var testL = minBox.Height;
 
