@@ -851,7 +851,7 @@ namespace OBRELIN.BOM.BOM
                                 // The check uses only the "<NPL1" prefix, so any modifier on the
                                 // placeholder still triggers the measurement.
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                 // Lower-case names are replaced after upper-case ones. The regex
                                 // is case-sensitive, so the two sets never capture each other.
                                 output = Replace("ND1", output, ndatas[0].Diameter);
@@ -860,16 +860,16 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
 
                         case 2:
                             {
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                 var npl2 = output.IndexOf("<NPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                var npl3 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                var lastNpl2 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
                                 output = Replace("ND1", output, ndatas[0].Diameter);
                                 output = Replace("NL1", output, ndatas[0].Height);
@@ -881,24 +881,24 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("nd2", output, ndatas[ncount - 2].Diameter);
                                 output = Replace("nl2", output, ndatas[ncount - 2].Height);
-                                output = Replace("npl2", output, npl3);
+                                output = Replace("npl2", output, lastNpl2);
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
 
                         default:
                             {
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
 
                                 var npl2 = output.IndexOf("<NPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                var npl3 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                var lastNpl2 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
-                                var npl4 = output.IndexOf("<NPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
-                                var npl5 = output.IndexOf("<npl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
+                                var npl3 = output.IndexOf("<NPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
+                                var lastNpl3 = output.IndexOf("<npl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
 
                                 output = Replace("ND1", output, ndatas[0].Diameter);
                                 output = Replace("NL1", output, ndatas[0].Height);
@@ -910,19 +910,19 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("ND3", output, ndatas[2].Diameter);
                                 output = Replace("NL3", output, ndatas[2].Height);
-                                output = Replace("NPL3", output, npl4);
+                                output = Replace("NPL3", output, npl3);
 
                                 output = Replace("nd3", output, ndatas[ncount - 3].Diameter);
                                 output = Replace("nl3", output, ndatas[ncount - 3].Height);
-                                output = Replace("npl3", output, npl5);
+                                output = Replace("npl3", output, lastNpl3);
 
                                 output = Replace("nd2", output, ndatas[ncount - 2].Diameter);
                                 output = Replace("nl2", output, ndatas[ncount - 2].Height);
-                                output = Replace("npl2", output, npl3);
+                                output = Replace("npl2", output, lastNpl2);
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
                     }
@@ -937,23 +937,23 @@ namespace OBRELIN.BOM.BOM
                         case 1:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
                                 output = Replace("PL1", output, pl1);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
 
                         case 2:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                 var pl2 = output.IndexOf("<PL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                var pl3 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                var lastPl2 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
@@ -965,24 +965,24 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("d2", output, datas[count - 2].Diameter);
                                 output = Replace("l2", output, datas[count - 2].Height);
-                                output = Replace("pl2", output, pl3);
+                                output = Replace("pl2", output, lastPl2);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
 
                         default:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
 
                                 var pl2 = output.IndexOf("<PL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                var pl3 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                var lastPl2 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
-                                var pl4 = output.IndexOf("<PL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
-                                var pl5 = output.IndexOf("<pl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
+                                var pl3 = output.IndexOf("<PL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
+                                var lastPl3 = output.IndexOf("<pl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
 
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
@@ -994,19 +994,19 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("D3", output, datas[2].Diameter);
                                 output = Replace("L3", output, datas[2].Height);
-                                output = Replace("PL3", output, pl4);
+                                output = Replace("PL3", output, pl3);
 
                                 output = Replace("d3", output, datas[count - 3].Diameter);
                                 output = Replace("l3", output, datas[count - 3].Height);
-                                output = Replace("pl3", output, pl5);
+                                output = Replace("pl3", output, lastPl3);
 
                                 output = Replace("d2", output, datas[count - 2].Diameter);
                                 output = Replace("l2", output, datas[count - 2].Height);
-                                output = Replace("pl2", output, pl3);
+                                output = Replace("pl2", output, lastPl2);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
                     }
@@ -1035,23 +1035,23 @@ namespace OBRELIN.BOM.BOM
                             case 1:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
                                     output = Replace("NSPL1", output, npl1);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
 
                             case 2:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                     var npl2 = output.IndexOf("<NSPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                    var npl3 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                    var lastNpl2 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
@@ -1063,24 +1063,24 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("nsd2", output, ndatas[ncount - 2].Diameter);
                                     output = Replace("nsl2", output, ndatas[ncount - 2].Height);
-                                    output = Replace("nspl2", output, npl3);
+                                    output = Replace("nspl2", output, lastNpl2);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
 
                             default:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
 
                                     var npl2 = output.IndexOf("<NSPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                    var npl3 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                    var lastNpl2 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
-                                    var npl4 = output.IndexOf("<NSPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
-                                    var npl5 = output.IndexOf("<nspl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
+                                    var npl3 = output.IndexOf("<NSPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
+                                    var lastNpl3 = output.IndexOf("<nspl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
 
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
@@ -1092,19 +1092,19 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("NSD3", output, ndatas[2].Diameter);
                                     output = Replace("NSL3", output, ndatas[2].Height);
-                                    output = Replace("NSPL3", output, npl4);
+                                    output = Replace("NSPL3", output, npl3);
 
                                     output = Replace("nsd3", output, ndatas[ncount - 3].Diameter);
                                     output = Replace("nsl3", output, ndatas[ncount - 3].Height);
-                                    output = Replace("nspl3", output, npl5);
+                                    output = Replace("nspl3", output, lastNpl3);
 
                                     output = Replace("nsd2", output, ndatas[ncount - 2].Diameter);
                                     output = Replace("nsl2", output, ndatas[ncount - 2].Height);
-                                    output = Replace("nspl2", output, npl3);
+                                    output = Replace("nspl2", output, lastNpl2);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
                         }
@@ -1119,23 +1119,23 @@ namespace OBRELIN.BOM.BOM
                             case 1:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
                                     output = Replace("SPL1", output, spl1);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
 
                             case 2:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                     var spl2 = output.IndexOf("<SPL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                    var spl3 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                    var lastSpl2 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
@@ -1147,24 +1147,24 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("sd2", output, datas[count - 2].Diameter);
                                     output = Replace("sl2", output, datas[count - 2].Height);
-                                    output = Replace("spl2", output, spl3);
+                                    output = Replace("spl2", output, lastSpl2);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
 
                             default:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
 
                                     var spl2 = output.IndexOf("<SPL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                    var spl3 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                    var lastSpl2 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
-                                    var spl4 = output.IndexOf("<SPL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
-                                    var spl5 = output.IndexOf("<spl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
+                                    var spl3 = output.IndexOf("<SPL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
+                                    var lastSpl3 = output.IndexOf("<spl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
 
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
@@ -1176,19 +1176,19 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("SD3", output, datas[2].Diameter);
                                     output = Replace("SL3", output, datas[2].Height);
-                                    output = Replace("SPL3", output, spl4);
+                                    output = Replace("SPL3", output, spl3);
 
                                     output = Replace("sd3", output, datas[count - 3].Diameter);
                                     output = Replace("sl3", output, datas[count - 3].Height);
-                                    output = Replace("spl3", output, spl5);
+                                    output = Replace("spl3", output, lastSpl3);
 
                                     output = Replace("sd2", output, datas[count - 2].Diameter);
                                     output = Replace("sl2", output, datas[count - 2].Height);
-                                    output = Replace("spl2", output, spl3);
+                                    output = Replace("spl2", output, lastSpl2);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
                         }
