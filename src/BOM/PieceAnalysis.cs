@@ -1390,14 +1390,14 @@ namespace OBRELIN.BOM.BOM
                 return false;
             }
 
-            var datasTemp11 = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+            var outerCylinders = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
 
-            if (datasTemp11.Count < 3)
+            if (outerCylinders.Count < 3)
             {
                 return false;
             }
-            var smallest1 = new BoundingBox(new DisplayableObject[] { datasTemp11[1].Face }, orientation);
-            var smallest2 = new BoundingBox(new DisplayableObject[] { datasTemp11[2].Face }, orientation);
+            var smallest1 = new BoundingBox(new DisplayableObject[] { outerCylinders[1].Face }, orientation);
+            var smallest2 = new BoundingBox(new DisplayableObject[] { outerCylinders[2].Face }, orientation);
             var all = new BoundingBox(new DisplayableObject[] { body }, orientation);
             var smallest = smallest1.Height > smallest2.Height ? smallest2 : smallest1;
             shortLength = smallest.Height;
@@ -1421,14 +1421,14 @@ namespace OBRELIN.BOM.BOM
                 return false;
             }
 
-            var datasTemp11 = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+            var outerCylinders = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
 
-            if (datasTemp11.Count < 3)
+            if (outerCylinders.Count < 3)
             {
                 return false;
             }
-            var boundingBox1 = new BoundingBox(new DisplayableObject[] { datasTemp11[0].Face, datasTemp11[2].Face }, orientation);
-            var boundingBox2 = new BoundingBox(new DisplayableObject[] { datasTemp11[2].Face }, orientation);
+            var boundingBox1 = new BoundingBox(new DisplayableObject[] { outerCylinders[0].Face, outerCylinders[2].Face }, orientation);
+            var boundingBox2 = new BoundingBox(new DisplayableObject[] { outerCylinders[2].Face }, orientation);
 
             tLength = boundingBox1.Height - boundingBox2.Height;
             return true;
@@ -1448,29 +1448,29 @@ namespace OBRELIN.BOM.BOM
             outVec = area;
             var testVec = orientation.ZAxis;
             tLength = 0;
-            CylinderFace minCylinder = null;
-            var datasTemp1 = CylindersFaces;
-            if (datasTemp1.Any())
+            CylinderFace largestCylinder = null;
+            var cylinders = CylindersFaces;
+            if (cylinders.Any())
             {
-                var datasTemp11 = datasTemp1.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
-                if (datasTemp11.Count == 0)
+                var outerCylinders = cylinders.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+                if (outerCylinders.Count == 0)
                 {
                     return false;
                 }
                 // The list is sorted by descending diameter, so this is the largest outer
-                // cylinder, despite the variable's name.
-                minCylinder = datasTemp11[0];
+                // cylinder.
+                largestCylinder = outerCylinders[0];
             }
-            if (minCylinder == null)
+            if (largestCylinder == null)
             {
                 return false;
             }
             var bottomFaces = body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.IsPerpendicular(testVec)).ToArray();
-            var facePoint = FaceEx.AskFaceProps2(minCylinder.Face, 0.5, 0.5).Point;
+            var facePoint = FaceEx.AskFaceProps2(largestCylinder.Face, 0.5, 0.5).Point;
             // Side faces must be more than one unit longer than the cylinder. Their midpoint must
             // also lie more than that distance from the cylinder's mid point, which keeps the
             // cylinder's own neighbours out.
-            var testLemgth = minCylinder.Height + 1;
+            var testLemgth = largestCylinder.Height + 1;
             var lines = bottomFaces.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testLemgth && Math.Abs(UpGlobal.CenterPoint(obj.BottomPoint, obj.TopPoint).DistanceToPlane(facePoint, testVec)) > testLemgth).ToArray();
             var point = new Point3();
             var testPoints = lines.Select(obj => obj.BottomPoint).ToArray();
@@ -1492,27 +1492,27 @@ namespace OBRELIN.BOM.BOM
             // treated as a square pin.
             if (lineTemps.Length == 4)
             {
-                var temps = lineTemps.Select(obj => obj.TestFace).ToArray();
+                var sideFaces = lineTemps.Select(obj => obj.TestFace).ToArray();
                 var desiredRadians = FaceEx.AskFaceProps2(lineTemps.First().TestFace, 0.5, 0.5).UnitFaceNormal.AskAngleBetween(orientation.XAxis);
                 var matrix3 = Matrix3.UF_MTX3_rotate_about_axis(testVec, desiredRadians);
                 // The rotated frame is a new CSys, so ReferenceCSys, which is passed in here, and
                 // the frame of later box placeholders stay as they were.
                 orientation = new CSys(orientation.Origin, orientation.Orientation.Multiply(matrix3));
-                var positive = new BoundingBox(temps, orientation);
-                if (positive.Length > positive.Width)
+                var sideBox = new BoundingBox(sideFaces, orientation);
+                if (sideBox.Length > sideBox.Width)
                 {
-                    area.X = positive.Length;
-                    area.Y = positive.Width;
+                    area.X = sideBox.Length;
+                    area.Y = sideBox.Width;
                 }
                 else
                 {
-                    area.X = positive.Width;
-                    area.Y = positive.Length;
+                    area.X = sideBox.Width;
+                    area.Y = sideBox.Length;
                 }
 
-                var temp22 = new BoundingBox(temps.Union(new Face[] { minCylinder.Face }).ToArray(), orientation);
-                tLength = temp22.Height - positive.Height;
-                area.Z = positive.Height;
+                var pinBox = new BoundingBox(sideFaces.Union(new Face[] { largestCylinder.Face }).ToArray(), orientation);
+                tLength = pinBox.Height - sideBox.Height;
+                area.Z = sideBox.Height;
             }
             else
             {
