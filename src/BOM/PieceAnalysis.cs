@@ -112,11 +112,11 @@ namespace OBRELIN.BOM.BOM
                     // two offsets of their position across that axis, by diameter and by height.
                     // Lengths are compared as text at three decimals, so 10.0004 and 10.0001 both
                     // become "10.000" and share a group.
-                    var cylinderFaces1 = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Cylindrical).Select(obj => new CylinderFace(obj)).ToArray();
-                    var temp = new List<CylinderFace>();
+                    var allFaces = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Cylindrical).Select(obj => new CylinderFace(obj)).ToArray();
+                    var representatives = new List<CylinderFace>();
                     // Grouping on MajorAxis relies on the vector type's own equality. Two parallel
                     // axes with opposite directions can therefore form separate groups.
-                    foreach (var group1 in cylinderFaces1.GroupBy(obj => obj.MajorAxis))
+                    foreach (var group1 in allFaces.GroupBy(obj => obj.MajorAxis))
                     {
                         // The frame is built only to obtain two directions across the axis. The
                         // signed distances of a face's position to planes through the origin along
@@ -140,14 +140,14 @@ namespace OBRELIN.BOM.BOM
                                         // 2.3561944901923448 is 3π/4, or 135 degrees. A single
                                         // face sweeping more than that is taken as the group's
                                         // representative by itself.
-                                        var over903 = faces.FirstOrDefault(obj => obj.PeriodicAngle > 2.3561944901923448);
-                                        if (over903 != null)
+                                        var wideFace = faces.FirstOrDefault(obj => obj.PeriodicAngle > 2.3561944901923448);
+                                        if (wideFace != null)
                                         {
-                                            temp.Add(over903);
+                                            representatives.Add(wideFace);
                                         }
                                         else if (periodic > Math.PI / 2)
                                         {
-                                            temp.Add(faces.First());
+                                            representatives.Add(faces.First());
                                         }
                                         else
                                         {
@@ -157,7 +157,7 @@ namespace OBRELIN.BOM.BOM
                                             // fillet-sized arc never appears as a cylinder.
                                             if (faces.Length >= 3)
                                             {
-                                                temp.Add(faces.First());
+                                                representatives.Add(faces.First());
                                             }
                                         }
                                     }
@@ -167,7 +167,7 @@ namespace OBRELIN.BOM.BOM
                     }
                     // The list is cached for the life of this instance. Body is only assigned in
                     // the constructors, so the cache never needs to be rebuilt.
-                    cylinderFaces = temp.ToList();
+                    cylinderFaces = representatives.ToList();
                 }
                 return cylinderFaces;
             }
