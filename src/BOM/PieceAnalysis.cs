@@ -1579,11 +1579,11 @@ namespace OBRELIN.BOM.BOM
             }
 
             var middles = testFaces.Where(obj => obj.Product > 0.98).ToArray();
-            var max = middles.GroupBy(obj => obj.Perpendicular.Length).ToArray();
-            while (max.Any())
+            var groups = middles.GroupBy(obj => obj.Perpendicular.Length).ToArray();
+            while (groups.Any())
             {
-                var maxKey = max.Max(obj => obj.Key);
-                foreach (var testDatas in max.Where(obj => obj.Key == maxKey))
+                var maxKey = groups.Max(obj => obj.Key);
+                foreach (var testDatas in groups.Where(obj => obj.Key == maxKey))
                 {
                     var testStructs = testDatas.ToArray().Where(obj => !obj.IsCylindrical).ToArray();
                     if (testStructs.Any())
@@ -1597,48 +1597,48 @@ namespace OBRELIN.BOM.BOM
                                 for (var j = 0; j < count; j++)
                                 {
                                     var d = arrayData[j];
-                                    var ddd = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
-                                    if (ddd != null)
+                                    var partner = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
+                                    if (partner != null)
                                     {
                                         // The new box frame is built from the two perpendicular
                                         // face directions. Its orientation comes from the body
                                         // geometry, not from the original box.
-                                        return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, ddd.Normal));
+                                        return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, partner.Normal));
                                     }
                                 }
                             }
                         }
                     }
                 }
-                max = max.Where(obj => obj.Key != maxKey).ToArray();
+                groups = groups.Where(obj => obj.Key != maxKey).ToArray();
             }
 
-            var datasTempL11 = testFaces.Except(middles).ToArray();
-            max = datasTempL11.GroupBy(obj => obj.Perpendicular.Length).ToArray();
-            while (max.Any())
+            var others = testFaces.Except(middles).ToArray();
+            groups = others.GroupBy(obj => obj.Perpendicular.Length).ToArray();
+            while (groups.Any())
             {
-                var maxKey = max.Max(obj => obj.Key);
-                foreach (var dataTempTemps in max.Where(obj => obj.Key == maxKey))
+                var maxKey = groups.Max(obj => obj.Key);
+                foreach (var testDatas in groups.Where(obj => obj.Key == maxKey))
                 {
-                    foreach (var dataTestTemp in dataTempTemps.ToArray())
+                    foreach (var testData in testDatas.ToArray())
                     {
-                        var arrayData = dataTestTemp.Perpendicular;
+                        var arrayData = testData.Perpendicular;
                         var count = arrayData.Count();
                         if (count >= 2)
                         {
                             for (var j = 0; j < count; j++)
                             {
                                 var d = arrayData[j];
-                                var ddd = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
-                                if (ddd != null)
+                                var partner = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
+                                if (partner != null)
                                 {
-                                    return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, ddd.Normal));
+                                    return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, partner.Normal));
                                 }
                             }
                         }
                     }
                 }
-                max = max.Where(obj => obj.Key != maxKey).ToArray();
+                groups = groups.Where(obj => obj.Key != maxKey).ToArray();
             }
 
             return box;
