@@ -2090,8 +2090,8 @@ namespace OBRELIN.BOM.BOM
                 testVec = minBox.Orientation.YAxis;
                 testL = minBox.Width;
             }
-            var deskewBoxTemp1 = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && Math.Abs(FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.Dot(testVec)) < 0.5).ToArray();
-            var virtualFaceData = deskewBoxTemp1.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testL / 2).ToArray();
+            var sideFaces = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && Math.Abs(FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.Dot(testVec)) < 0.5).ToArray();
+            var virtualFaceData = sideFaces.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testL / 2).ToArray();
             var point = new Point3();
             var testPoints = virtualFaceData.Select(obj => obj.BottomPoint).ToArray();
             double[] scorings = testPoints.Union(virtualFaceData.Select(obj => obj.TopPoint)).Select(obj => obj.DistanceToPlane(point, testVec)).ToArray();
@@ -2104,11 +2104,11 @@ namespace OBRELIN.BOM.BOM
             var max = scorings.Max();
             var minPoint = testPoints.First(obj => Math.Abs(obj.DistanceToPlane(point, testVec) - min) < 0.001);
             var testPoint = minPoint.Move(testVec, (max - min) / 2);
-            var dataTemp0 = virtualFaceData.Where(obj => obj.TestIntersect(testPoint)).ToArray();
-            if (dataTemp0.Length >= 4)
+            var crossingFaces = virtualFaceData.Where(obj => obj.TestIntersect(testPoint)).ToArray();
+            if (crossingFaces.Length >= 4)
             {
-                var dataTemp1 = dataTemp0.Select(obj => new FaceArea(new[] { obj.TestFace })).ToList();
-                dataTemp1.Sort((x, y) =>
+                var faceAreas = crossingFaces.Select(obj => new FaceArea(new[] { obj.TestFace })).ToList();
+                faceAreas.Sort((x, y) =>
                 {
                     if (x.Area < y.Area)
                     {
@@ -2120,16 +2120,16 @@ namespace OBRELIN.BOM.BOM
                     }
                     return 0;
                 });
-                for (var j = 0; j < dataTemp1.Count; j++)
+                for (var j = 0; j < faceAreas.Count; j++)
                 {
-                    var d = FaceEx.AskFaceProps2(dataTemp1[j].Faces.First(), 0.5, 0.5).UnitFaceNormal;
-                    for (var k = j + 1; k < dataTemp1.Count; k++)
+                    var d = FaceEx.AskFaceProps2(faceAreas[j].Faces.First(), 0.5, 0.5).UnitFaceNormal;
+                    for (var k = j + 1; k < faceAreas.Count; k++)
                     {
-                        var dd = FaceEx.AskFaceProps2(dataTemp1[k].Faces.First(), 0.5, 0.5).UnitFaceNormal;
+                        var dd = FaceEx.AskFaceProps2(faceAreas[k].Faces.First(), 0.5, 0.5).UnitFaceNormal;
                         if (d.IsPerpendicular(dd))
                         {
-                            var dData = new CSys(new Point3(), new Matrix3(d, dd));
-                            var minBoxNew = new BoundingBox(minBox.Proptype, dData);
+                            var frame = new CSys(new Point3(), new Matrix3(d, dd));
+                            var minBoxNew = new BoundingBox(minBox.Proptype, frame);
                             // The origin is the minimum corner of the body's box in the new frame.
                             return new CSys(minBoxNew.AskMinCorner(), new Matrix3(d, dd));
                         }
