@@ -2367,8 +2367,8 @@ namespace OBRELIN.BOM.BOM
             {
                 Faces = faces;
                 var face = faces.First();
-                var isFaceType = face.SolidFaceType == Face.FaceType.SurfaceOfRevolution;
-                FaceProps props = isFaceType ? FaceEx.AskFaceProps2(face, 0.5, 0.0) : FaceEx.AskFaceProps2(face, 0.0, 0.5);
+                var isRevolved = face.SolidFaceType == Face.FaceType.SurfaceOfRevolution;
+                FaceProps props = isRevolved ? FaceEx.AskFaceProps2(face, 0.5, 0.0) : FaceEx.AskFaceProps2(face, 0.0, 0.5);
                 var middleFaceProp = FaceEx.AskFaceProps2(face, 0.5, 0.5);
 
                 Diameter = Math.Abs(props.Radii[0]) * 2;
@@ -2384,7 +2384,7 @@ namespace OBRELIN.BOM.BOM
                         // Isoparametric curves are created as real features to measure arc length.
                         // They are deleted right away, even when measuring fails, so the part is
                         // left without them.
-                        var curves = GetParametricCurves(temp, isFaceType);
+                        var curves = GetParametricCurves(temp, isRevolved);
                         if (curves != null)
                         {
                             try
@@ -2415,13 +2415,13 @@ namespace OBRELIN.BOM.BOM
 
                 Length = length;
                 // LDiameter is only set for a single revolved face. Otherwise it stays 0.
-                if (faces.Length == 1 & isFaceType)
+                if (faces.Length == 1 & isRevolved)
                 {
                     LDiameter = Length / Math.PI;
                 }
             }
 
-            internal Curve[] GetParametricCurves(Face face, bool type = false)
+            internal Curve[] GetParametricCurves(Face face, bool alongV = false)
             {
                 var workPart = Session.GetSession().Parts.Work;
 
@@ -2431,7 +2431,7 @@ namespace OBRELIN.BOM.BOM
                 // Three curves are requested, but only the first two are measured.
                 isoparametricCurvesBuilder1.Number = 3;
 
-                isoparametricCurvesBuilder1.Direction = type ? IsoparametricCurvesBuilder.DirectionTypes.V : IsoparametricCurvesBuilder.DirectionTypes.U;
+                isoparametricCurvesBuilder1.Direction = alongV ? IsoparametricCurvesBuilder.DirectionTypes.V : IsoparametricCurvesBuilder.DirectionTypes.U;
 
                 var point1 = new Point3d(435.789103157934, -497.040719764252, -6.21822879072021);
                 isoparametricCurvesBuilder1.SelectObject.SetValue(face, workPart.ModelingViews.WorkView, point1);
@@ -2462,9 +2462,9 @@ namespace OBRELIN.BOM.BOM
             {
                 faces = faces.Where(obj =>
                  {
-                     var temp1 = FaceEx.AskFaceProps2(obj, 0.0, 0.5);
-                     var temp2 = FaceEx.AskFaceProps2(obj, 0.5, 0.5);
-                     return Math.Abs(temp1.Radii[0] - temp2.Radii[0]) < 0.002 && temp1.Radii[0] > -1000 && temp1.Radii[0] < 1000;
+                     var edgeProps = FaceEx.AskFaceProps2(obj, 0.0, 0.5);
+                     var middleProps = FaceEx.AskFaceProps2(obj, 0.5, 0.5);
+                     return Math.Abs(edgeProps.Radii[0] - middleProps.Radii[0]) < 0.002 && edgeProps.Radii[0] > -1000 && edgeProps.Radii[0] < 1000;
                  }).ToArray();
 
                 var items = new List<RoundLineFace>();
