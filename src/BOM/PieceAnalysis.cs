@@ -2298,45 +2298,45 @@ namespace OBRELIN.BOM.BOM
         private bool ProcessBlockPiece(BoundingBox box)
         {
             var minOrientation = box.Orientation;
-            var testDatas = FaceAndVector.GetFaceVectors(Body);
-            var arrays = VectorScoring.GetScorings(minOrientation, testDatas);
-            if (arrays[0].Score == 0 || arrays[0].Score == 0)
+            var faceVectors = FaceAndVector.GetFaceVectors(Body);
+            var scorings = VectorScoring.GetScorings(minOrientation, faceVectors);
+            if (scorings[0].Score == 0 || scorings[0].Score == 0)
             {
                 // 16 is the cylinder code of the face type stored by FaceAndVector.
-                var testDatasCylinders = testDatas.Where(obj => obj.FaceType == 16).ToList();
-                if (testDatasCylinders.Any())
+                var cylinderVectors = faceVectors.Where(obj => obj.FaceType == 16).ToList();
+                if (cylinderVectors.Any())
                 {
-                    var cylinderMajorAxis = testDatasCylinders.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
+                    var cylinderMajorAxis = cylinderVectors.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
                     // The perpendicular direction comes from a face when one exists. Otherwise the
                     // first box axis not parallel to the main axis is used, so the cross products
                     // below are never degenerate.
-                    var z = testDatasCylinders.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
+                    var z = cylinderVectors.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
                             new[] { minOrientation.XAxis, minOrientation.YAxis, minOrientation.ZAxis }.FirstOrDefault(obj => !obj.IsParallel(cylinderMajorAxis));
                     var x = cylinderMajorAxis * z;
                     z = x * cylinderMajorAxis;
-                    arrays = VectorScoring.GetScorings(new CSys(minOrientation.Origin, z, x, cylinderMajorAxis), testDatas);
+                    scorings = VectorScoring.GetScorings(new CSys(minOrientation.Origin, z, x, cylinderMajorAxis), faceVectors);
                 }
             }
 
-            if (arrays[0].Score == 0 || arrays[0].Score == 0)
+            if (scorings[0].Score == 0 || scorings[0].Score == 0)
             {
-                var cylinderMajorAxis = testDatas.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
-                var z = testDatas.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
+                var cylinderMajorAxis = faceVectors.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
+                var z = faceVectors.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
                         new[] { minOrientation.XAxis, minOrientation.YAxis, minOrientation.ZAxis }.FirstOrDefault(obj => !obj.IsParallel(cylinderMajorAxis));
                 var x = cylinderMajorAxis * z;
                 z = x * cylinderMajorAxis;
                 var orientation = new CSys(minOrientation.Origin, z, x, cylinderMajorAxis);
 
-                arrays = VectorScoring.GetScorings(orientation, testDatas);
-                if (arrays[0].Score != 0 && arrays[0].Score != 0)
+                scorings = VectorScoring.GetScorings(orientation, faceVectors);
+                if (scorings[0].Score != 0 && scorings[0].Score != 0)
                 {
                     ReferenceCSys = MoveToBottom(orientation);
                     return true;
                 }
             }
 
-            var vector1 = arrays[0].Vector;
-            var vector2 = arrays[1].Vector;
+            var vector1 = scorings[0].Vector;
+            var vector2 = scorings[1].Vector;
             var vector3 = vector1 * vector2;
             vector2 = vector3 * vector1;
             ReferenceCSys = MoveToBottom(new CSys(minOrientation.Origin, vector2, vector3, vector1));
