@@ -33,14 +33,14 @@ namespace OBRELIN.BOM.BOM
 
             // 考虑底面可能有圆角情况
             Axis3 axis = new Axis3(Position, MajorAxis);
-            // Conical neighbours on the same axis, joined by edges whose convexity code is 23597,
+            // Conical neighbours on the same axis, joined by convex edges only,
             // add their length to the height.
             foreach (var item in face.AskAdjacFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Conical))
             {
                 ConeData coneData = item.AskConeData();
                 if (coneData.GetAxis() != axis) continue;
                 var edges = face.AskSharedEdges(item);
-                if (edges.Any(obj => !((int)obj.AskConvexity(0.5) == 23597))) continue;
+                if (edges.Any(obj => obj.AskConvexity(0.5) != EdgeConvexity.Convex)) continue;
 
                 height += (coneData.TopPosition - coneData.BottomPoint).Magnitude;
             }
@@ -129,7 +129,7 @@ namespace OBRELIN.BOM.BOM
             // cycles.
             if (!edges.Any()) return new Face[0];
 
-            List<Face> tols = new List<Face>();
+            List<Face> planarFaces = new List<Face>();
             foreach (var edge in edges)
             {
                 var faceArray = edge.GetFaces().Except(faces).ToArray();
@@ -139,18 +139,18 @@ namespace OBRELIN.BOM.BOM
                 {
                     if (item.SolidFaceType == Face.FaceType.Planar)
                     {
-                        tols.Add(item);
+                        planarFaces.Add(item);
                         // The first planar face ends that edge's search; later faces on the same
                         // edge are not followed.
                         break;
                     }
 
                     var subEdges = item.GetEdges().Where(obj => obj.SolidEdgeType == Edge.EdgeType.Circular).ToArray();
-                    tols.AddRange(TrackPlanar(subEdges, ref faces));
+                    planarFaces.AddRange(TrackPlanar(subEdges, ref faces));
                 }
             }
 
-            return tols.ToArray();
+            return planarFaces.ToArray();
         }
 
         internal string GetDiameterString()

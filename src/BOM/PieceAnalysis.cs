@@ -112,11 +112,11 @@ namespace OBRELIN.BOM.BOM
                     // two offsets of their position across that axis, by diameter and by height.
                     // Lengths are compared as text at three decimals, so 10.0004 and 10.0001 both
                     // become "10.000" and share a group.
-                    var cylinderFaces1 = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Cylindrical).Select(obj => new CylinderFace(obj)).ToArray();
-                    var temp = new List<CylinderFace>();
+                    var allFaces = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Cylindrical).Select(obj => new CylinderFace(obj)).ToArray();
+                    var representatives = new List<CylinderFace>();
                     // Grouping on MajorAxis relies on the vector type's own equality. Two parallel
                     // axes with opposite directions can therefore form separate groups.
-                    foreach (var group1 in cylinderFaces1.GroupBy(obj => obj.MajorAxis))
+                    foreach (var group1 in allFaces.GroupBy(obj => obj.MajorAxis))
                     {
                         // The frame is built only to obtain two directions across the axis. The
                         // signed distances of a face's position to planes through the origin along
@@ -140,14 +140,14 @@ namespace OBRELIN.BOM.BOM
                                         // 2.3561944901923448 is 3π/4, or 135 degrees. A single
                                         // face sweeping more than that is taken as the group's
                                         // representative by itself.
-                                        var over903 = faces.FirstOrDefault(obj => obj.PeriodicAngle > 2.3561944901923448);
-                                        if (over903 != null)
+                                        var wideFace = faces.FirstOrDefault(obj => obj.PeriodicAngle > 2.3561944901923448);
+                                        if (wideFace != null)
                                         {
-                                            temp.Add(over903);
+                                            representatives.Add(wideFace);
                                         }
                                         else if (periodic > Math.PI / 2)
                                         {
-                                            temp.Add(faces.First());
+                                            representatives.Add(faces.First());
                                         }
                                         else
                                         {
@@ -157,7 +157,7 @@ namespace OBRELIN.BOM.BOM
                                             // fillet-sized arc never appears as a cylinder.
                                             if (faces.Length >= 3)
                                             {
-                                                temp.Add(faces.First());
+                                                representatives.Add(faces.First());
                                             }
                                         }
                                     }
@@ -167,7 +167,7 @@ namespace OBRELIN.BOM.BOM
                     }
                     // The list is cached for the life of this instance. Body is only assigned in
                     // the constructors, so the cache never needs to be rebuilt.
-                    cylinderFaces = temp.ToList();
+                    cylinderFaces = representatives.ToList();
                 }
                 return cylinderFaces;
             }
@@ -195,7 +195,6 @@ namespace OBRELIN.BOM.BOM
             var value = expression;
             if (!string.IsNullOrEmpty(expression))
             {
-                value = expression;
                 // The pattern allows only word characters and dots on each side of a single
                 // optional colon. Tokens with operators inside the braces, such as {X+2}, do not
                 // match here and are left untouched.
@@ -258,9 +257,8 @@ namespace OBRELIN.BOM.BOM
                 var matches = stringRegex.Matches(name);
                 foreach (Match match in matches)
                 {
-                    string result;
                     var requirement = match.Groups["requirement"].Value;
-                    result = StringValue($"{{{requirement}}}");
+                    var result = StringValue($"{{{requirement}}}");
                     name = name.Replace(match.Value, result);
                 }
             }
@@ -853,7 +851,7 @@ namespace OBRELIN.BOM.BOM
                                 // The check uses only the "<NPL1" prefix, so any modifier on the
                                 // placeholder still triggers the measurement.
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                 // Lower-case names are replaced after upper-case ones. The regex
                                 // is case-sensitive, so the two sets never capture each other.
                                 output = Replace("ND1", output, ndatas[0].Diameter);
@@ -862,16 +860,16 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
 
                         case 2:
                             {
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                 var npl2 = output.IndexOf("<NPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                var npl3 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                var lastNpl2 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
                                 output = Replace("ND1", output, ndatas[0].Diameter);
                                 output = Replace("NL1", output, ndatas[0].Height);
@@ -883,24 +881,24 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("nd2", output, ndatas[ncount - 2].Diameter);
                                 output = Replace("nl2", output, ndatas[ncount - 2].Height);
-                                output = Replace("npl2", output, npl3);
+                                output = Replace("npl2", output, lastNpl2);
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
 
                         default:
                             {
                                 var npl1 = output.IndexOf("<NPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                var npl = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                var lastNpl1 = output.IndexOf("<npl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
 
                                 var npl2 = output.IndexOf("<NPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                var npl3 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                var lastNpl2 = output.IndexOf("<npl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
-                                var npl4 = output.IndexOf("<NPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
-                                var npl5 = output.IndexOf("<npl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
+                                var npl3 = output.IndexOf("<NPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
+                                var lastNpl3 = output.IndexOf("<npl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
 
                                 output = Replace("ND1", output, ndatas[0].Diameter);
                                 output = Replace("NL1", output, ndatas[0].Height);
@@ -912,19 +910,19 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("ND3", output, ndatas[2].Diameter);
                                 output = Replace("NL3", output, ndatas[2].Height);
-                                output = Replace("NPL3", output, npl4);
+                                output = Replace("NPL3", output, npl3);
 
                                 output = Replace("nd3", output, ndatas[ncount - 3].Diameter);
                                 output = Replace("nl3", output, ndatas[ncount - 3].Height);
-                                output = Replace("npl3", output, npl5);
+                                output = Replace("npl3", output, lastNpl3);
 
                                 output = Replace("nd2", output, ndatas[ncount - 2].Diameter);
                                 output = Replace("nl2", output, ndatas[ncount - 2].Height);
-                                output = Replace("npl2", output, npl3);
+                                output = Replace("npl2", output, lastNpl2);
 
                                 output = Replace("nd1", output, ndatas[ncount - 1].Diameter);
                                 output = Replace("nl1", output, ndatas[ncount - 1].Height);
-                                output = Replace("npl1", output, npl);
+                                output = Replace("npl1", output, lastNpl1);
                             }
                             break;
                     }
@@ -939,23 +937,23 @@ namespace OBRELIN.BOM.BOM
                         case 1:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
                                 output = Replace("PL1", output, pl1);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
 
                         case 2:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                 var pl2 = output.IndexOf("<PL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                var pl3 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                var lastPl2 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
@@ -967,24 +965,24 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("d2", output, datas[count - 2].Diameter);
                                 output = Replace("l2", output, datas[count - 2].Height);
-                                output = Replace("pl2", output, pl3);
+                                output = Replace("pl2", output, lastPl2);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
 
                         default:
                             {
                                 var pl1 = output.IndexOf("<PL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                var pl = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                var lastPl1 = output.IndexOf("<pl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
 
                                 var pl2 = output.IndexOf("<PL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                var pl3 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                var lastPl2 = output.IndexOf("<pl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
-                                var pl4 = output.IndexOf("<PL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
-                                var pl5 = output.IndexOf("<pl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
+                                var pl3 = output.IndexOf("<PL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
+                                var lastPl3 = output.IndexOf("<pl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
 
                                 output = Replace("D1", output, datas[0].Diameter);
                                 output = Replace("L1", output, datas[0].Height);
@@ -996,19 +994,19 @@ namespace OBRELIN.BOM.BOM
 
                                 output = Replace("D3", output, datas[2].Diameter);
                                 output = Replace("L3", output, datas[2].Height);
-                                output = Replace("PL3", output, pl4);
+                                output = Replace("PL3", output, pl3);
 
                                 output = Replace("d3", output, datas[count - 3].Diameter);
                                 output = Replace("l3", output, datas[count - 3].Height);
-                                output = Replace("pl3", output, pl5);
+                                output = Replace("pl3", output, lastPl3);
 
                                 output = Replace("d2", output, datas[count - 2].Diameter);
                                 output = Replace("l2", output, datas[count - 2].Height);
-                                output = Replace("pl2", output, pl3);
+                                output = Replace("pl2", output, lastPl2);
 
                                 output = Replace("d1", output, datas[count - 1].Diameter);
                                 output = Replace("l1", output, datas[count - 1].Height);
-                                output = Replace("pl1", output, pl);
+                                output = Replace("pl1", output, lastPl1);
                             }
                             break;
                     }
@@ -1037,23 +1035,23 @@ namespace OBRELIN.BOM.BOM
                             case 1:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
                                     output = Replace("NSPL1", output, npl1);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
 
                             case 2:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
                                     var npl2 = output.IndexOf("<NSPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                    var npl3 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                    var lastNpl2 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
@@ -1065,24 +1063,24 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("nsd2", output, ndatas[ncount - 2].Diameter);
                                     output = Replace("nsl2", output, ndatas[ncount - 2].Height);
-                                    output = Replace("nspl2", output, npl3);
+                                    output = Replace("nspl2", output, lastNpl2);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
 
                             default:
                                 {
                                     var npl1 = output.IndexOf("<NSPL1", StringComparison.Ordinal) == -1 ? 0 : ndatas[0].GetCylinderToPlaneLength();
-                                    var npl = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
+                                    var lastNpl1 = output.IndexOf("<nspl1", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 1].GetCylinderToPlaneLength();
 
                                     var npl2 = output.IndexOf("<NSPL2", StringComparison.Ordinal) == -1 ? 0 : ndatas[1].GetCylinderToPlaneLength();
-                                    var npl3 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
+                                    var lastNpl2 = output.IndexOf("<nspl2", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 2].GetCylinderToPlaneLength();
 
-                                    var npl4 = output.IndexOf("<NSPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
-                                    var npl5 = output.IndexOf("<nspl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
+                                    var npl3 = output.IndexOf("<NSPL3", StringComparison.Ordinal) == -1 ? 0 : ndatas[2].GetCylinderToPlaneLength();
+                                    var lastNpl3 = output.IndexOf("<nspl3", StringComparison.Ordinal) == -1 ? 0 : ndatas[ncount - 3].GetCylinderToPlaneLength();
 
                                     output = Replace("NSD1", output, ndatas[0].Diameter);
                                     output = Replace("NSL1", output, ndatas[0].Height);
@@ -1094,19 +1092,19 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("NSD3", output, ndatas[2].Diameter);
                                     output = Replace("NSL3", output, ndatas[2].Height);
-                                    output = Replace("NSPL3", output, npl4);
+                                    output = Replace("NSPL3", output, npl3);
 
                                     output = Replace("nsd3", output, ndatas[ncount - 3].Diameter);
                                     output = Replace("nsl3", output, ndatas[ncount - 3].Height);
-                                    output = Replace("nspl3", output, npl5);
+                                    output = Replace("nspl3", output, lastNpl3);
 
                                     output = Replace("nsd2", output, ndatas[ncount - 2].Diameter);
                                     output = Replace("nsl2", output, ndatas[ncount - 2].Height);
-                                    output = Replace("nspl2", output, npl3);
+                                    output = Replace("nspl2", output, lastNpl2);
 
                                     output = Replace("nsd1", output, ndatas[ncount - 1].Diameter);
                                     output = Replace("nsl1", output, ndatas[ncount - 1].Height);
-                                    output = Replace("nspl1", output, npl);
+                                    output = Replace("nspl1", output, lastNpl1);
                                 }
                                 break;
                         }
@@ -1121,23 +1119,23 @@ namespace OBRELIN.BOM.BOM
                             case 1:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
                                     output = Replace("SPL1", output, spl1);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
 
                             case 2:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
                                     var spl2 = output.IndexOf("<SPL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                    var spl3 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                    var lastSpl2 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
@@ -1149,24 +1147,24 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("sd2", output, datas[count - 2].Diameter);
                                     output = Replace("sl2", output, datas[count - 2].Height);
-                                    output = Replace("spl2", output, spl3);
+                                    output = Replace("spl2", output, lastSpl2);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
 
                             default:
                                 {
                                     var spl1 = output.IndexOf("<SPL1", StringComparison.Ordinal) == -1 ? 0 : datas[0].GetCylinderToPlaneLength();
-                                    var spl = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
+                                    var lastSpl1 = output.IndexOf("<spl1", StringComparison.Ordinal) == -1 ? 0 : datas[count - 1].GetCylinderToPlaneLength();
 
                                     var spl2 = output.IndexOf("<SPL2", StringComparison.Ordinal) == -1 ? 0 : datas[1].GetCylinderToPlaneLength();
-                                    var spl3 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
+                                    var lastSpl2 = output.IndexOf("<spl2", StringComparison.Ordinal) == -1 ? 0 : datas[count - 2].GetCylinderToPlaneLength();
 
-                                    var spl4 = output.IndexOf("<SPL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
-                                    var spl5 = output.IndexOf("<spl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
+                                    var spl3 = output.IndexOf("<SPL3", StringComparison.Ordinal) == -1 ? 0 : datas[2].GetCylinderToPlaneLength();
+                                    var lastSpl3 = output.IndexOf("<spl3", StringComparison.Ordinal) == -1 ? 0 : datas[count - 3].GetCylinderToPlaneLength();
 
                                     output = Replace("SD1", output, datas[0].Diameter);
                                     output = Replace("SL1", output, datas[0].Height);
@@ -1178,19 +1176,19 @@ namespace OBRELIN.BOM.BOM
 
                                     output = Replace("SD3", output, datas[2].Diameter);
                                     output = Replace("SL3", output, datas[2].Height);
-                                    output = Replace("SPL3", output, spl4);
+                                    output = Replace("SPL3", output, spl3);
 
                                     output = Replace("sd3", output, datas[count - 3].Diameter);
                                     output = Replace("sl3", output, datas[count - 3].Height);
-                                    output = Replace("spl3", output, spl5);
+                                    output = Replace("spl3", output, lastSpl3);
 
                                     output = Replace("sd2", output, datas[count - 2].Diameter);
                                     output = Replace("sl2", output, datas[count - 2].Height);
-                                    output = Replace("spl2", output, spl3);
+                                    output = Replace("spl2", output, lastSpl2);
 
                                     output = Replace("sd1", output, datas[count - 1].Diameter);
                                     output = Replace("sl1", output, datas[count - 1].Height);
-                                    output = Replace("spl1", output, spl);
+                                    output = Replace("spl1", output, lastSpl1);
                                 }
                                 break;
                         }
@@ -1392,14 +1390,14 @@ namespace OBRELIN.BOM.BOM
                 return false;
             }
 
-            var datasTemp11 = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+            var outerCylinders = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
 
-            if (datasTemp11.Count < 3)
+            if (outerCylinders.Count < 3)
             {
                 return false;
             }
-            var smallest1 = new BoundingBox(new DisplayableObject[] { datasTemp11[1].Face }, orientation);
-            var smallest2 = new BoundingBox(new DisplayableObject[] { datasTemp11[2].Face }, orientation);
+            var smallest1 = new BoundingBox(new DisplayableObject[] { outerCylinders[1].Face }, orientation);
+            var smallest2 = new BoundingBox(new DisplayableObject[] { outerCylinders[2].Face }, orientation);
             var all = new BoundingBox(new DisplayableObject[] { body }, orientation);
             var smallest = smallest1.Height > smallest2.Height ? smallest2 : smallest1;
             shortLength = smallest.Height;
@@ -1423,14 +1421,14 @@ namespace OBRELIN.BOM.BOM
                 return false;
             }
 
-            var datasTemp11 = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+            var outerCylinders = cylinderDatas.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
 
-            if (datasTemp11.Count < 3)
+            if (outerCylinders.Count < 3)
             {
                 return false;
             }
-            var boundingBox1 = new BoundingBox(new DisplayableObject[] { datasTemp11[0].Face, datasTemp11[2].Face }, orientation);
-            var boundingBox2 = new BoundingBox(new DisplayableObject[] { datasTemp11[2].Face }, orientation);
+            var boundingBox1 = new BoundingBox(new DisplayableObject[] { outerCylinders[0].Face, outerCylinders[2].Face }, orientation);
+            var boundingBox2 = new BoundingBox(new DisplayableObject[] { outerCylinders[2].Face }, orientation);
 
             tLength = boundingBox1.Height - boundingBox2.Height;
             return true;
@@ -1450,29 +1448,29 @@ namespace OBRELIN.BOM.BOM
             outVec = area;
             var testVec = orientation.ZAxis;
             tLength = 0;
-            CylinderFace minCylinder = null;
-            var datasTemp1 = CylindersFaces;
-            if (datasTemp1.Any())
+            CylinderFace largestCylinder = null;
+            var cylinders = CylindersFaces;
+            if (cylinders.Any())
             {
-                var datasTemp11 = datasTemp1.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
-                if (datasTemp11.Count == 0)
+                var outerCylinders = cylinders.Where(obj => obj.IsOuter).OrderByDescending(obj => obj.Diameter).ToList();
+                if (outerCylinders.Count == 0)
                 {
                     return false;
                 }
                 // The list is sorted by descending diameter, so this is the largest outer
-                // cylinder, despite the variable's name.
-                minCylinder = datasTemp11[0];
+                // cylinder.
+                largestCylinder = outerCylinders[0];
             }
-            if (minCylinder == null)
+            if (largestCylinder == null)
             {
                 return false;
             }
             var bottomFaces = body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.IsPerpendicular(testVec)).ToArray();
-            var facePoint = FaceEx.AskFaceProps2(minCylinder.Face, 0.5, 0.5).Point;
+            var facePoint = FaceEx.AskFaceProps2(largestCylinder.Face, 0.5, 0.5).Point;
             // Side faces must be more than one unit longer than the cylinder. Their midpoint must
             // also lie more than that distance from the cylinder's mid point, which keeps the
             // cylinder's own neighbours out.
-            var testLemgth = minCylinder.Height + 1;
+            var testLemgth = largestCylinder.Height + 1;
             var lines = bottomFaces.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testLemgth && Math.Abs(UpGlobal.CenterPoint(obj.BottomPoint, obj.TopPoint).DistanceToPlane(facePoint, testVec)) > testLemgth).ToArray();
             var point = new Point3();
             var testPoints = lines.Select(obj => obj.BottomPoint).ToArray();
@@ -1494,27 +1492,27 @@ namespace OBRELIN.BOM.BOM
             // treated as a square pin.
             if (lineTemps.Length == 4)
             {
-                var temps = lineTemps.Select(obj => obj.TestFace).ToArray();
+                var sideFaces = lineTemps.Select(obj => obj.TestFace).ToArray();
                 var desiredRadians = FaceEx.AskFaceProps2(lineTemps.First().TestFace, 0.5, 0.5).UnitFaceNormal.AskAngleBetween(orientation.XAxis);
                 var matrix3 = Matrix3.UF_MTX3_rotate_about_axis(testVec, desiredRadians);
                 // The rotated frame is a new CSys, so ReferenceCSys, which is passed in here, and
                 // the frame of later box placeholders stay as they were.
                 orientation = new CSys(orientation.Origin, orientation.Orientation.Multiply(matrix3));
-                var positive = new BoundingBox(temps, orientation);
-                if (positive.Length > positive.Width)
+                var sideBox = new BoundingBox(sideFaces, orientation);
+                if (sideBox.Length > sideBox.Width)
                 {
-                    area.X = positive.Length;
-                    area.Y = positive.Width;
+                    area.X = sideBox.Length;
+                    area.Y = sideBox.Width;
                 }
                 else
                 {
-                    area.X = positive.Width;
-                    area.Y = positive.Length;
+                    area.X = sideBox.Width;
+                    area.Y = sideBox.Length;
                 }
 
-                var temp22 = new BoundingBox(temps.Union(new Face[] { minCylinder.Face }).ToArray(), orientation);
-                tLength = temp22.Height - positive.Height;
-                area.Z = positive.Height;
+                var pinBox = new BoundingBox(sideFaces.Union(new Face[] { largestCylinder.Face }).ToArray(), orientation);
+                tLength = pinBox.Height - sideBox.Height;
+                area.Z = sideBox.Height;
             }
             else
             {
@@ -1581,11 +1579,11 @@ namespace OBRELIN.BOM.BOM
             }
 
             var middles = testFaces.Where(obj => obj.Product > 0.98).ToArray();
-            var max = middles.GroupBy(obj => obj.Perpendicular.Length).ToArray();
-            while (max.Any())
+            var groups = middles.GroupBy(obj => obj.Perpendicular.Length).ToArray();
+            while (groups.Any())
             {
-                var maxKey = max.Max(obj => obj.Key);
-                foreach (var testDatas in max.Where(obj => obj.Key == maxKey))
+                var maxKey = groups.Max(obj => obj.Key);
+                foreach (var testDatas in groups.Where(obj => obj.Key == maxKey))
                 {
                     var testStructs = testDatas.ToArray().Where(obj => !obj.IsCylindrical).ToArray();
                     if (testStructs.Any())
@@ -1599,48 +1597,48 @@ namespace OBRELIN.BOM.BOM
                                 for (var j = 0; j < count; j++)
                                 {
                                     var d = arrayData[j];
-                                    var ddd = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
-                                    if (ddd != null)
+                                    var partner = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
+                                    if (partner != null)
                                     {
                                         // The new box frame is built from the two perpendicular
                                         // face directions. Its orientation comes from the body
                                         // geometry, not from the original box.
-                                        return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, ddd.Normal));
+                                        return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, partner.Normal));
                                     }
                                 }
                             }
                         }
                     }
                 }
-                max = max.Where(obj => obj.Key != maxKey).ToArray();
+                groups = groups.Where(obj => obj.Key != maxKey).ToArray();
             }
 
-            var datasTempL11 = testFaces.Except(middles).ToArray();
-            max = datasTempL11.GroupBy(obj => obj.Perpendicular.Length).ToArray();
-            while (max.Any())
+            var others = testFaces.Except(middles).ToArray();
+            groups = others.GroupBy(obj => obj.Perpendicular.Length).ToArray();
+            while (groups.Any())
             {
-                var maxKey = max.Max(obj => obj.Key);
-                foreach (var dataTempTemps in max.Where(obj => obj.Key == maxKey))
+                var maxKey = groups.Max(obj => obj.Key);
+                foreach (var testDatas in groups.Where(obj => obj.Key == maxKey))
                 {
-                    foreach (var dataTestTemp in dataTempTemps.ToArray())
+                    foreach (var testData in testDatas.ToArray())
                     {
-                        var arrayData = dataTestTemp.Perpendicular;
+                        var arrayData = testData.Perpendicular;
                         var count = arrayData.Count();
                         if (count >= 2)
                         {
                             for (var j = 0; j < count; j++)
                             {
                                 var d = arrayData[j];
-                                var ddd = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
-                                if (ddd != null)
+                                var partner = arrayData.FirstOrDefault(obj => obj.Normal.IsPerpendicular(d.Normal));
+                                if (partner != null)
                                 {
-                                    return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, ddd.Normal));
+                                    return new BoundingBox(box.Proptype, new CSys(new Point3(), d.Normal, partner.Normal));
                                 }
                             }
                         }
                     }
                 }
-                max = max.Where(obj => obj.Key != maxKey).ToArray();
+                groups = groups.Where(obj => obj.Key != maxKey).ToArray();
             }
 
             return box;
@@ -2078,7 +2076,7 @@ namespace OBRELIN.BOM.BOM
         {
             var referenceCys = new CSys();
             //预测长方体建立坐标系
-            var minBox = new BoundingBox(new DisplayableObject[] { (Body)Body }, false);
+            var minBox = new BoundingBox(new DisplayableObject[] { Body }, false);
             var testVec = minBox.Orientation.ZAxis;
             var testL = minBox.Height;
 
@@ -2092,8 +2090,8 @@ namespace OBRELIN.BOM.BOM
                 testVec = minBox.Orientation.YAxis;
                 testL = minBox.Width;
             }
-            var deskewBoxTemp1 = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && Math.Abs(FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.Dot(testVec)) < 0.5).ToArray();
-            var virtualFaceData = deskewBoxTemp1.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testL / 2).ToArray();
+            var sideFaces = Body.GetFaces().Where(obj => obj.SolidFaceType == Face.FaceType.Planar && Math.Abs(FaceEx.AskFaceProps2(obj, 0.5, 0.5).UnitFaceNormal.Dot(testVec)) < 0.5).ToArray();
+            var virtualFaceData = sideFaces.Select(obj => new FaceTwoPoint(obj, testVec)).Where(obj => obj.Length > testL / 2).ToArray();
             var point = new Point3();
             var testPoints = virtualFaceData.Select(obj => obj.BottomPoint).ToArray();
             double[] scorings = testPoints.Union(virtualFaceData.Select(obj => obj.TopPoint)).Select(obj => obj.DistanceToPlane(point, testVec)).ToArray();
@@ -2106,11 +2104,11 @@ namespace OBRELIN.BOM.BOM
             var max = scorings.Max();
             var minPoint = testPoints.First(obj => Math.Abs(obj.DistanceToPlane(point, testVec) - min) < 0.001);
             var testPoint = minPoint.Move(testVec, (max - min) / 2);
-            var dataTemp0 = virtualFaceData.Where(obj => obj.TestIntersect(testPoint)).ToArray();
-            if (dataTemp0.Length >= 4)
+            var crossingFaces = virtualFaceData.Where(obj => obj.TestIntersect(testPoint)).ToArray();
+            if (crossingFaces.Length >= 4)
             {
-                var dataTemp1 = dataTemp0.Select(obj => new FaceArea(new[] { obj.TestFace })).ToList();
-                dataTemp1.Sort((x, y) =>
+                var faceAreas = crossingFaces.Select(obj => new FaceArea(new[] { obj.TestFace })).ToList();
+                faceAreas.Sort((x, y) =>
                 {
                     if (x.Area < y.Area)
                     {
@@ -2122,16 +2120,16 @@ namespace OBRELIN.BOM.BOM
                     }
                     return 0;
                 });
-                for (var j = 0; j < dataTemp1.Count; j++)
+                for (var j = 0; j < faceAreas.Count; j++)
                 {
-                    var d = FaceEx.AskFaceProps2(dataTemp1[j].Faces.First(), 0.5, 0.5).UnitFaceNormal;
-                    for (var k = j + 1; k < dataTemp1.Count; k++)
+                    var d = FaceEx.AskFaceProps2(faceAreas[j].Faces.First(), 0.5, 0.5).UnitFaceNormal;
+                    for (var k = j + 1; k < faceAreas.Count; k++)
                     {
-                        var dd = FaceEx.AskFaceProps2(dataTemp1[k].Faces.First(), 0.5, 0.5).UnitFaceNormal;
+                        var dd = FaceEx.AskFaceProps2(faceAreas[k].Faces.First(), 0.5, 0.5).UnitFaceNormal;
                         if (d.IsPerpendicular(dd))
                         {
-                            var dData = new CSys(new Point3(), new Matrix3(d, dd));
-                            var minBoxNew = new BoundingBox(minBox.Proptype, dData);
+                            var frame = new CSys(new Point3(), new Matrix3(d, dd));
+                            var minBoxNew = new BoundingBox(minBox.Proptype, frame);
                             // The origin is the minimum corner of the body's box in the new frame.
                             return new CSys(minBoxNew.AskMinCorner(), new Matrix3(d, dd));
                         }
@@ -2300,45 +2298,45 @@ namespace OBRELIN.BOM.BOM
         private bool ProcessBlockPiece(BoundingBox box)
         {
             var minOrientation = box.Orientation;
-            var testDatas = FaceAndVector.GetFaceVectors(Body);
-            var arrays = VectorScoring.GetScorings(minOrientation, testDatas);
-            if (arrays[0].Score == 0 || arrays[0].Score == 0)
+            var faceVectors = FaceAndVector.GetFaceVectors(Body);
+            var scorings = VectorScoring.GetScorings(minOrientation, faceVectors);
+            if (scorings[0].Score == 0 || scorings[0].Score == 0)
             {
                 // 16 is the cylinder code of the face type stored by FaceAndVector.
-                var testDatasCylinders = testDatas.Where(obj => obj.FaceType == 16).ToList();
-                if (testDatasCylinders.Any())
+                var cylinderVectors = faceVectors.Where(obj => obj.FaceType == 16).ToList();
+                if (cylinderVectors.Any())
                 {
-                    var cylinderMajorAxis = testDatasCylinders.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
+                    var cylinderMajorAxis = cylinderVectors.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
                     // The perpendicular direction comes from a face when one exists. Otherwise the
                     // first box axis not parallel to the main axis is used, so the cross products
                     // below are never degenerate.
-                    var z = testDatasCylinders.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
+                    var z = cylinderVectors.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
                             new[] { minOrientation.XAxis, minOrientation.YAxis, minOrientation.ZAxis }.FirstOrDefault(obj => !obj.IsParallel(cylinderMajorAxis));
                     var x = cylinderMajorAxis * z;
                     z = x * cylinderMajorAxis;
-                    arrays = VectorScoring.GetScorings(new CSys(minOrientation.Origin, z, x, cylinderMajorAxis), testDatas);
+                    scorings = VectorScoring.GetScorings(new CSys(minOrientation.Origin, z, x, cylinderMajorAxis), faceVectors);
                 }
             }
 
-            if (arrays[0].Score == 0 || arrays[0].Score == 0)
+            if (scorings[0].Score == 0 || scorings[0].Score == 0)
             {
-                var cylinderMajorAxis = testDatas.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
-                var z = testDatas.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
+                var cylinderMajorAxis = faceVectors.GroupBy(obj => obj.Vector).OrderByDescending(obj => obj.ToArray(), new ArrayComparer<FaceAndVector>()).Select(obj => obj.Key).FirstOrDefault();
+                var z = faceVectors.FirstOrDefault(obj => obj.Vector.IsPerpendicular(cylinderMajorAxis))?.Vector ??
                         new[] { minOrientation.XAxis, minOrientation.YAxis, minOrientation.ZAxis }.FirstOrDefault(obj => !obj.IsParallel(cylinderMajorAxis));
                 var x = cylinderMajorAxis * z;
                 z = x * cylinderMajorAxis;
                 var orientation = new CSys(minOrientation.Origin, z, x, cylinderMajorAxis);
 
-                arrays = VectorScoring.GetScorings(orientation, testDatas);
-                if (arrays[0].Score != 0 && arrays[0].Score != 0)
+                scorings = VectorScoring.GetScorings(orientation, faceVectors);
+                if (scorings[0].Score != 0 && scorings[0].Score != 0)
                 {
                     ReferenceCSys = MoveToBottom(orientation);
                     return true;
                 }
             }
 
-            var vector1 = arrays[0].Vector;
-            var vector2 = arrays[1].Vector;
+            var vector1 = scorings[0].Vector;
+            var vector2 = scorings[1].Vector;
             var vector3 = vector1 * vector2;
             vector2 = vector3 * vector1;
             ReferenceCSys = MoveToBottom(new CSys(minOrientation.Origin, vector2, vector3, vector1));
@@ -2369,8 +2367,8 @@ namespace OBRELIN.BOM.BOM
             {
                 Faces = faces;
                 var face = faces.First();
-                var isFaceType = face.SolidFaceType == Face.FaceType.SurfaceOfRevolution;
-                FaceProps props = isFaceType ? FaceEx.AskFaceProps2(face, 0.5, 0.0) : FaceEx.AskFaceProps2(face, 0.0, 0.5);
+                var isRevolved = face.SolidFaceType == Face.FaceType.SurfaceOfRevolution;
+                FaceProps props = isRevolved ? FaceEx.AskFaceProps2(face, 0.5, 0.0) : FaceEx.AskFaceProps2(face, 0.0, 0.5);
                 var middleFaceProp = FaceEx.AskFaceProps2(face, 0.5, 0.5);
 
                 Diameter = Math.Abs(props.Radii[0]) * 2;
@@ -2386,7 +2384,7 @@ namespace OBRELIN.BOM.BOM
                         // Isoparametric curves are created as real features to measure arc length.
                         // They are deleted right away, even when measuring fails, so the part is
                         // left without them.
-                        var curves = GetParametricCurves(temp, isFaceType);
+                        var curves = GetParametricCurves(temp, isRevolved);
                         if (curves != null)
                         {
                             try
@@ -2417,13 +2415,13 @@ namespace OBRELIN.BOM.BOM
 
                 Length = length;
                 // LDiameter is only set for a single revolved face. Otherwise it stays 0.
-                if (faces.Length == 1 & isFaceType)
+                if (faces.Length == 1 & isRevolved)
                 {
                     LDiameter = Length / Math.PI;
                 }
             }
 
-            internal Curve[] GetParametricCurves(Face face, bool type = false)
+            internal Curve[] GetParametricCurves(Face face, bool alongV = false)
             {
                 var workPart = Session.GetSession().Parts.Work;
 
@@ -2433,7 +2431,7 @@ namespace OBRELIN.BOM.BOM
                 // Three curves are requested, but only the first two are measured.
                 isoparametricCurvesBuilder1.Number = 3;
 
-                isoparametricCurvesBuilder1.Direction = type ? IsoparametricCurvesBuilder.DirectionTypes.V : IsoparametricCurvesBuilder.DirectionTypes.U;
+                isoparametricCurvesBuilder1.Direction = alongV ? IsoparametricCurvesBuilder.DirectionTypes.V : IsoparametricCurvesBuilder.DirectionTypes.U;
 
                 var point1 = new Point3d(435.789103157934, -497.040719764252, -6.21822879072021);
                 isoparametricCurvesBuilder1.SelectObject.SetValue(face, workPart.ModelingViews.WorkView, point1);
@@ -2464,9 +2462,9 @@ namespace OBRELIN.BOM.BOM
             {
                 faces = faces.Where(obj =>
                  {
-                     var temp1 = FaceEx.AskFaceProps2(obj, 0.0, 0.5);
-                     var temp2 = FaceEx.AskFaceProps2(obj, 0.5, 0.5);
-                     return Math.Abs(temp1.Radii[0] - temp2.Radii[0]) < 0.002 && temp1.Radii[0] > -1000 && temp1.Radii[0] < 1000;
+                     var edgeProps = FaceEx.AskFaceProps2(obj, 0.0, 0.5);
+                     var middleProps = FaceEx.AskFaceProps2(obj, 0.5, 0.5);
+                     return Math.Abs(edgeProps.Radii[0] - middleProps.Radii[0]) < 0.002 && edgeProps.Radii[0] > -1000 && edgeProps.Radii[0] < 1000;
                  }).ToArray();
 
                 var items = new List<RoundLineFace>();
