@@ -86,7 +86,7 @@ namespace OBRELIN.BOM.BOM {
 		protected SelectObjectEx selection0;
 
 		private ExistPartInfo[] thExistPartInfos;
-		private KeyboardHook _hook2;
+		private KeyboardHook _mouseHook;
 		private DateTime oldTime;
 
 		private readonly List<ApplyQueueData> _applyQueues = new List<ApplyQueueData>();
@@ -186,14 +186,14 @@ namespace OBRELIN.BOM.BOM {
 
 			// An existing hook is removed before a new one is installed, so a second
 			// initialization never leaves two low-level mouse hooks active at once.
-			if (this._hook2 != null) {
-				this._hook2.UnHook();
-				this._hook2 = null;
+			if (this._mouseHook != null) {
+				this._mouseHook.UnHook();
+				this._mouseHook = null;
 			}
-			this._hook2 = new KeyboardHook(KeyboardHookProc2);
+			this._mouseHook = new KeyboardHook(MouseHookProc);
 			// WH_MOUSE_LL installs a low-level mouse hook, which feeds the middle-button timing in
-			// KeyboardHookProc2.
-			this._hook2.SetinternalHook(WH_MOUSE_LL);
+			// MouseHookProc.
+			this._mouseHook.SetinternalHook(WH_MOUSE_LL);
 
 			MoldPartLibrary library = MoldPartLibrary.GetCurrentLibrary(false);
 
@@ -859,7 +859,7 @@ namespace OBRELIN.BOM.BOM {
 		/// 鼠标中键快速单击时执行确定
 		/// </summary>
 		[System.Diagnostics.DebuggerStepThrough]
-		private Int32 KeyboardHookProc2(Int32 nCode, Int32 wParam, IntPtr lParam) {
+		private Int32 MouseHookProc(Int32 nCode, Int32 wParam, IntPtr lParam) {
 			if (nCode >= 0) {
 				if (wParam == WM_MBUTTONDOWN) {
 					this.oldTime = DateTime.Now;
@@ -880,7 +880,7 @@ namespace OBRELIN.BOM.BOM {
 			}
 			// The event is always passed on to the next hook, so other handlers still see every
 			// mouse event.
-			return this._hook2.CallNextHookEx(nCode, wParam, lParam);
+			return this._mouseHook.CallNextHookEx(nCode, wParam, lParam);
 		}
 
 		/// <summary>
@@ -1447,9 +1447,9 @@ namespace OBRELIN.BOM.BOM {
 		protected override void OnDispose() {
 			this.mY_PartCategory0?.Dispose();
 			this.mY_BlankSize0?.Dispose();
-			if (this._hook2 != null) {
-				this._hook2.UnHook();
-				this._hook2 = null;
+			if (this._mouseHook != null) {
+				this._mouseHook.UnHook();
+				this._mouseHook = null;
 			}
 		}
 		#endregion

@@ -41,9 +41,9 @@ namespace GarviVio.Tests
         {
             var form = new GarviVioAddPiecePart();
             GarviVioAddPiecePart.BomEntityCollection = BomEntityCollection.GetDrawingEntitys(obj => obj.BodyType != PartInfoBase.Categorys.Other);
-            var hook = new KeyboardHook((KeyboardHook.HookProc)Delegate.CreateDelegate(typeof(KeyboardHook.HookProc), form, "KeyboardHookProc2"));
+            var hook = new KeyboardHook((KeyboardHook.HookProc)Delegate.CreateDelegate(typeof(KeyboardHook.HookProc), form, "MouseHookProc"));
             hook.SetinternalHook(14);
-            typeof(GarviVioAddPiecePart).GetField("_hook2", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, hook);
+            typeof(GarviVioAddPiecePart).GetField("_mouseHook", BindingFlags.Instance | BindingFlags.NonPublic).SetValue(form, hook);
             var library = MoldPartLibrary.GetCurrentLibrary(true);
             Field<MY_BlankSize>(form, "mY_BlankSize0").Margins = library.Margins;
             Field<StringEx>(form, "string0").ListItems = library.GetCategorys();
