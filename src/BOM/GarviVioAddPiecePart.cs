@@ -1092,7 +1092,7 @@ namespace OBRELIN.BOM.BOM {
 					if (Math.Abs(material.GapCompensation) > 0.001) {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							this.mY_BlankSize0.UpdatePiecePart2(piecePart, "", material, true);
+							this.mY_BlankSize0.UpdateAllowances(piecePart, "", material, true);
 						}
 					}
 					else {
@@ -1178,7 +1178,7 @@ namespace OBRELIN.BOM.BOM {
 			else if (block == this.string3) {//工艺改变
 				PiecePart piecePart = this.SelectedPiecePart;
 				if (piecePart != null) {
-					this.mY_BlankSize0.UpdatePiecePart2(piecePart, this.string3.Value, null, true);
+					this.mY_BlankSize0.UpdateAllowances(piecePart, this.string3.Value, null, true);
 				}
 			}
 			else if (block == this.string4) {

@@ -225,7 +225,7 @@ namespace OBRELIN.BOM.BOM
         /// index 1 is the negative side. The call does nothing without a box or a piece part. It
         /// also does nothing when the same piece part is passed again, unless update is set.
         /// </summary>
-        internal void UpdatePiecePart2(PiecePart? piecePart, string process= "", Material? material= null, bool update = false)
+        internal void UpdateAllowances(PiecePart? piecePart, string process= "", Material? material= null, bool update = false)
         {
             if (PartBlankBox == null) return;
             if (piecePart == null) return;
@@ -318,7 +318,7 @@ namespace OBRELIN.BOM.BOM
             }
             // This runs before _piecePart is updated, so the equality check inside still compares
             // against the previous piece part and does not return early.
-            UpdatePiecePart2(piecePart, "");
+            UpdateAllowances(piecePart, "");
             MultipleMaxCount = piecePart.Multiple;
             // The box is recalculated only when the orientation or the blank type actually
             // changed. Otherwise it is only redrawn.
