@@ -26,7 +26,7 @@ namespace OBRELIN.BOM.BOM
         PiecePart? _piecePart;
         protected CSys? theLastCSys;
         private NXOpen.PartInfoBase[]? _partInfos;
-        internal NXOpen.DisplayableObject[]? _displayableObjectses;
+        internal NXOpen.DisplayableObject[]? _listedComponents;
         private int _selectMode;
         private int _multipleMaxCount;
         protected static UFSession theUfSession;
@@ -133,7 +133,7 @@ namespace OBRELIN.BOM.BOM
                     if (prototype is null) return new DisplayableObject[0];
                     return (OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype) ?? new Component[0]).OfType<DisplayableObject>().ToArray();
                 })).ToArray();
-                _displayableObjectses = enumerable;
+                _listedComponents = enumerable;
             }
         }
 
@@ -930,7 +930,7 @@ namespace OBRELIN.BOM.BOM
                         var component = selectedObject as Component;
                         if (component != null && !component.GetChildren().Any())
                         {
-                            if (PartInfos != null && _displayableObjectses.Contains(component))
+                            if (PartInfos != null && _listedComponents.Contains(component))
                             {
                                 return true;
                             }
@@ -954,7 +954,7 @@ namespace OBRELIN.BOM.BOM
                     {
                         return false;
                     }
-                    if (PartInfos != null && _displayableObjectses.Contains(component))
+                    if (PartInfos != null && _listedComponents.Contains(component))
                     {
                         return false;
                     }
@@ -969,7 +969,7 @@ namespace OBRELIN.BOM.BOM
                     {
                         return false;
                     }
-                    if (PartInfos != null && _displayableObjectses.Contains(component))
+                    if (PartInfos != null && _listedComponents.Contains(component))
                     {
                         return false;
                     }
