@@ -127,9 +127,9 @@ namespace OBRELIN.BOM.BOM
                 // every occurrence of that part in the display part. The flattened result is what
                 // OnFilter checks components against. Objects without a Part prototype add
                 // nothing.
-                var enumerable = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(obj2 =>
+                var enumerable = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(selected =>
                 {
-                    var prototype = obj2.Prototype as NXOpen.Part;
+                    var prototype = selected.Prototype as NXOpen.Part;
                     if (prototype is null) return new DisplayableObject[0];
                     return (OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype) ?? new Component[0]).OfType<DisplayableObject>().ToArray();
                 })).ToArray();
@@ -145,19 +145,19 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         internal PieceAnalysis? GetPieceAnalysis()
         {
-            var array = SelectedObjects.OfType<NXOpen.Body>().ToArray();
+            var bodies = SelectedObjects.OfType<NXOpen.Body>().ToArray();
 
-            if (!array.Any())
+            if (!bodies.Any())
             {
-                array = SelectedObjects.OfType<NXOpen.Assemblies.Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")).ToArray();
+                bodies = SelectedObjects.OfType<NXOpen.Assemblies.Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")).ToArray();
             }
 
-            if (!array.Any())
+            if (!bodies.Any())
             {
                 return null;
             }
 
-            return new PieceAnalysis(array, Oriention, _piecePart);
+            return new PieceAnalysis(bodies, Oriention, _piecePart);
         }
 
         internal bool IsUpdate { get; set; }
@@ -196,10 +196,10 @@ namespace OBRELIN.BOM.BOM
             ReferenceCSys = reference;
             if (reference == 2)
             {
-                var analysis = GetSelectedBodys().FirstOrDefault();
-                if (analysis != null)
+                var body = GetSelectedBodys().FirstOrDefault();
+                if (body != null)
                 {
-                    var pieceAnalysis = new PieceAnalysis(analysis,_piecePart);
+                    var pieceAnalysis = new PieceAnalysis(body,_piecePart);
                     return pieceAnalysis.CalculateOrientation();
                 }
             }
@@ -374,10 +374,10 @@ namespace OBRELIN.BOM.BOM
                     }
                     else
                     {
-                        var firstOrDefault = SelectedObjects.OfType<NXOpen.Assemblies.Component>().FirstOrDefault();
-                        if (firstOrDefault is not null)
+                        var component = SelectedObjects.OfType<NXOpen.Assemblies.Component>().FirstOrDefault();
+                        if (component is not null)
                         {
-                            var part = (NXOpen.Part)firstOrDefault.Prototype;
+                            var part = (NXOpen.Part)component.Prototype;
                             var list = new List<NXOpen.Body>();
                             foreach (var myBody in UpGlobal.Bodys(part))
                             {
@@ -395,7 +395,7 @@ namespace OBRELIN.BOM.BOM
                                         if (type == 70)
                                         {
                                             if (NXObjectManager.Get(occTag) is NXOpen.Body body &&
-                                                    ReferenceEquals(body.OwningComponent, firstOrDefault))
+                                                    ReferenceEquals(body.OwningComponent, component))
                                             {
                                                 list.Add(body);
                                             }
@@ -472,10 +472,10 @@ namespace OBRELIN.BOM.BOM
             }
             else if (referenceCSys == 2)
             {
-                var analysis = GetSelectedBodys();
-                if (analysis.Length != 0)
+                var bodies = GetSelectedBodys();
+                if (bodies.Length != 0)
                 {
-                    var pieceAnalysis = new PieceAnalysis(analysis, Oriention,_piecePart);
+                    var pieceAnalysis = new PieceAnalysis(bodies, Oriention,_piecePart);
                     cSys = pieceAnalysis.CalculateOrientation();
                     PartBlankBox.CSys.SetOrientation(cSys);
                     RefreshDisplay(true);
