@@ -127,13 +127,12 @@ namespace OBRELIN.BOM.BOM
                 // every occurrence of that part in the display part. The flattened result is what
                 // OnFilter checks components against. Objects without a Part prototype add
                 // nothing.
-                var enumerable = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(selected =>
+                _listedComponents = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(selected =>
                 {
                     var prototype = selected.Prototype as NXOpen.Part;
                     if (prototype is null) return new DisplayableObject[0];
                     return (OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype) ?? new Component[0]).OfType<DisplayableObject>().ToArray();
                 })).ToArray();
-                _listedComponents = enumerable;
             }
         }
 
