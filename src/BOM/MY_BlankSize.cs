@@ -100,13 +100,13 @@ namespace OBRELIN.BOM.BOM
                 if (_selectMode == 1)
                 {
                     // 只选择实体
-                    selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_solid_type, Subtype = 0, SolidBodySubtype = 36 }});
+                    selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY }});
                 }
                 else if (_selectMode == 2)
                 {
                     // 只选择部件或实体 //实体
                     selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_component_type, Subtype = 0, SolidBodySubtype = -1 },
-                        new() { Type = UFConstants.UF_solid_type, Subtype = 0, SolidBodySubtype = 36 }});
+                        new() { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY }});
                 }
                 else
                 {
@@ -391,7 +391,7 @@ namespace OBRELIN.BOM.BOM
                                     {
                                         int type, subtype;
                                         theUfSession.Obj.AskTypeAndSubtype(occTag, out type, out subtype);
-                                        if (type == 70)
+                                        if (type == UFConstants.UF_solid_type)
                                         {
                                             if (NXObjectManager.Get(occTag) is NXOpen.Body body &&
                                                     ReferenceEquals(body.OwningComponent, component))
