@@ -23,7 +23,7 @@ namespace OBRELIN.BOM.BOM
 
 		protected override void OnInitialize()
 		{
-			var solid = new Selection.MaskTriple { Type = UFConstants.UF_solid_type, Subtype = 0, SolidBodySubtype = 36 };
+			var solid = new Selection.MaskTriple { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY };
 			var component = new Selection.MaskTriple { Type = UFConstants.UF_component_type, Subtype = 0, SolidBodySubtype = -1 };
 			selection0.SelectMode = 1;
 			selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific,
