@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using NXOpen;
 using NXOpen.BlockStyler;
+using NXOpen.UF;
 using NXUO = UGS.UISelection;
 
 
@@ -78,7 +79,7 @@ namespace OBRELIN.BOM.BOM
                 var scope = Selection.SelectionAction.ClearAndEnableSpecific;
                 // All three face selections share one filter, which replaces any filter defined in
                 // the dialog file.
-                var mask = new Selection.MaskTriple[] { new Selection.MaskTriple(70, 2, 21) };
+                var mask = new Selection.MaskTriple[] { new Selection.MaskTriple(UFConstants.UF_solid_type, UFConstants.UF_solid_face_subtype, 21) };
                 selection0.SetSelectionFilter(scope, mask);
                 selection01.SetSelectionFilter(scope, mask);
                 selection02.SetSelectionFilter(scope, mask);
