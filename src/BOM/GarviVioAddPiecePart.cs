@@ -622,15 +622,15 @@ namespace OBRELIN.BOM.BOM {
 				String parent = this.AskParentName(partInfo);
 				String partCode = partInfo.Name;
 				Int32 index = 0;
-				String data = Path.Combine(dir, String.Format("{0}.prt", partCode));
+				String path = Path.Combine(dir, String.Format("{0}.prt", partCode));
 				// File name clashes get an increasing suffix. Example: if P01.prt exists,
 				// P01_1.prt is tried next, then P01_2.prt.
-				while (fc.Contains(data)) {
+				while (fc.Contains(path)) {
 					index++;
-					data = Path.Combine(dir, String.Format("{0}_{1}.prt", partCode, index));
+					path = Path.Combine(dir, String.Format("{0}_{1}.prt", partCode, index));
 				}
-				Component[] components = partInfo.AddComponent2(data, parent);
-				fc.Add(data);
+				Component[] components = partInfo.AddComponent2(path, parent);
+				fc.Add(path);
 				return components;
 			}
 			// A work part with no directory, such as one that has never been saved, gets no
@@ -657,12 +657,12 @@ namespace OBRELIN.BOM.BOM {
 			partInfo.Matrix = sourcePartInfos[0].Matrix;
 			String sourceName = "";
 			for (Int32 i = 0; i < sourcePartInfos.Length; i++) {
-				foreach (var item01 in sourcePartInfos[i].GetSelectObject()) {
-					if (item01 is Body) {
-						partInfo.AddSelectObject((Body)item01);
+				foreach (var selected in sourcePartInfos[i].GetSelectObject()) {
+					if (selected is Body) {
+						partInfo.AddSelectObject((Body)selected);
 					}
-					else if (item01 is Component) {
-						partInfo.AddSelectObject((Component)item01);
+					else if (selected is Component) {
+						partInfo.AddSelectObject((Component)selected);
 					}
 				}
 				String name = sourcePartInfos[i].Name;
@@ -732,8 +732,8 @@ namespace OBRELIN.BOM.BOM {
 			PiecePart piecePart = this.mY_PartCategory0.SelectedPiecePart;
 			String partCode = piecePart.PartCode;
 			Part part = theSession.Parts.Work;
-			DisplayableObject first2 = bodyOrComponents.FirstOrDefault();
-			if (first2 == null) {
+			DisplayableObject firstObject = bodyOrComponents.FirstOrDefault();
+			if (firstObject == null) {
 				return null;
 			}
 			// Prefix example: an assembly name "M1" gives "M1-", a blank name gives nothing, and a
@@ -743,13 +743,13 @@ namespace OBRELIN.BOM.BOM {
 				return this.MergePartInfo(memory, piecePart, bodyOrComponents, prefix, first);
 			}
 			PartInfo partInfo = UserObjectManager.CreateUserObject<PartInfo>(part);
-			if (first2 is Body) {
+			if (firstObject is Body) {
 				partInfo.SetSelectObject(bodyOrComponents.OfType<Body>().ToArray());
 				partInfo.SetName(String.Format("{0}{1}", prefix, this.string1.Value));
 			}
-			else if (first2 is Component) {
-				partInfo.SetSelectObject((Component)first2);
-				partInfo.SetName(((Component)first2).Name);
+			else if (firstObject is Component) {
+				partInfo.SetSelectObject((Component)firstObject);
+				partInfo.SetName(((Component)firstObject).Name);
 			}
 			partInfo.ID = piecePart.ID;
 			partInfo.CategoryAsString = memory.Category;
@@ -967,24 +967,24 @@ namespace OBRELIN.BOM.BOM {
 			}
 			else if (block == this.button03) {
 				foreach (ExistPartInfo item in thExistPartInfos) {
-					foreach (DisplayableObject item2 in item.PartInfo.GetSelectObject()) {
-						item2.Blank();
+					foreach (DisplayableObject selected in item.PartInfo.GetSelectObject()) {
+						selected.Blank();
 					}
 				}
 			}
 			else if (block == this.button0) {//确定
-				TaggedObject[] bodys = this.selection0.SelectedObjects;
-				DisplayableObject[] bodys2 = this.mY_BlankSize0.SelectedObjects;
+				TaggedObject[] patternObjects = this.selection0.SelectedObjects;
+				DisplayableObject[] selectedObjects = this.mY_BlankSize0.SelectedObjects;
 				Boolean applied = false;
 				// Pattern apply runs only when the second selection is a whole multiple of the
 				// blank selection and its first slice is exactly that selection. Example: 2
 				// selected bodies and 6 in the pattern give 3 slices, with slices 2 and 3 made as
 				// copies.
-				if (bodys.Any() && bodys2.Any() && bodys.Length > bodys2.Length && bodys.Length % bodys2.Length == 0) {
-					List<TaggedObject[]> bodysList = SplitAry(bodys, bodys2.Length);
-					if (!bodysList[0].Except(bodys2).Any()) {
+				if (patternObjects.Any() && selectedObjects.Any() && patternObjects.Length > selectedObjects.Length && patternObjects.Length % selectedObjects.Length == 0) {
+					List<TaggedObject[]> slices = SplitAry(patternObjects, selectedObjects.Length);
+					if (!slices[0].Except(selectedObjects).Any()) {
 						applied = true;
-						CSys first3 = new ObjAttribute(bodys2.First()).Position;
+						CSys firstPosition = new ObjAttribute(selectedObjects.First()).Position;
 						CSys oriention = this.mY_BlankSize0.Oriention;
 						PartInfo partInfo = this.OnApplyButton(this.mY_BlankSize0.SelectedObjects);
 
@@ -994,25 +994,25 @@ namespace OBRELIN.BOM.BOM {
 						thExistPartInfos[thExistPartInfos.Length - 1] = new ExistPartInfo(partInfo);
 
 						if (partInfo != null) {
-							var userArray = UserObjectManager.AskAllUserObjects<PartBlankBox>(theSession.Parts.Work);
+							var blankBoxes = UserObjectManager.AskAllUserObjects<PartBlankBox>(theSession.Parts.Work);
 
-							PartBlankBox partBlankBox = userArray.FirstOrDefault(obj => obj.SelectBody.Contains(partInfo));
+							PartBlankBox partBlankBox = blankBoxes.FirstOrDefault(obj => obj.SelectBody.Contains(partInfo));
 
-							foreach (TaggedObject[] body2 in bodysList) {
-								if (body2.Except(bodys2).Any()) {
-									CSys csys = new ObjAttribute((NXObject)body2.First()).Position;
+							foreach (TaggedObject[] slice in slices) {
+								if (slice.Except(selectedObjects).Any()) {
+									CSys csys = new ObjAttribute((NXObject)slice.First()).Position;
 									// Each copy's orientation is the template orientation moved
 									// from the first body's position to this slice's first body.
-									CSys translationCSys = oriention.Transform(first3, csys);
+									CSys translationCSys = oriention.Transform(firstPosition, csys);
 									PartInfo partInfo2 = partInfo.CopyPartInfo();
 									// With unique codes enabled each copy gets the next free code;
 									// otherwise copies keep the template's name.
 									if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.UniqueCode) {
 										partInfo2.SetName(this.AskNewPartName(partInfo.Name));
 									}
-									partInfo2.SetSelectObject(body2.OfType<Body>().ToArray());
+									partInfo2.SetSelectObject(slice.OfType<Body>().ToArray());
 									partInfo2.SetOrientation(translationCSys);
-									this.OnApplyButtonOther(body2.OfType<DisplayableObject>().ToArray(), partInfo2, this.toggle0.Value);
+									this.OnApplyButtonOther(slice.OfType<DisplayableObject>().ToArray(), partInfo2, this.toggle0.Value);
 
 									Array.Resize(ref thExistPartInfos, thExistPartInfos.Length + 1);
 									thExistPartInfos[thExistPartInfos.Length - 1] = new ExistPartInfo(partInfo2);
@@ -1121,9 +1121,9 @@ namespace OBRELIN.BOM.BOM {
 					}
 
 					if (!String.IsNullOrEmpty(material.Comment)) {
-						String[] itemsa = material.Comment.Split(new Char[] { ',' });
-						this.string5.ListItems = itemsa;
-						this.string5.Value = itemsa[0];
+						String[] items = material.Comment.Split(new Char[] { ',' });
+						this.string5.ListItems = items;
+						this.string5.Value = items[0];
 					}
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
@@ -1252,9 +1252,9 @@ namespace OBRELIN.BOM.BOM {
 			this.mY_BlankSize0.SelectedObjects = new DisplayableObject[] { };
 			DisplayableObject[] bodys = GarviVioSelectObject.Show_GarviVioSSelectObject(piecePart.SelectMode);
 			if (bodys.Any()) {
-				Boolean first = bodys.First() is Component;
+				Boolean isComponent = bodys.First() is Component;
 				if (piecePart.Batch.Equals("Default", StringComparison.CurrentCultureIgnoreCase)) {
-					if (first) {
+					if (isComponent) {
 						this.BatchDefaultAsm(specification, csysType, prefix, name, bodys.OfType<Component>().ToArray(), piecePart);
 					}
 					else {
@@ -1262,7 +1262,7 @@ namespace OBRELIN.BOM.BOM {
 					}
 				}
 				else if (piecePart.Batch.Equals("DualCoaxial", StringComparison.CurrentCultureIgnoreCase)) {
-					if (!first) {
+					if (!isComponent) {
 						this.BatchDualCoaxial(specification, csysType, prefix, name, bodys.OfType<Body>().ToArray(), piecePart);
 					}
 					else {
@@ -1374,11 +1374,11 @@ namespace OBRELIN.BOM.BOM {
 		/// <summary>
 		/// 组件的批量
 		/// </summary>
-		private void BatchDefaultAsm(SpecificationItem specification, Int32 csysType, String prefix, String name, Component[] selComparisons, PiecePart piecePart) {
+		private void BatchDefaultAsm(SpecificationItem specification, Int32 csysType, String prefix, String name, Component[] selComponents, PiecePart piecePart) {
 			// Only one component per prototype is kept, so several instances of the same part file
 			// produce one BOM entry whose count is the number of occurrences.
-			selComparisons = selComparisons.GroupBy(obj => obj.Prototype).Select(obj => obj.ToArray().First()).ToArray();//相同同字段的组件，取首元
-			foreach (var item in selComparisons) {
+			selComponents = selComponents.GroupBy(obj => obj.Prototype).Select(obj => obj.ToArray().First()).ToArray();//相同同字段的组件，取首元
+			foreach (var item in selComponents) {
 				DisplayableObject[] tempBodyOrComponents = new DisplayableObject[] { item };
 				PartInfo partInfo = this.OnApplyButton(tempBodyOrComponents, false); //确定部分
 				System.Windows.Forms.Application.DoEvents();
@@ -1545,14 +1545,14 @@ namespace OBRELIN.BOM.BOM {
 				Int32 count = this._theSpecifications.Count;
 				// Returns an array parallel to the specs with 1 for each match and 0 for each
 				// non-match.
-				Int32[] array = new Int32[count];
+				Int32[] sensitivity = new Int32[count];
 				foreach (SpecificationItem item in specificationItems) {
-					Int32 num = this._theSpecifications.IndexOf(item);
-					if (num >= 0 && num < count) {
-						array[num] = 1;
+					Int32 index = this._theSpecifications.IndexOf(item);
+					if (index >= 0 && index < count) {
+						sensitivity[index] = 1;
 					}
 				}
-				return array;
+				return sensitivity;
 			}
 			#region #IEnumerable<SpecificationItem>
 
