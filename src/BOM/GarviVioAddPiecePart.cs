@@ -348,54 +348,54 @@ namespace OBRELIN.BOM.BOM {
 				// Each list below keeps the user's current value if the new list still contains
 				// it; otherwise the value becomes the list's first entry, or blank when the list
 				// is empty.
-				String item2 = this.string5.Value;
-				String[] strs1 = piecePart.GetComments();
-				this.string5.ListItems = strs1;
-				if (strs1.Length == 0) {
+				String comment = this.string5.Value;
+				String[] comments = piecePart.GetComments();
+				this.string5.ListItems = comments;
+				if (comments.Length == 0) {
 					this.string5.Value = "";
 				}
-				else if (strs1.All(obj => obj != item2)) {
-					this.string5.Value = strs1.First();
+				else if (comments.All(obj => obj != comment)) {
+					this.string5.Value = comments.First();
 				}
 
-				String item5 = this.string51.Value;
-				String[] strs5 = piecePart.GetSuppliers();
-				this.string51.ListItems = strs5;
-				if (strs5.Length == 0) {
+				String supplier = this.string51.Value;
+				String[] suppliers = piecePart.GetSuppliers();
+				this.string51.ListItems = suppliers;
+				if (suppliers.Length == 0) {
 					this.string51.Value = "";
 				}
-				else if (strs5.All(obj => obj != item5)) {
-					this.string51.Value = strs5.First();
+				else if (suppliers.All(obj => obj != supplier)) {
+					this.string51.Value = suppliers.First();
 				}
 
-				String item2i = this.string3.Value;
-				String[] strs1i = piecePart.GetProcess();
-				this.string3.ListItems = strs1i;
-				if (strs1i.Length == 0) {
+				String process = this.string3.Value;
+				String[] processes = piecePart.GetProcess();
+				this.string3.ListItems = processes;
+				if (processes.Length == 0) {
 					this.string3.Value = "";
 				}
-				else if (strs1i.All(obj => obj != item2i)) {
-					this.string3.Value = strs1i.First();
+				else if (processes.All(obj => obj != process)) {
+					this.string3.Value = processes.First();
 				}
 
-				String item3 = this.string2.Value;
-				String[] strs2 = piecePart.GetMaterials();
-				this.string2.ListItems = strs2;
-				if (strs2.Length == 0) {
+				String material = this.string2.Value;
+				String[] materials = piecePart.GetMaterials();
+				this.string2.ListItems = materials;
+				if (materials.Length == 0) {
 					this.string2.Value = "";
 				}
-				else if (strs2.All(obj => obj != item3)) {
-					this.string2.Value = strs2.First();
+				else if (materials.All(obj => obj != material)) {
+					this.string2.Value = materials.First();
 				}
 
-				String item4 = this.string02.Value;
-				String[] strs3 = piecePart.GetPurchases();
-				this.string02.ListItems = strs3;
-				if (strs3.Length == 0) {
+				String purchase = this.string02.Value;
+				String[] purchases = piecePart.GetPurchases();
+				this.string02.ListItems = purchases;
+				if (purchases.Length == 0) {
 					this.string02.Value = "";
 				}
-				else if (strs3.All(obj => obj != item4)) {
-					this.string02.Value = strs3.First();
+				else if (purchases.All(obj => obj != purchase)) {
+					this.string02.Value = purchases.First();
 				}
 			}
 
@@ -452,52 +452,52 @@ namespace OBRELIN.BOM.BOM {
 			}
 
 			{
-				String item2 = this.string5.Value;
-				String[] strs1 = piecePart.GetComments();
-				this.string5.ListItems = strs1;
-				if (strs1.Length == 0) {
+				String comment = this.string5.Value;
+				String[] comments = piecePart.GetComments();
+				this.string5.ListItems = comments;
+				if (comments.Length == 0) {
 					this.string5.Value = "";
 				}
-				else if (strs1.All(obj => obj != item2)) {
-					this.string5.Value = strs1.First();
+				else if (comments.All(obj => obj != comment)) {
+					this.string5.Value = comments.First();
 				}
 
-				String item5 = this.string51.Value;
-				String[] strs5 = piecePart.GetSuppliers();
-				this.string51.ListItems = strs5;
-				if (strs5.Length == 0) {
+				String supplier = this.string51.Value;
+				String[] suppliers = piecePart.GetSuppliers();
+				this.string51.ListItems = suppliers;
+				if (suppliers.Length == 0) {
 					this.string51.Value = "";
 				}
-				else if (strs5.All(obj => obj != item5)) {
-					this.string51.Value = strs5.First();
+				else if (suppliers.All(obj => obj != supplier)) {
+					this.string51.Value = suppliers.First();
 				}
 
-				String item2i = this.string3.Value;
-				String[] strs1i = piecePart.GetProcess();
-				this.string3.ListItems = strs1i;
-				if (strs1i.Length == 0) {
+				String process = this.string3.Value;
+				String[] processes = piecePart.GetProcess();
+				this.string3.ListItems = processes;
+				if (processes.Length == 0) {
 					this.string3.Value = "";
 				}
-				else if (strs1i.All(obj => obj != item2i)) {
-					this.string3.Value = strs1i.First();
+				else if (processes.All(obj => obj != process)) {
+					this.string3.Value = processes.First();
 				}
-				String item3 = this.string2.Value;
-				String[] strs2 = piecePart.GetMaterials();
-				this.string2.ListItems = strs2;
-				if (strs2.Length == 0) {
+				String material = this.string2.Value;
+				String[] materials = piecePart.GetMaterials();
+				this.string2.ListItems = materials;
+				if (materials.Length == 0) {
 					this.string2.Value = "";
 				}
-				else if (strs2.All(obj => obj != item3)) {
-					this.string2.Value = strs2.First();
+				else if (materials.All(obj => obj != material)) {
+					this.string2.Value = materials.First();
 				}
-				String item4 = this.string02.Value;
-				String[] strs3 = piecePart.GetPurchases();
-				this.string02.ListItems = strs3;
-				if (strs3.Length == 0) {
+				String purchase = this.string02.Value;
+				String[] purchases = piecePart.GetPurchases();
+				this.string02.ListItems = purchases;
+				if (purchases.Length == 0) {
 					this.string02.Value = "";
 				}
-				else if (strs3.All(obj => obj != item4)) {
-					this.string02.Value = strs3.First();
+				else if (purchases.All(obj => obj != purchase)) {
+					this.string02.Value = purchases.First();
 				}
 			}
 		}
@@ -1108,14 +1108,14 @@ namespace OBRELIN.BOM.BOM {
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string51.Value;
-							String[] strs = piecePart.GetSuppliers();
-							this.string51.ListItems = strs;
-							if (strs.Length == 0) {
+							String supplier = this.string51.Value;
+							String[] suppliers = piecePart.GetSuppliers();
+							this.string51.ListItems = suppliers;
+							if (suppliers.Length == 0) {
 								this.string51.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string51.Value = strs.First();
+							else if (suppliers.All(obj => obj != supplier)) {
+								this.string51.Value = suppliers.First();
 							}
 						}
 					}
@@ -1128,14 +1128,14 @@ namespace OBRELIN.BOM.BOM {
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string5.Value;
-							String[] strs = piecePart.GetComments();
-							this.string5.ListItems = strs;
-							if (strs.Length == 0) {
+							String comment = this.string5.Value;
+							String[] comments = piecePart.GetComments();
+							this.string5.ListItems = comments;
+							if (comments.Length == 0) {
 								this.string5.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string5.Value = strs.First();
+							else if (comments.All(obj => obj != comment)) {
+								this.string5.Value = comments.First();
 							}
 						}
 					}
@@ -1149,14 +1149,14 @@ namespace OBRELIN.BOM.BOM {
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string3.Value;
-							String[] strs = piecePart.GetProcess();
-							this.string3.ListItems = strs;
-							if (strs.Length == 0) {
+							String process = this.string3.Value;
+							String[] processes = piecePart.GetProcess();
+							this.string3.ListItems = processes;
+							if (processes.Length == 0) {
 								this.string3.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string3.Value = strs.First();
+							else if (processes.All(obj => obj != process)) {
+								this.string3.Value = processes.First();
 							}
 						}
 						this.OnUpdate(this.string3);
