@@ -832,16 +832,13 @@ namespace OBRELIN.BOM.BOM {
 			// matches stay selectable and the given item is kept if it is among them.
 			if (count == 0) {
 				this.enum0.Enable = false;
-				String data = analysis == null ? "" : analysis.CalculateSize("<X>*<Y>*<Z>");
-
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? "" : analysis.CalculateSize("<X>*<Y>*<Z>");
 			}
 			else if (count == 1) {
 				this.enum0.Enable = false;
 				selItem = items[0];
 				this.enum0.SelectedItem = selItem;
-				String data = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
 			}
 			else {
 				this.enum0.Enable = true;
@@ -850,8 +847,7 @@ namespace OBRELIN.BOM.BOM {
 					selItem = items[0];
 				}
 				this.enum0.SelectedItem = selItem;
-				String data = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
 			}
 		}
 
@@ -1188,8 +1184,7 @@ namespace OBRELIN.BOM.BOM {
 				try {
 					SpecificationItem item = this.enum0.SelectedItem;
 					PieceAnalysis analysis = this.mY_BlankSize0.GetPieceAnalysis();
-					string s1 = analysis == null ? item.ToString() : analysis.CalculateSize(item.ToString());
-					string4.Value = s1;
+					string4.Value = analysis == null ? item.ToString() : analysis.CalculateSize(item.ToString());
 				}
 				catch (Exception exc) {
 					exc.Data.Clear();
