@@ -97,12 +97,12 @@ namespace OBRELIN.BOM.BOM
             set
             {
                 _selectMode = value;
-                if (_selectMode == 1)
+                if (_selectMode == PartInfoBase.BodySelectModes.Single)
                 {
                     // 只选择实体
                     selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY }});
                 }
-                else if (_selectMode == 2)
+                else if (_selectMode == PartInfoBase.BodySelectModes.Combination)
                 {
                     // 只选择部件或实体 //实体
                     selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_component_type, Subtype = 0, SolidBodySubtype = -1 },
@@ -901,7 +901,7 @@ namespace OBRELIN.BOM.BOM
         {
             if (block == selection0)
             {
-                if (SelectMode == 1)
+                if (SelectMode == PartInfoBase.BodySelectModes.Single)
                 {
                     // The cap applies only in multi-select mode with a positive maximum. Once the
                     // limit is reached, further picks are refused.
@@ -922,7 +922,7 @@ namespace OBRELIN.BOM.BOM
                         return false;
                     }
                 }
-                else if (SelectMode == 2)
+                else if (SelectMode == PartInfoBase.BodySelectModes.Combination)
                 {
                     if (selectedObject is not NXOpen.Body body)
                     {
