@@ -25,9 +25,9 @@ namespace OBRELIN.BOM.BOM
 		{
 			var solid = new Selection.MaskTriple { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY };
 			var component = new Selection.MaskTriple { Type = UFConstants.UF_component_type, Subtype = 0, SolidBodySubtype = -1 };
-			selection0.SelectMode = 1;
+			selection0.SelectMode = SelectObject.SelectModeType.Multiple;
 			selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific,
-				_selectMode == 1 ? new[] { solid } : _selectMode == 2 ? new[] { component, solid } : new[] { component });
+				_selectMode == PartInfoBase.BodySelectModes.Single ? new[] { solid } : _selectMode == PartInfoBase.BodySelectModes.Combination ? new[] { component, solid } : new[] { component });
 		}
 
 		/// <summary>
