@@ -1061,9 +1061,9 @@ namespace OBRELIN.BOM.BOM {
 				var bodys = this.mY_BlankSize0.SelectedObjects.OfType<Body>().ToArray();
 				if (bodys.Any()) {
 					var originalSelectMode = this.selection0.SelectMode;
-					// The selection is switched to mode 1 while the found bodies are placed, then
+					// The selection is switched to Multiple while the found bodies are placed, then
 					// restored.
-					this.selection0.SelectMode = 1;
+					this.selection0.SelectMode = SelectObject.SelectModeType.Multiple;
 					this.selection0.SelectedObjects = SearchSameEntitys(bodys);
 					this.selection0.SelectMode = originalSelectMode;
 					this.selection0.Focus();
