@@ -306,7 +306,7 @@ namespace OBRELIN.BOM.BOM
                 whetherToUpdate = true;
             }
 
-            toggle01.Value = piecePart.GetBlankType == 3;
+            toggle01.Value = piecePart.GetBlankType == BlankTypes.All;
 
             // 是否只更新状态
             if (piecePart.BlankType != BlankType)
