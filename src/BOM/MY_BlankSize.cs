@@ -431,12 +431,12 @@ namespace OBRELIN.BOM.BOM
 
                     if (attribute.BlankType == BodyAttribute.BlankTypes.Cylinder)
                     {
-                        BlankType = 2;
+                        BlankType = (int)PartBlankBox.Types.Cylinder;
                         PartBlankBox.Type = PartBlankBox.Types.Cylinder;
                     }
                     else
                     {
-                        BlankType = 1;
+                        BlankType = (int)PartBlankBox.Types.Block;
                         PartBlankBox.Type = PartBlankBox.Types.Block;
                     }
                 }
@@ -521,10 +521,10 @@ namespace OBRELIN.BOM.BOM
             PartBlankBox.Type = (PartBlankBox.Types)blankType;
             switch (blankType)
             {
-                case 1:
+                case (int)PartBlankBox.Types.Block:
                     RefreshDisplay(true);
                     break;
-                case 2:
+                case (int)PartBlankBox.Types.Cylinder:
                     RefreshDisplay(true);
                     if (ReferenceCSys == 2 && IsOriginSpecified)
                     {
@@ -653,7 +653,7 @@ namespace OBRELIN.BOM.BOM
             switch (BlankType)
             {
                 // 长方体
-                case 1:
+                case (int)PartBlankBox.Types.Block:
                     {
                         doubleDimension0.Enable = true;
                         doubleDimension01.Enable = true;
@@ -667,7 +667,7 @@ namespace OBRELIN.BOM.BOM
                     }
                     break;
                 // 圆柱体
-                case 2:
+                case (int)PartBlankBox.Types.Cylinder:
                     {
                         doubleDimension0.Enable = true;
                         doubleDimension01.Enable = false;
