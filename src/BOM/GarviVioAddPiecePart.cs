@@ -86,7 +86,7 @@ namespace OBRELIN.BOM.BOM {
 		protected SelectObjectEx selection0;
 
 		private ExistPartInfo[] thExistPartInfos;
-		private KeyboardHook _hook2;
+		private KeyboardHook _mouseHook;
 		private DateTime oldTime;
 
 		private readonly List<ApplyQueueData> _applyQueues = new List<ApplyQueueData>();
@@ -186,14 +186,14 @@ namespace OBRELIN.BOM.BOM {
 
 			// An existing hook is removed before a new one is installed, so a second
 			// initialization never leaves two low-level mouse hooks active at once.
-			if (this._hook2 != null) {
-				this._hook2.UnHook();
-				this._hook2 = null;
+			if (this._mouseHook != null) {
+				this._mouseHook.UnHook();
+				this._mouseHook = null;
 			}
-			this._hook2 = new KeyboardHook(KeyboardHookProc2);
+			this._mouseHook = new KeyboardHook(MouseHookProc);
 			// WH_MOUSE_LL installs a low-level mouse hook, which feeds the middle-button timing in
-			// KeyboardHookProc2.
-			this._hook2.SetHook(WH_MOUSE_LL);
+			// MouseHookProc.
+			this._mouseHook.SetHook(WH_MOUSE_LL);
 
 			MoldPartLibrary library = MoldPartLibrary.GetCurrentLibrary(false);
 
@@ -348,54 +348,54 @@ namespace OBRELIN.BOM.BOM {
 				// Each list below keeps the user's current value if the new list still contains
 				// it; otherwise the value becomes the list's first entry, or blank when the list
 				// is empty.
-				String item2 = this.string5.Value;
-				String[] strs1 = piecePart.GetComments();
-				this.string5.ListItems = strs1;
-				if (strs1.Length == 0) {
+				String comment = this.string5.Value;
+				String[] comments = piecePart.GetComments();
+				this.string5.ListItems = comments;
+				if (comments.Length == 0) {
 					this.string5.Value = "";
 				}
-				else if (strs1.All(obj => obj != item2)) {
-					this.string5.Value = strs1.First();
+				else if (comments.All(obj => obj != comment)) {
+					this.string5.Value = comments.First();
 				}
 
-				String item5 = this.string51.Value;
-				String[] strs5 = piecePart.GetSuppliers();
-				this.string51.ListItems = strs5;
-				if (strs5.Length == 0) {
+				String supplier = this.string51.Value;
+				String[] suppliers = piecePart.GetSuppliers();
+				this.string51.ListItems = suppliers;
+				if (suppliers.Length == 0) {
 					this.string51.Value = "";
 				}
-				else if (strs5.All(obj => obj != item5)) {
-					this.string51.Value = strs5.First();
+				else if (suppliers.All(obj => obj != supplier)) {
+					this.string51.Value = suppliers.First();
 				}
 
-				String item2i = this.string3.Value;
-				String[] strs1i = piecePart.GetProcess();
-				this.string3.ListItems = strs1i;
-				if (strs1i.Length == 0) {
+				String process = this.string3.Value;
+				String[] processes = piecePart.GetProcess();
+				this.string3.ListItems = processes;
+				if (processes.Length == 0) {
 					this.string3.Value = "";
 				}
-				else if (strs1i.All(obj => obj != item2i)) {
-					this.string3.Value = strs1i.First();
+				else if (processes.All(obj => obj != process)) {
+					this.string3.Value = processes.First();
 				}
 
-				String item3 = this.string2.Value;
-				String[] strs2 = piecePart.GetMaterials();
-				this.string2.ListItems = strs2;
-				if (strs2.Length == 0) {
+				String material = this.string2.Value;
+				String[] materials = piecePart.GetMaterials();
+				this.string2.ListItems = materials;
+				if (materials.Length == 0) {
 					this.string2.Value = "";
 				}
-				else if (strs2.All(obj => obj != item3)) {
-					this.string2.Value = strs2.First();
+				else if (materials.All(obj => obj != material)) {
+					this.string2.Value = materials.First();
 				}
 
-				String item4 = this.string02.Value;
-				String[] strs3 = piecePart.GetPurchases();
-				this.string02.ListItems = strs3;
-				if (strs3.Length == 0) {
+				String purchase = this.string02.Value;
+				String[] purchases = piecePart.GetPurchases();
+				this.string02.ListItems = purchases;
+				if (purchases.Length == 0) {
 					this.string02.Value = "";
 				}
-				else if (strs3.All(obj => obj != item4)) {
-					this.string02.Value = strs3.First();
+				else if (purchases.All(obj => obj != purchase)) {
+					this.string02.Value = purchases.First();
 				}
 			}
 
@@ -452,52 +452,52 @@ namespace OBRELIN.BOM.BOM {
 			}
 
 			{
-				String item2 = this.string5.Value;
-				String[] strs1 = piecePart.GetComments();
-				this.string5.ListItems = strs1;
-				if (strs1.Length == 0) {
+				String comment = this.string5.Value;
+				String[] comments = piecePart.GetComments();
+				this.string5.ListItems = comments;
+				if (comments.Length == 0) {
 					this.string5.Value = "";
 				}
-				else if (strs1.All(obj => obj != item2)) {
-					this.string5.Value = strs1.First();
+				else if (comments.All(obj => obj != comment)) {
+					this.string5.Value = comments.First();
 				}
 
-				String item5 = this.string51.Value;
-				String[] strs5 = piecePart.GetSuppliers();
-				this.string51.ListItems = strs5;
-				if (strs5.Length == 0) {
+				String supplier = this.string51.Value;
+				String[] suppliers = piecePart.GetSuppliers();
+				this.string51.ListItems = suppliers;
+				if (suppliers.Length == 0) {
 					this.string51.Value = "";
 				}
-				else if (strs5.All(obj => obj != item5)) {
-					this.string51.Value = strs5.First();
+				else if (suppliers.All(obj => obj != supplier)) {
+					this.string51.Value = suppliers.First();
 				}
 
-				String item2i = this.string3.Value;
-				String[] strs1i = piecePart.GetProcess();
-				this.string3.ListItems = strs1i;
-				if (strs1i.Length == 0) {
+				String process = this.string3.Value;
+				String[] processes = piecePart.GetProcess();
+				this.string3.ListItems = processes;
+				if (processes.Length == 0) {
 					this.string3.Value = "";
 				}
-				else if (strs1i.All(obj => obj != item2i)) {
-					this.string3.Value = strs1i.First();
+				else if (processes.All(obj => obj != process)) {
+					this.string3.Value = processes.First();
 				}
-				String item3 = this.string2.Value;
-				String[] strs2 = piecePart.GetMaterials();
-				this.string2.ListItems = strs2;
-				if (strs2.Length == 0) {
+				String material = this.string2.Value;
+				String[] materials = piecePart.GetMaterials();
+				this.string2.ListItems = materials;
+				if (materials.Length == 0) {
 					this.string2.Value = "";
 				}
-				else if (strs2.All(obj => obj != item3)) {
-					this.string2.Value = strs2.First();
+				else if (materials.All(obj => obj != material)) {
+					this.string2.Value = materials.First();
 				}
-				String item4 = this.string02.Value;
-				String[] strs3 = piecePart.GetPurchases();
-				this.string02.ListItems = strs3;
-				if (strs3.Length == 0) {
+				String purchase = this.string02.Value;
+				String[] purchases = piecePart.GetPurchases();
+				this.string02.ListItems = purchases;
+				if (purchases.Length == 0) {
 					this.string02.Value = "";
 				}
-				else if (strs3.All(obj => obj != item4)) {
-					this.string02.Value = strs3.First();
+				else if (purchases.All(obj => obj != purchase)) {
+					this.string02.Value = purchases.First();
 				}
 			}
 		}
@@ -622,15 +622,15 @@ namespace OBRELIN.BOM.BOM {
 				String parent = this.AskParentName(partInfo);
 				String partCode = partInfo.Name;
 				Int32 index = 0;
-				String data = Path.Combine(dir, String.Format("{0}.prt", partCode));
+				String path = Path.Combine(dir, String.Format("{0}.prt", partCode));
 				// File name clashes get an increasing suffix. Example: if P01.prt exists,
 				// P01_1.prt is tried next, then P01_2.prt.
-				while (fc.Contains(data)) {
+				while (fc.Contains(path)) {
 					index++;
-					data = Path.Combine(dir, String.Format("{0}_{1}.prt", partCode, index));
+					path = Path.Combine(dir, String.Format("{0}_{1}.prt", partCode, index));
 				}
-				Component[] components = partInfo.AddComponent2(data, parent);
-				fc.Add(data);
+				Component[] components = partInfo.AddComponent2(path, parent);
+				fc.Add(path);
 				return components;
 			}
 			// A work part with no directory, such as one that has never been saved, gets no
@@ -657,12 +657,12 @@ namespace OBRELIN.BOM.BOM {
 			partInfo.Matrix = sourcePartInfos[0].Matrix;
 			String sourceName = "";
 			for (Int32 i = 0; i < sourcePartInfos.Length; i++) {
-				foreach (var item01 in sourcePartInfos[i].GetSelectObject()) {
-					if (item01 is Body) {
-						partInfo.AddSelectObject((Body)item01);
+				foreach (var selected in sourcePartInfos[i].GetSelectObject()) {
+					if (selected is Body) {
+						partInfo.AddSelectObject((Body)selected);
 					}
-					else if (item01 is Component) {
-						partInfo.AddSelectObject((Component)item01);
+					else if (selected is Component) {
+						partInfo.AddSelectObject((Component)selected);
 					}
 				}
 				String name = sourcePartInfos[i].Name;
@@ -732,8 +732,8 @@ namespace OBRELIN.BOM.BOM {
 			PiecePart piecePart = this.mY_PartCategory0.SelectedPiecePart;
 			String partCode = piecePart.PartCode;
 			Part part = theSession.Parts.Work;
-			DisplayableObject first2 = bodyOrComponents.FirstOrDefault();
-			if (first2 == null) {
+			DisplayableObject firstObject = bodyOrComponents.FirstOrDefault();
+			if (firstObject == null) {
 				return null;
 			}
 			// Prefix example: an assembly name "M1" gives "M1-", a blank name gives nothing, and a
@@ -743,13 +743,13 @@ namespace OBRELIN.BOM.BOM {
 				return this.MergePartInfo(memory, piecePart, bodyOrComponents, prefix, first);
 			}
 			PartInfo partInfo = UserObjectManager.CreateUserObject<PartInfo>(part);
-			if (first2 is Body) {
+			if (firstObject is Body) {
 				partInfo.SetSelectObject(bodyOrComponents.OfType<Body>().ToArray());
 				partInfo.SetName(String.Format("{0}{1}", prefix, this.string1.Value));
 			}
-			else if (first2 is Component) {
-				partInfo.SetSelectObject((Component)first2);
-				partInfo.SetName(((Component)first2).Name);
+			else if (firstObject is Component) {
+				partInfo.SetSelectObject((Component)firstObject);
+				partInfo.SetName(((Component)firstObject).Name);
 			}
 			partInfo.ID = piecePart.ID;
 			partInfo.CategoryAsString = memory.Category;
@@ -832,16 +832,13 @@ namespace OBRELIN.BOM.BOM {
 			// matches stay selectable and the given item is kept if it is among them.
 			if (count == 0) {
 				this.enum0.Enable = false;
-				String data = analysis == null ? "" : analysis.CalculateSize("<X>*<Y>*<Z>");
-
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? "" : analysis.CalculateSize("<X>*<Y>*<Z>");
 			}
 			else if (count == 1) {
 				this.enum0.Enable = false;
 				selItem = items[0];
 				this.enum0.SelectedItem = selItem;
-				String data = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
 			}
 			else {
 				this.enum0.Enable = true;
@@ -850,8 +847,7 @@ namespace OBRELIN.BOM.BOM {
 					selItem = items[0];
 				}
 				this.enum0.SelectedItem = selItem;
-				String data = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
-				this.string4.Value = data;
+				this.string4.Value = analysis == null ? selItem.ToString() : analysis.CalculateSize(selItem.ToString());
 			}
 		}
 
@@ -859,7 +855,7 @@ namespace OBRELIN.BOM.BOM {
 		/// 鼠标中键快速单击时执行确定
 		/// </summary>
 		[System.Diagnostics.DebuggerStepThrough]
-		private Int32 KeyboardHookProc2(Int32 nCode, Int32 wParam, IntPtr lParam) {
+		private Int32 MouseHookProc(Int32 nCode, Int32 wParam, IntPtr lParam) {
 			if (nCode >= 0) {
 				if (wParam == WM_MBUTTONDOWN) {
 					this.oldTime = DateTime.Now;
@@ -880,7 +876,7 @@ namespace OBRELIN.BOM.BOM {
 			}
 			// The event is always passed on to the next hook, so other handlers still see every
 			// mouse event.
-			return this._hook2.CallNextHookEx(nCode, wParam, lParam);
+			return this._mouseHook.CallNextHookEx(nCode, wParam, lParam);
 		}
 
 		/// <summary>
@@ -967,24 +963,24 @@ namespace OBRELIN.BOM.BOM {
 			}
 			else if (block == this.button03) {
 				foreach (ExistPartInfo item in thExistPartInfos) {
-					foreach (DisplayableObject item2 in item.PartInfo.GetSelectObject()) {
-						item2.Blank();
+					foreach (DisplayableObject selected in item.PartInfo.GetSelectObject()) {
+						selected.Blank();
 					}
 				}
 			}
 			else if (block == this.button0) {//确定
-				TaggedObject[] bodys = this.selection0.SelectedObjects;
-				DisplayableObject[] bodys2 = this.mY_BlankSize0.SelectedObjects;
+				TaggedObject[] patternObjects = this.selection0.SelectedObjects;
+				DisplayableObject[] selectedObjects = this.mY_BlankSize0.SelectedObjects;
 				Boolean applied = false;
 				// Pattern apply runs only when the second selection is a whole multiple of the
 				// blank selection and its first slice is exactly that selection. Example: 2
 				// selected bodies and 6 in the pattern give 3 slices, with slices 2 and 3 made as
 				// copies.
-				if (bodys.Any() && bodys2.Any() && bodys.Length > bodys2.Length && bodys.Length % bodys2.Length == 0) {
-					List<TaggedObject[]> bodysList = SplitAry(bodys, bodys2.Length);
-					if (!bodysList[0].Except(bodys2).Any()) {
+				if (patternObjects.Any() && selectedObjects.Any() && patternObjects.Length > selectedObjects.Length && patternObjects.Length % selectedObjects.Length == 0) {
+					List<TaggedObject[]> slices = SplitAry(patternObjects, selectedObjects.Length);
+					if (!slices[0].Except(selectedObjects).Any()) {
 						applied = true;
-						CSys first3 = new ObjAttribute(bodys2.First()).Position;
+						CSys firstPosition = new ObjAttribute(selectedObjects.First()).Position;
 						CSys oriention = this.mY_BlankSize0.Oriention;
 						PartInfo partInfo = this.OnApplyButton(this.mY_BlankSize0.SelectedObjects);
 
@@ -994,25 +990,25 @@ namespace OBRELIN.BOM.BOM {
 						thExistPartInfos[thExistPartInfos.Length - 1] = new ExistPartInfo(partInfo);
 
 						if (partInfo != null) {
-							var userArray = UserObjectManager.AskAllUserObjects<PartBlankBox>(theSession.Parts.Work);
+							var blankBoxes = UserObjectManager.AskAllUserObjects<PartBlankBox>(theSession.Parts.Work);
 
-							PartBlankBox partBlankBox = userArray.FirstOrDefault(obj => obj.SelectBody.Contains(partInfo));
+							PartBlankBox partBlankBox = blankBoxes.FirstOrDefault(obj => obj.SelectBody.Contains(partInfo));
 
-							foreach (TaggedObject[] body2 in bodysList) {
-								if (body2.Except(bodys2).Any()) {
-									CSys csys = new ObjAttribute((NXObject)body2.First()).Position;
+							foreach (TaggedObject[] slice in slices) {
+								if (slice.Except(selectedObjects).Any()) {
+									CSys csys = new ObjAttribute((NXObject)slice.First()).Position;
 									// Each copy's orientation is the template orientation moved
 									// from the first body's position to this slice's first body.
-									CSys translationCSys = oriention.Transform(first3, csys);
+									CSys translationCSys = oriention.Transform(firstPosition, csys);
 									PartInfo partInfo2 = partInfo.CopyPartInfo();
 									// With unique codes enabled each copy gets the next free code;
 									// otherwise copies keep the template's name.
 									if (GarviVioData.OBRELINDfConfig.Function.Bom.PartsIdentification.UniqueCode) {
 										partInfo2.SetName(this.AskNewPartName(partInfo.Name));
 									}
-									partInfo2.SetSelectObject(body2.OfType<Body>().ToArray());
+									partInfo2.SetSelectObject(slice.OfType<Body>().ToArray());
 									partInfo2.SetOrientation(translationCSys);
-									this.OnApplyButtonOther(body2.OfType<DisplayableObject>().ToArray(), partInfo2, this.toggle0.Value);
+									this.OnApplyButtonOther(slice.OfType<DisplayableObject>().ToArray(), partInfo2, this.toggle0.Value);
 
 									Array.Resize(ref thExistPartInfos, thExistPartInfos.Length + 1);
 									thExistPartInfos[thExistPartInfos.Length - 1] = new ExistPartInfo(partInfo2);
@@ -1065,9 +1061,9 @@ namespace OBRELIN.BOM.BOM {
 				var bodys = this.mY_BlankSize0.SelectedObjects.OfType<Body>().ToArray();
 				if (bodys.Any()) {
 					var originalSelectMode = this.selection0.SelectMode;
-					// The selection is switched to mode 1 while the found bodies are placed, then
+					// The selection is switched to Multiple while the found bodies are placed, then
 					// restored.
-					this.selection0.SelectMode = 1;
+					this.selection0.SelectMode = SelectObject.SelectModeType.Multiple;
 					this.selection0.SelectedObjects = SearchSameEntitys(bodys);
 					this.selection0.SelectMode = originalSelectMode;
 					this.selection0.Focus();
@@ -1092,7 +1088,7 @@ namespace OBRELIN.BOM.BOM {
 					if (Math.Abs(material.GapCompensation) > 0.001) {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							this.mY_BlankSize0.UpdatePiecePart2(piecePart, "", material, true);
+							this.mY_BlankSize0.UpdateAllowances(piecePart, "", material, true);
 						}
 					}
 					else {
@@ -1108,34 +1104,34 @@ namespace OBRELIN.BOM.BOM {
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string51.Value;
-							String[] strs = piecePart.GetSuppliers();
-							this.string51.ListItems = strs;
-							if (strs.Length == 0) {
+							String supplier = this.string51.Value;
+							String[] suppliers = piecePart.GetSuppliers();
+							this.string51.ListItems = suppliers;
+							if (suppliers.Length == 0) {
 								this.string51.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string51.Value = strs.First();
+							else if (suppliers.All(obj => obj != supplier)) {
+								this.string51.Value = suppliers.First();
 							}
 						}
 					}
 
 					if (!String.IsNullOrEmpty(material.Comment)) {
-						String[] itemsa = material.Comment.Split(new Char[] { ',' });
-						this.string5.ListItems = itemsa;
-						this.string5.Value = itemsa[0];
+						String[] items = material.Comment.Split(new Char[] { ',' });
+						this.string5.ListItems = items;
+						this.string5.Value = items[0];
 					}
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string5.Value;
-							String[] strs = piecePart.GetComments();
-							this.string5.ListItems = strs;
-							if (strs.Length == 0) {
+							String comment = this.string5.Value;
+							String[] comments = piecePart.GetComments();
+							this.string5.ListItems = comments;
+							if (comments.Length == 0) {
 								this.string5.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string5.Value = strs.First();
+							else if (comments.All(obj => obj != comment)) {
+								this.string5.Value = comments.First();
 							}
 						}
 					}
@@ -1149,14 +1145,14 @@ namespace OBRELIN.BOM.BOM {
 					else {
 						PiecePart piecePart = this.SelectedPiecePart;
 						if (piecePart != null) {
-							String item5 = this.string3.Value;
-							String[] strs = piecePart.GetProcess();
-							this.string3.ListItems = strs;
-							if (strs.Length == 0) {
+							String process = this.string3.Value;
+							String[] processes = piecePart.GetProcess();
+							this.string3.ListItems = processes;
+							if (processes.Length == 0) {
 								this.string3.Value = "";
 							}
-							else if (strs.All(obj => obj != item5)) {
-								this.string3.Value = strs.First();
+							else if (processes.All(obj => obj != process)) {
+								this.string3.Value = processes.First();
 							}
 						}
 						this.OnUpdate(this.string3);
@@ -1178,7 +1174,7 @@ namespace OBRELIN.BOM.BOM {
 			else if (block == this.string3) {//工艺改变
 				PiecePart piecePart = this.SelectedPiecePart;
 				if (piecePart != null) {
-					this.mY_BlankSize0.UpdatePiecePart2(piecePart, this.string3.Value, null, true);
+					this.mY_BlankSize0.UpdateAllowances(piecePart, this.string3.Value, null, true);
 				}
 			}
 			else if (block == this.string4) {
@@ -1188,8 +1184,7 @@ namespace OBRELIN.BOM.BOM {
 				try {
 					SpecificationItem item = this.enum0.SelectedItem;
 					PieceAnalysis analysis = this.mY_BlankSize0.GetPieceAnalysis();
-					string s1 = analysis == null ? item.ToString() : analysis.CalculateSize(item.ToString());
-					string4.Value = s1;
+					string4.Value = analysis == null ? item.ToString() : analysis.CalculateSize(item.ToString());
 				}
 				catch (Exception exc) {
 					exc.Data.Clear();
@@ -1252,9 +1247,9 @@ namespace OBRELIN.BOM.BOM {
 			this.mY_BlankSize0.SelectedObjects = new DisplayableObject[] { };
 			DisplayableObject[] bodys = GarviVioSelectObject.Show_GarviVioSSelectObject(piecePart.SelectMode);
 			if (bodys.Any()) {
-				Boolean first = bodys.First() is Component;
+				Boolean isComponent = bodys.First() is Component;
 				if (piecePart.Batch.Equals("Default", StringComparison.CurrentCultureIgnoreCase)) {
-					if (first) {
+					if (isComponent) {
 						this.BatchDefaultAsm(specification, csysType, prefix, name, bodys.OfType<Component>().ToArray(), piecePart);
 					}
 					else {
@@ -1262,7 +1257,7 @@ namespace OBRELIN.BOM.BOM {
 					}
 				}
 				else if (piecePart.Batch.Equals("DualCoaxial", StringComparison.CurrentCultureIgnoreCase)) {
-					if (!first) {
+					if (!isComponent) {
 						this.BatchDualCoaxial(specification, csysType, prefix, name, bodys.OfType<Body>().ToArray(), piecePart);
 					}
 					else {
@@ -1374,11 +1369,11 @@ namespace OBRELIN.BOM.BOM {
 		/// <summary>
 		/// 组件的批量
 		/// </summary>
-		private void BatchDefaultAsm(SpecificationItem specification, Int32 csysType, String prefix, String name, Component[] selComparisons, PiecePart piecePart) {
+		private void BatchDefaultAsm(SpecificationItem specification, Int32 csysType, String prefix, String name, Component[] selComponents, PiecePart piecePart) {
 			// Only one component per prototype is kept, so several instances of the same part file
 			// produce one BOM entry whose count is the number of occurrences.
-			selComparisons = selComparisons.GroupBy(obj => obj.Prototype).Select(obj => obj.ToArray().First()).ToArray();//相同同字段的组件，取首元
-			foreach (var item in selComparisons) {
+			selComponents = selComponents.GroupBy(obj => obj.Prototype).Select(obj => obj.ToArray().First()).ToArray();//相同同字段的组件，取首元
+			foreach (var item in selComponents) {
 				DisplayableObject[] tempBodyOrComponents = new DisplayableObject[] { item };
 				PartInfo partInfo = this.OnApplyButton(tempBodyOrComponents, false); //确定部分
 				System.Windows.Forms.Application.DoEvents();
@@ -1447,9 +1442,9 @@ namespace OBRELIN.BOM.BOM {
 		protected override void OnDispose() {
 			this.mY_PartCategory0?.Dispose();
 			this.mY_BlankSize0?.Dispose();
-			if (this._hook2 != null) {
-				this._hook2.UnHook();
-				this._hook2 = null;
+			if (this._mouseHook != null) {
+				this._mouseHook.UnHook();
+				this._mouseHook = null;
 			}
 		}
 		#endregion
@@ -1545,14 +1540,14 @@ namespace OBRELIN.BOM.BOM {
 				Int32 count = this._theSpecifications.Count;
 				// Returns an array parallel to the specs with 1 for each match and 0 for each
 				// non-match.
-				Int32[] array = new Int32[count];
+				Int32[] sensitivity = new Int32[count];
 				foreach (SpecificationItem item in specificationItems) {
-					Int32 num = this._theSpecifications.IndexOf(item);
-					if (num >= 0 && num < count) {
-						array[num] = 1;
+					Int32 index = this._theSpecifications.IndexOf(item);
+					if (index >= 0 && index < count) {
+						sensitivity[index] = 1;
 					}
 				}
-				return array;
+				return sensitivity;
 			}
 			#region #IEnumerable<SpecificationItem>
 

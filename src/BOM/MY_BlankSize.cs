@@ -26,7 +26,7 @@ namespace OBRELIN.BOM.BOM
         PiecePart? _piecePart;
         protected CSys? theLastCSys;
         private NXOpen.PartInfoBase[]? _partInfos;
-        internal NXOpen.DisplayableObject[]? _displayableObjectses;
+        internal NXOpen.DisplayableObject[]? _listedComponents;
         private int _selectMode;
         private int _multipleMaxCount;
         protected static UFSession theUfSession;
@@ -97,16 +97,16 @@ namespace OBRELIN.BOM.BOM
             set
             {
                 _selectMode = value;
-                if (_selectMode == 1)
+                if (_selectMode == PartInfoBase.BodySelectModes.Single)
                 {
                     // 只选择实体
-                    selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_solid_type, Subtype = 0, SolidBodySubtype = 36 }});
+                    selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY }});
                 }
-                else if (_selectMode == 2)
+                else if (_selectMode == PartInfoBase.BodySelectModes.Combination)
                 {
                     // 只选择部件或实体 //实体
                     selection0.SetSelectionFilter(Selection.SelectionAction.ClearAndEnableSpecific, new Selection.MaskTriple[]{new() { Type = UFConstants.UF_component_type, Subtype = 0, SolidBodySubtype = -1 },
-                        new() { Type = UFConstants.UF_solid_type, Subtype = 0, SolidBodySubtype = 36 }});
+                        new() { Type = UFConstants.UF_solid_type, Subtype = UFConstants.UF_solid_body_subtype, SolidBodySubtype = UFConstants.UF_UI_SEL_FEATURE_SOLID_BODY }});
                 }
                 else
                 {
@@ -127,13 +127,12 @@ namespace OBRELIN.BOM.BOM
                 // every occurrence of that part in the display part. The flattened result is what
                 // OnFilter checks components against. Objects without a Part prototype add
                 // nothing.
-                var enumerable = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(obj2 =>
+                _listedComponents = PartInfos.SelectMany(obj => obj.GetSelectObject().SelectMany(selected =>
                 {
-                    var prototype = obj2.Prototype as NXOpen.Part;
+                    var prototype = selected.Prototype as NXOpen.Part;
                     if (prototype is null) return new DisplayableObject[0];
                     return (OBRELIN.BOM.BOM.MY_BlankSize.Components(theSession.Parts.Display, prototype) ?? new Component[0]).OfType<DisplayableObject>().ToArray();
                 })).ToArray();
-                _displayableObjectses = enumerable;
             }
         }
 
@@ -145,19 +144,19 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         internal PieceAnalysis? GetPieceAnalysis()
         {
-            var array = SelectedObjects.OfType<NXOpen.Body>().ToArray();
+            var bodies = SelectedObjects.OfType<NXOpen.Body>().ToArray();
 
-            if (!array.Any())
+            if (!bodies.Any())
             {
-                array = SelectedObjects.OfType<NXOpen.Assemblies.Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")).ToArray();
+                bodies = SelectedObjects.OfType<NXOpen.Assemblies.Component>().SelectMany(obj => obj.GetBodyOccurrences("", "FALSE")).ToArray();
             }
 
-            if (!array.Any())
+            if (!bodies.Any())
             {
                 return null;
             }
 
-            return new PieceAnalysis(array, Oriention, _piecePart);
+            return new PieceAnalysis(bodies, Oriention, _piecePart);
         }
 
         internal bool IsUpdate { get; set; }
@@ -196,10 +195,10 @@ namespace OBRELIN.BOM.BOM
             ReferenceCSys = reference;
             if (reference == 2)
             {
-                var analysis = GetSelectedBodys().FirstOrDefault();
-                if (analysis != null)
+                var body = GetSelectedBodys().FirstOrDefault();
+                if (body != null)
                 {
-                    var pieceAnalysis = new PieceAnalysis(analysis,_piecePart);
+                    var pieceAnalysis = new PieceAnalysis(body,_piecePart);
                     return pieceAnalysis.CalculateOrientation();
                 }
             }
@@ -225,7 +224,7 @@ namespace OBRELIN.BOM.BOM
         /// index 1 is the negative side. The call does nothing without a box or a piece part. It
         /// also does nothing when the same piece part is passed again, unless update is set.
         /// </summary>
-        internal void UpdatePiecePart2(PiecePart? piecePart, string process= "", Material? material= null, bool update = false)
+        internal void UpdateAllowances(PiecePart? piecePart, string process= "", Material? material= null, bool update = false)
         {
             if (PartBlankBox == null) return;
             if (piecePart == null) return;
@@ -307,7 +306,7 @@ namespace OBRELIN.BOM.BOM
                 whetherToUpdate = true;
             }
 
-            toggle01.Value = piecePart.GetBlankType == 3;
+            toggle01.Value = piecePart.GetBlankType == BlankTypes.All;
 
             // 是否只更新状态
             if (piecePart.BlankType != BlankType)
@@ -318,7 +317,7 @@ namespace OBRELIN.BOM.BOM
             }
             // This runs before _piecePart is updated, so the equality check inside still compares
             // against the previous piece part and does not return early.
-            UpdatePiecePart2(piecePart, "");
+            UpdateAllowances(piecePart, "");
             MultipleMaxCount = piecePart.Multiple;
             // The box is recalculated only when the orientation or the blank type actually
             // changed. Otherwise it is only redrawn.
@@ -374,10 +373,10 @@ namespace OBRELIN.BOM.BOM
                     }
                     else
                     {
-                        var firstOrDefault = SelectedObjects.OfType<NXOpen.Assemblies.Component>().FirstOrDefault();
-                        if (firstOrDefault is not null)
+                        var component = SelectedObjects.OfType<NXOpen.Assemblies.Component>().FirstOrDefault();
+                        if (component is not null)
                         {
-                            var part = (NXOpen.Part)firstOrDefault.Prototype;
+                            var part = (NXOpen.Part)component.Prototype;
                             var list = new List<NXOpen.Body>();
                             foreach (var myBody in UpGlobal.Bodys(part))
                             {
@@ -392,10 +391,10 @@ namespace OBRELIN.BOM.BOM
                                     {
                                         int type, subtype;
                                         theUfSession.Obj.AskTypeAndSubtype(occTag, out type, out subtype);
-                                        if (type == 70)
+                                        if (type == UFConstants.UF_solid_type)
                                         {
                                             if (NXObjectManager.Get(occTag) is NXOpen.Body body &&
-                                                    ReferenceEquals(body.OwningComponent, firstOrDefault))
+                                                    ReferenceEquals(body.OwningComponent, component))
                                             {
                                                 list.Add(body);
                                             }
@@ -432,12 +431,12 @@ namespace OBRELIN.BOM.BOM
 
                     if (attribute.BlankType == BodyAttribute.BlankTypes.Cylinder)
                     {
-                        BlankType = 2;
+                        BlankType = (int)PartBlankBox.Types.Cylinder;
                         PartBlankBox.Type = PartBlankBox.Types.Cylinder;
                     }
                     else
                     {
-                        BlankType = 1;
+                        BlankType = (int)PartBlankBox.Types.Block;
                         PartBlankBox.Type = PartBlankBox.Types.Block;
                     }
                 }
@@ -472,10 +471,10 @@ namespace OBRELIN.BOM.BOM
             }
             else if (referenceCSys == 2)
             {
-                var analysis = GetSelectedBodys();
-                if (analysis.Length != 0)
+                var bodies = GetSelectedBodys();
+                if (bodies.Length != 0)
                 {
-                    var pieceAnalysis = new PieceAnalysis(analysis, Oriention,_piecePart);
+                    var pieceAnalysis = new PieceAnalysis(bodies, Oriention,_piecePart);
                     cSys = pieceAnalysis.CalculateOrientation();
                     PartBlankBox.CSys.SetOrientation(cSys);
                     RefreshDisplay(true);
@@ -522,10 +521,10 @@ namespace OBRELIN.BOM.BOM
             PartBlankBox.Type = (PartBlankBox.Types)blankType;
             switch (blankType)
             {
-                case 1:
+                case (int)PartBlankBox.Types.Block:
                     RefreshDisplay(true);
                     break;
-                case 2:
+                case (int)PartBlankBox.Types.Cylinder:
                     RefreshDisplay(true);
                     if (ReferenceCSys == 2 && IsOriginSpecified)
                     {
@@ -654,7 +653,7 @@ namespace OBRELIN.BOM.BOM
             switch (BlankType)
             {
                 // 长方体
-                case 1:
+                case (int)PartBlankBox.Types.Block:
                     {
                         doubleDimension0.Enable = true;
                         doubleDimension01.Enable = true;
@@ -668,7 +667,7 @@ namespace OBRELIN.BOM.BOM
                     }
                     break;
                 // 圆柱体
-                case 2:
+                case (int)PartBlankBox.Types.Cylinder:
                     {
                         doubleDimension0.Enable = true;
                         doubleDimension01.Enable = false;
@@ -902,7 +901,7 @@ namespace OBRELIN.BOM.BOM
         {
             if (block == selection0)
             {
-                if (SelectMode == 1)
+                if (SelectMode == PartInfoBase.BodySelectModes.Single)
                 {
                     // The cap applies only in multi-select mode with a positive maximum. Once the
                     // limit is reached, further picks are refused.
@@ -923,14 +922,14 @@ namespace OBRELIN.BOM.BOM
                         return false;
                     }
                 }
-                else if (SelectMode == 2)
+                else if (SelectMode == PartInfoBase.BodySelectModes.Combination)
                 {
                     if (selectedObject is not NXOpen.Body body)
                     {
                         var component = selectedObject as Component;
                         if (component != null && !component.GetChildren().Any())
                         {
-                            if (PartInfos != null && _displayableObjectses.Contains(component))
+                            if (PartInfos != null && _listedComponents.Contains(component))
                             {
                                 return true;
                             }
@@ -954,7 +953,7 @@ namespace OBRELIN.BOM.BOM
                     {
                         return false;
                     }
-                    if (PartInfos != null && _displayableObjectses.Contains(component))
+                    if (PartInfos != null && _listedComponents.Contains(component))
                     {
                         return false;
                     }
@@ -969,7 +968,7 @@ namespace OBRELIN.BOM.BOM
                     {
                         return false;
                     }
-                    if (PartInfos != null && _displayableObjectses.Contains(component))
+                    if (PartInfos != null && _listedComponents.Contains(component))
                     {
                         return false;
                     }
