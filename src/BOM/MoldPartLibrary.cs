@@ -175,7 +175,7 @@ namespace OBRELIN.BOM.BOM
 
             // Reads a string user attribute from the body or component, or returns "" when it is
             // absent.
-            Func<string, string> fbagsp = (title) =>
+            Func<string, string> getStringAttribute = (title) =>
             {
                 return bodyOrComponent.HasUserAttribute(title, NXObject.AttributeType.String, -1) ? bodyOrComponent.GetStringUserAttribute(title, -1) : "";
             };
@@ -207,9 +207,9 @@ namespace OBRELIN.BOM.BOM
 
             string name = bodyOrComponent.Name;
 
-            string dPN = fbagsp("DB_PART_NO");
-            string dPNa = fbagsp("DB_PART_NAME");
-            string dPS = fbagsp("DB_PART_SPECIFICATION");
+            string partNo = getStringAttribute("DB_PART_NO");
+            string partName = getStringAttribute("DB_PART_NAME");
+            string partSpecification = getStringAttribute("DB_PART_SPECIFICATION");
 
             PiecePartCollection pieces = new PiecePartCollection();
 
@@ -224,19 +224,19 @@ namespace OBRELIN.BOM.BOM
                 {
                     pieces.Add(pp); break;
                 }
-                if (compareString(dPN, pp.PartCode))
+                if (compareString(partNo, pp.PartCode))
                 {
                     pieces.Add(pp); break;
                 }
 
-                if (compareString(dPNa, pp.LocalName))
+                if (compareString(partName, pp.LocalName))
                 {
                     pieces.Add(pp); break;
                 }
 
                 foreach (var spec in pp.GetSpecificationList())
                 {
-                    if (compareString(dPS, spec))
+                    if (compareString(partSpecification, spec))
                     {
                         pieces.Add(pp); break;
                     }
@@ -353,18 +353,18 @@ namespace OBRELIN.BOM.BOM
                 // With no settings file, a spreadsheet with the same base name is looked for,
                 // first .xls and then .xlsx. Each candidate path goes through the
                 // user-configuration lookup before the existence check.
-                string temFilePath = Path.ChangeExtension(filePath, ".xls");
-                ConfigEx.AppUserConfiguration(ref temFilePath);
-                if (!File.Exists(temFilePath))
+                string excelFilePath = Path.ChangeExtension(filePath, ".xls");
+                ConfigEx.AppUserConfiguration(ref excelFilePath);
+                if (!File.Exists(excelFilePath))
                 {
-                    temFilePath = Path.ChangeExtension(filePath, ".xlsx");
+                    excelFilePath = Path.ChangeExtension(filePath, ".xlsx");
                 }
-                ConfigEx.AppUserConfiguration(ref temFilePath); ;
-                if (File.Exists(temFilePath))
+                ConfigEx.AppUserConfiguration(ref excelFilePath); ;
+                if (File.Exists(excelFilePath))
                 {
                     // A catalogue built from the spreadsheet is written back as the settings file,
                     // so later loads read the settings file and skip the spreadsheet.
-                    MoldPartLibrary library = FromExcelByAccess(temFilePath);
+                    MoldPartLibrary library = FromExcelByAccess(excelFilePath);
                     library.SaveXml(filePath);
 
                     return library;
@@ -377,7 +377,7 @@ namespace OBRELIN.BOM.BOM
 
         private static MoldPartLibrary FromExcelByAccess(string filePath)
         {
-            MoldPartLibrary newPp = new MoldPartLibrary();
+            MoldPartLibrary library = new MoldPartLibrary();
 
             // The stream is shared for reading so a workbook already open in a spreadsheet program
             // can still be read. It is closed once NPOI has loaded the workbook into memory, or
@@ -407,17 +407,17 @@ namespace OBRELIN.BOM.BOM
             // Every public instance property that carries an XmlArray attribute and whose value
             // implements IFromRecordset fills itself from the workbook. A new catalogue collection
             // is picked up here without further code, as long as it has both of these.
-            var Ps = newPp.GetType().GetProperties(System.Reflection.BindingFlags.Public
+            var properties = library.GetType().GetProperties(System.Reflection.BindingFlags.Public
                                                                             | System.Reflection.BindingFlags.Instance
                                                                             | System.Reflection.BindingFlags.GetProperty);
 
-            foreach (var item in Ps)
+            foreach (var item in properties)
             {
                 var attr = item.GetCustomAttributes(true).FirstOrDefault(obj => obj is XmlArrayAttribute) as XmlArrayAttribute;
 
                 if (attr != null)
                 {
-                    var value = item.GetValue(newPp, null);
+                    var value = item.GetValue(library, null);
 
                     if (value is IFromRecordset)
                     {
@@ -426,7 +426,7 @@ namespace OBRELIN.BOM.BOM
                 }
             }
 
-            return newPp;
+            return library;
         }
 
         private void SaveXml(string filePath)
