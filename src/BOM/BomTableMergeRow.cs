@@ -37,12 +37,12 @@ namespace OBRELIN.BOM.BOM
 
                     // In category 2, shot pins are printed one row per part instead of being
                     // grouped. Each of them therefore adds a full row to the page count.
-                    var toArray = PartInfoList.Where(
+                    var shotPins = PartInfoList.Where(
                         obj => obj is EjectorPin && ((obj as EjectorPin).Type == EjectorPin.Types.ShotPin || (obj as EjectorPin).Type == EjectorPin.Types.ShotPin90)).ToArray();
-                    var except = PartInfoList.Except(toArray).ToList();
+                    var otherParts = PartInfoList.Except(shotPins).ToList();
                     // Example: 7 grouped rows plus 3 shot pins with 4 rows per page gives ceiling
                     // of 10/4, which is 3 pages.
-                    return (int)Math.Ceiling(((double)except.GroupBy(obj => new BillRow(obj)).ToList().Count + toArray.Count())/
+                    return (int)Math.Ceiling(((double)otherParts.GroupBy(obj => new BillRow(obj)).ToList().Count + shotPins.Count())/
                         CountPerPage);
                 }
                 // Merged parts print one row per linked object, so they are counted from
@@ -154,12 +154,12 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_SteelParts()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var rowIndex = 0;
-            foreach (var billOfMaterials in BillRows.GroupBy(obj => obj.Key.PartCode))
+            foreach (var group in BillRows.GroupBy(obj => obj.Key.PartCode))
             {
                 var baseID = 1;
-                foreach (var partInfoBases in billOfMaterials)
+                foreach (var partInfoBases in group)
                 {
                     var array = partInfoBases.ToArray();
                     if (!array.Any())
@@ -167,7 +167,7 @@ namespace OBRELIN.BOM.BOM
                         continue;
                     }
                     var firstObj = array[0];
-                    var worksheet = Worksheets[slideIndex];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = rowIndex + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = partInfoBases.Key.PartName;
                     worksheet.Cells[currentRow, "C"].Value2 = partInfoBases.Key.PartCode;
@@ -204,7 +204,7 @@ namespace OBRELIN.BOM.BOM
                     baseID++;
                     if (rowIndex >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         rowIndex = 0;
                     }
                 }
@@ -217,7 +217,7 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_StandardParts()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var index = 0;
             var ejectorObjectList = new List<EjectorPin>();
             foreach (var obj in PartInfoList)
@@ -243,7 +243,7 @@ namespace OBRELIN.BOM.BOM
             foreach (var existPartInfo in existPartInfos)
             {
                 var baseID = 1;
-                var worksheet = Worksheets[slideIndex];
+                var worksheet = Worksheets[pageIndex];
                 var currentRow = index + NumberOfStart;
                 worksheet.Cells[currentRow, "B"].Value2 = existPartInfo.PartInfo.PartName;
                 worksheet.Cells[currentRow, "D"].Value2 = existPartInfo.PartInfo.PartCode;
@@ -259,14 +259,14 @@ namespace OBRELIN.BOM.BOM
                 {
                     continue;
                 }
-                slideIndex++;
+                pageIndex++;
                 index = 0;
             }
             // Leaves out shot pins because they were already printed one by one above.
-            var billOfMaterialses =
+            var otherRows =
                 BillRows.Where(obj => obj.Key.Type != EjectorPin.Types.ShotPin && !(obj.Key.Type == EjectorPin.Types.ShotPin90))
                         .ToArray();
-            foreach (var group in billOfMaterialses.GroupBy(obj => obj.Key.PartCode))
+            foreach (var group in otherRows.GroupBy(obj => obj.Key.PartCode))
             {
                 var baseID = 1;
                 foreach (var datas in group)
@@ -277,7 +277,7 @@ namespace OBRELIN.BOM.BOM
                         continue;
                     }
                     var firstObj = array[0];
-                    var worksheet = Worksheets[slideIndex];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = index + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = datas.Key.PartName;
                     worksheet.Cells[currentRow, "D"].Value2 = datas.Key.PartCode;
@@ -290,7 +290,7 @@ namespace OBRELIN.BOM.BOM
                     baseID++;
                     if (index >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         index = 0;
                     }
                 }
@@ -311,13 +311,13 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_Merge()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var index = 0;
             foreach (var billModel in PartInfoList)
             {
                 foreach (var obj in billModel.LinkObjects)
                 {
-                    var worksheet = Worksheets[slideIndex];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = index + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = obj.PartName;
                     worksheet.Cells[currentRow, "C"].Value2 = obj.PartCode;
@@ -347,7 +347,7 @@ namespace OBRELIN.BOM.BOM
                     index++;
                     if (index >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         index = 0;
                     }
                 }
