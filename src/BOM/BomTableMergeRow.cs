@@ -176,8 +176,7 @@ namespace OBRELIN.BOM.BOM
                     // Two sizes are read as diameter and length, which gives a cylinder. Three or
                     // more sizes are read as a block. With fewer than two, the size and weight
                     // cells stay empty.
-                    var j = sizes.Length;
-                    if (j == 2)
+                    if (sizes.Length == 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = "";
@@ -187,7 +186,7 @@ namespace OBRELIN.BOM.BOM
                         // 12.33.
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * E{1} * G{2} * {3} * 3.141592653 / ( 1000000 * 4 )", currentRow, currentRow, currentRow, GetDensity(firstObj));
                     }
-                    else if (j > 2)
+                    else if (sizes.Length > 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = sizes[1];
@@ -325,15 +324,14 @@ namespace OBRELIN.BOM.BOM
                     // the name.
                     worksheet.Cells[currentRow, "D"].Value2 = obj.Name.Replace(obj.PartCode, "");
                     var sizes = AskBlankSize(obj);
-                    var j = sizes.Length;
-                    if (j == 2)
+                    if (sizes.Length == 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = "";
                         worksheet.Cells[currentRow, "G"].Value2 = sizes[1];
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * E{1} * G{2} * {3} * 3.141592653 / ( 1000000 * 4 )", currentRow, currentRow, currentRow, GetDensity(obj));
                     }
-                    else if (j > 2)
+                    else if (sizes.Length > 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = sizes[1];
