@@ -161,12 +161,12 @@ namespace OBRELIN.BOM.BOM
                 var baseID = 1;
                 foreach (var partInfoBases in group)
                 {
-                    var array = partInfoBases.ToArray();
-                    if (!array.Any())
+                    var partInfos = partInfoBases.ToArray();
+                    if (!partInfos.Any())
                     {
                         continue;
                     }
-                    var firstObj = array[0];
+                    var firstObj = partInfos[0];
                     var worksheet = Worksheets[pageIndex];
                     var currentRow = rowIndex + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = partInfoBases.Key.PartName;
@@ -195,7 +195,7 @@ namespace OBRELIN.BOM.BOM
                         // Example: 100 by 200 by 50 at density 7.85 gives 7.85.
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * F{1} * G{2} * {3} / 1000000", currentRow, currentRow, currentRow, GetDensity(firstObj));
                     }
-                    worksheet.Cells[currentRow, "H"].Value2 = array.Sum(obj => obj.Count);
+                    worksheet.Cells[currentRow, "H"].Value2 = partInfos.Sum(obj => obj.Count);
                     worksheet.Cells[currentRow, "J"].Formula = string.Format("=H{0} * I{1}", currentRow, currentRow);
                     worksheet.Cells[currentRow, "K"].Value2 = partInfoBases.Key.Material;
                     worksheet.Cells[currentRow, "L"].Value2 = firstObj.Comment;
@@ -270,19 +270,19 @@ namespace OBRELIN.BOM.BOM
                 var baseID = 1;
                 foreach (var datas in group)
                 {
-                    var array = datas.ToArray();
-                    if (!array.Any())
+                    var partInfos = datas.ToArray();
+                    if (!partInfos.Any())
                     {
                         continue;
                     }
-                    var firstObj = array[0];
+                    var firstObj = partInfos[0];
                     var worksheet = Worksheets[pageIndex];
                     var currentRow = index + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = datas.Key.PartName;
                     worksheet.Cells[currentRow, "D"].Value2 = datas.Key.PartCode;
                     worksheet.Cells[currentRow, "E"].Value2 = string.Format("{0}", baseID);
                     worksheet.Cells[currentRow, "F"].Value2 = EliminateTailZero(datas.Key.Specification);
-                    worksheet.Cells[currentRow, "I"].Value2 = array.Sum(obj => obj.Count);
+                    worksheet.Cells[currentRow, "I"].Value2 = partInfos.Sum(obj => obj.Count);
                     worksheet.Cells[currentRow, "J"].Value2 = datas.Key.Material;
                     worksheet.Cells[currentRow, "L"].Value2 = firstObj.Comment;
                     index++;
