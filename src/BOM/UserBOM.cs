@@ -83,9 +83,9 @@ namespace OBRELIN.BOM.BOM
                     }
                     // The copied template is truncated, so no trailing bytes of it stay behind a
                     // shorter workbook.
-                    using (var fileStream2 = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
+                    using (var outputStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                     {
-                        workbook.Write(fileStream2);
+                        workbook.Write(outputStream);
                     }
                     workbook.Close();
                     System.Diagnostics.Process.Start(path);
@@ -122,7 +122,7 @@ namespace OBRELIN.BOM.BOM
         /// to (0+1)*26+1 = 27. Lowercase letters and any other length are not handled, and longer
         /// strings return 0.
         /// </summary>
-        private int GetCommentIndex(string s)
+        private int GetColumnIndex(string s)
         {
             char[] chars = s.ToCharArray();
             switch (chars.Length)
@@ -237,16 +237,16 @@ namespace OBRELIN.BOM.BOM
         private void SetCellValue(ISheet sheet, string referenc, string value)
         {
             var cellReference = new CellReference(referenc);
-            var index0 = sheet.GetRow(cellReference.Row) ?? sheet.CreateRow(cellReference.Row);
-            var index1 = (index0.GetCell(cellReference.Col)) ?? index0.CreateCell(cellReference.Col);
+            var row = sheet.GetRow(cellReference.Row) ?? sheet.CreateRow(cellReference.Row);
+            var cell = row.GetCell(cellReference.Col) ?? row.CreateCell(cellReference.Col);
             // A leading '=' makes the cell a formula without the '='. Everything else is stored as
             // text.
             if (value.StartsWith("="))
             {
-                index1.CellFormula = value.Substring(1);
+                cell.CellFormula = value.Substring(1);
                 return;
             }
-            index1.SetCellValue(value);
+            cell.SetCellValue(value);
         }
     }
 
@@ -272,12 +272,12 @@ namespace OBRELIN.BOM.BOM
                 y = new T[0];
             }
 
-            int num = x.Length - y.Length;
-            if (num > 0)
+            int difference = x.Length - y.Length;
+            if (difference > 0)
             {
                 return 1;
             }
-            if (num < 0)
+            if (difference < 0)
             {
                 return -1;
             }
