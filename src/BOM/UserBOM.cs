@@ -110,8 +110,7 @@ namespace OBRELIN.BOM.BOM
                 saveFileDialog.FileName = filePath;
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    filePath = saveFileDialog.FileName;
-                    return filePath;
+                    return saveFileDialog.FileName;
                 }
                 return "";
             }
@@ -128,9 +127,9 @@ namespace OBRELIN.BOM.BOM
             switch (chars.Length)
             {
                 case 1:
-                    return (int)(chars[0] - 'A');
+                    return chars[0] - 'A';
                 case 2:
-                    return ((int)(chars[0] - 'A') + 1) * 26 + (int)chars[1] - 65;
+                    return (chars[0] - 'A' + 1) * 26 + (int)chars[1] - 65;
                 default:
                     return 0;
             }
