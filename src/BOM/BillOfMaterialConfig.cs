@@ -30,8 +30,8 @@ namespace OBRELIN.BOM.BOM
                 result = expression;
                 // s2 is optional, so "{Date}" and "{Date:yyyy}" both match. Tokens with characters
                 // outside \w are left untouched in the output.
-                var start = new Regex(@"{(?<s1>\w+):?(?<s2>\w+)?}");
-                foreach (Match match in start.Matches(expression))
+                var tokenRegex = new Regex(@"{(?<s1>\w+):?(?<s2>\w+)?}");
+                foreach (Match match in tokenRegex.Matches(expression))
                 {
                     string key = match.Groups["s1"].Value;
                     string argument = match.Groups["s2"].Value;
