@@ -38,14 +38,14 @@ namespace OBRELIN.BOM.BOM
         /// returns that path. It returns an empty string when the template does not exist or the
         /// user cancels.
         /// </summary>
-        internal string AskExcelFileName(string destFileName = "SLD-BOM.xlsx")
+        internal string AskExcelFileName(string templateFileName = "SLD-BOM.xlsx")
         {
-            string reqFile = SessionEx.AskUserPath(new string[] { "Config", destFileName });
-            if (!File.Exists(reqFile))
+            string templateFile = SessionEx.AskUserPath(new string[] { "Config", templateFileName });
+            if (!File.Exists(templateFile))
             {
                 return "";
             }
-            var extension = Path.GetExtension(reqFile);
+            var extension = Path.GetExtension(templateFile);
             string filePath = this.WorkPart.FullPath;
             using (var saveFileDialog = new SaveFileDialog())
             {
@@ -64,7 +64,7 @@ namespace OBRELIN.BOM.BOM
                     string outExcel = saveFileDialog.FileName;
                     // Overwrites any existing file at the chosen path with a fresh copy of the
                     // template.
-                    File.Copy(reqFile, outExcel, true);
+                    File.Copy(templateFile, outExcel, true);
                     return outExcel;
                 }
 
