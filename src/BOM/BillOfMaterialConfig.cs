@@ -104,8 +104,7 @@ namespace OBRELIN.BOM.BOM
                         }
                         // The date is taken once per token, so two Date tokens in one expression
                         // can straddle a second or day boundary.
-                        DateTime time = DateTime.Now;
-                        value = time.ToString(argument);
+                        value = DateTime.Now.ToString(argument);
                     }
                     else if (key.Equals("ID", StringComparison.CurrentCultureIgnoreCase))
                     {
