@@ -46,12 +46,12 @@ namespace OBRELIN.BOM.BOM
             // Inclusive bound, since rowCount is the last row index, not a count.
             for (int i = 1; i <= rowCount; i++)
             {
-                var bt = new CustomizedMatch();
+                var match = new CustomizedMatch();
                 bool haveValue = false;
 
                 try
                 {
-                    type = bt.GetType();
+                    type = match.GetType();
 
                     for (int j = 0; j < cellCount; j++)
                     {
@@ -84,29 +84,29 @@ namespace OBRELIN.BOM.BOM
                         // value fails to parse.
                         if (!string.IsNullOrWhiteSpace(v)) haveValue = true;
 
-                        if (prop.PropertyType == typeof(string)) prop.SetValue(bt, v, null);
+                        if (prop.PropertyType == typeof(string)) prop.SetValue(match, v, null);
                         else if (prop.PropertyType == typeof(int))
                         {
                             // Unparseable numbers or booleans leave the property at its default
                             // instead of writing zero or false.
                             int iv = 0;
-                            if (int.TryParse(v, out iv)) prop.SetValue(bt, iv, null);
+                            if (int.TryParse(v, out iv)) prop.SetValue(match, iv, null);
                         }
                         else if (prop.PropertyType == typeof(double))
                         {
                             double dv = 0;
-                            if (double.TryParse(v, out dv)) prop.SetValue(bt, dv, null);
+                            if (double.TryParse(v, out dv)) prop.SetValue(match, dv, null);
                         }
                         else if (prop.PropertyType == typeof(bool))
                         {
-                            bool dv = false;
-                            if (bool.TryParse(v, out dv)) prop.SetValue(bt, dv, null);
+                            bool bv = false;
+                            if (bool.TryParse(v, out bv)) prop.SetValue(match, bv, null);
                         }
                     }
 
                     // A row that throws, for example a missing row object giving a null reference,
                     // is dropped and the next row is read.
-                    if (haveValue) Add(bt);
+                    if (haveValue) Add(match);
                 }
                 catch (Exception e) { e.Data.Clear(); }
             }
