@@ -37,12 +37,12 @@ namespace OBRELIN.BOM.BOM
 
                     // In category 2, shot pins are printed one row per part instead of being
                     // grouped. Each of them therefore adds a full row to the page count.
-                    var toArray = PartInfoList.Where(
+                    var shotPins = PartInfoList.Where(
                         obj => obj is EjectorPin && ((obj as EjectorPin).Type == EjectorPin.Types.ShotPin || (obj as EjectorPin).Type == EjectorPin.Types.ShotPin90)).ToArray();
-                    var except = PartInfoList.Except(toArray).ToList();
+                    var otherParts = PartInfoList.Except(shotPins).ToList();
                     // Example: 7 grouped rows plus 3 shot pins with 4 rows per page gives ceiling
                     // of 10/4, which is 3 pages.
-                    return (int)Math.Ceiling(((double)except.GroupBy(obj => new BillRow(obj)).ToList().Count + toArray.Count())/
+                    return (int)Math.Ceiling(((double)otherParts.GroupBy(obj => new BillRow(obj)).ToList().Count + shotPins.Count())/
                         CountPerPage);
                 }
                 // Merged parts print one row per linked object, so they are counted from
@@ -154,20 +154,20 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_SteelParts()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var rowIndex = 0;
-            foreach (var billOfMaterials in BillRows.GroupBy(obj => obj.Key.PartCode))
+            foreach (var group in BillRows.GroupBy(obj => obj.Key.PartCode))
             {
                 var baseID = 1;
-                foreach (var partInfoBases in billOfMaterials)
+                foreach (var partInfoBases in group)
                 {
-                    var array = partInfoBases.ToArray();
-                    if (!array.Any())
+                    var partInfos = partInfoBases.ToArray();
+                    if (!partInfos.Any())
                     {
                         continue;
                     }
-                    var firstObj = array[0];
-                    var worksheet = Worksheets[slideIndex];
+                    var firstObj = partInfos[0];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = rowIndex + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = partInfoBases.Key.PartName;
                     worksheet.Cells[currentRow, "C"].Value2 = partInfoBases.Key.PartCode;
@@ -176,8 +176,7 @@ namespace OBRELIN.BOM.BOM
                     // Two sizes are read as diameter and length, which gives a cylinder. Three or
                     // more sizes are read as a block. With fewer than two, the size and weight
                     // cells stay empty.
-                    var j = sizes.Length;
-                    if (j == 2)
+                    if (sizes.Length == 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = "";
@@ -187,7 +186,7 @@ namespace OBRELIN.BOM.BOM
                         // 12.33.
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * E{1} * G{2} * {3} * 3.141592653 / ( 1000000 * 4 )", currentRow, currentRow, currentRow, GetDensity(firstObj));
                     }
-                    else if (j > 2)
+                    else if (sizes.Length > 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = sizes[1];
@@ -196,7 +195,7 @@ namespace OBRELIN.BOM.BOM
                         // Example: 100 by 200 by 50 at density 7.85 gives 7.85.
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * F{1} * G{2} * {3} / 1000000", currentRow, currentRow, currentRow, GetDensity(firstObj));
                     }
-                    worksheet.Cells[currentRow, "H"].Value2 = array.Sum(obj => obj.Count);
+                    worksheet.Cells[currentRow, "H"].Value2 = partInfos.Sum(obj => obj.Count);
                     worksheet.Cells[currentRow, "J"].Formula = string.Format("=H{0} * I{1}", currentRow, currentRow);
                     worksheet.Cells[currentRow, "K"].Value2 = partInfoBases.Key.Material;
                     worksheet.Cells[currentRow, "L"].Value2 = firstObj.Comment;
@@ -204,7 +203,7 @@ namespace OBRELIN.BOM.BOM
                     baseID++;
                     if (rowIndex >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         rowIndex = 0;
                     }
                 }
@@ -217,7 +216,7 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_StandardParts()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var index = 0;
             var ejectorObjectList = new List<EjectorPin>();
             foreach (var obj in PartInfoList)
@@ -243,7 +242,7 @@ namespace OBRELIN.BOM.BOM
             foreach (var existPartInfo in existPartInfos)
             {
                 var baseID = 1;
-                var worksheet = Worksheets[slideIndex];
+                var worksheet = Worksheets[pageIndex];
                 var currentRow = index + NumberOfStart;
                 worksheet.Cells[currentRow, "B"].Value2 = existPartInfo.PartInfo.PartName;
                 worksheet.Cells[currentRow, "D"].Value2 = existPartInfo.PartInfo.PartCode;
@@ -259,38 +258,38 @@ namespace OBRELIN.BOM.BOM
                 {
                     continue;
                 }
-                slideIndex++;
+                pageIndex++;
                 index = 0;
             }
             // Leaves out shot pins because they were already printed one by one above.
-            var billOfMaterialses =
+            var otherRows =
                 BillRows.Where(obj => obj.Key.Type != EjectorPin.Types.ShotPin && !(obj.Key.Type == EjectorPin.Types.ShotPin90))
                         .ToArray();
-            foreach (var group in billOfMaterialses.GroupBy(obj => obj.Key.PartCode))
+            foreach (var group in otherRows.GroupBy(obj => obj.Key.PartCode))
             {
                 var baseID = 1;
                 foreach (var datas in group)
                 {
-                    var array = datas.ToArray();
-                    if (!array.Any())
+                    var partInfos = datas.ToArray();
+                    if (!partInfos.Any())
                     {
                         continue;
                     }
-                    var firstObj = array[0];
-                    var worksheet = Worksheets[slideIndex];
+                    var firstObj = partInfos[0];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = index + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = datas.Key.PartName;
                     worksheet.Cells[currentRow, "D"].Value2 = datas.Key.PartCode;
                     worksheet.Cells[currentRow, "E"].Value2 = string.Format("{0}", baseID);
                     worksheet.Cells[currentRow, "F"].Value2 = EliminateTailZero(datas.Key.Specification);
-                    worksheet.Cells[currentRow, "I"].Value2 = array.Sum(obj => obj.Count);
+                    worksheet.Cells[currentRow, "I"].Value2 = partInfos.Sum(obj => obj.Count);
                     worksheet.Cells[currentRow, "J"].Value2 = datas.Key.Material;
                     worksheet.Cells[currentRow, "L"].Value2 = firstObj.Comment;
                     index++;
                     baseID++;
                     if (index >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         index = 0;
                     }
                 }
@@ -311,13 +310,13 @@ namespace OBRELIN.BOM.BOM
         /// </summary>
         protected override void OnPrintBody_Merge()
         {
-            var slideIndex = 0;
+            var pageIndex = 0;
             var index = 0;
             foreach (var billModel in PartInfoList)
             {
                 foreach (var obj in billModel.LinkObjects)
                 {
-                    var worksheet = Worksheets[slideIndex];
+                    var worksheet = Worksheets[pageIndex];
                     var currentRow = index + NumberOfStart;
                     worksheet.Cells[currentRow, "B"].Value2 = obj.PartName;
                     worksheet.Cells[currentRow, "C"].Value2 = obj.PartCode;
@@ -325,15 +324,14 @@ namespace OBRELIN.BOM.BOM
                     // the name.
                     worksheet.Cells[currentRow, "D"].Value2 = obj.Name.Replace(obj.PartCode, "");
                     var sizes = AskBlankSize(obj);
-                    var j = sizes.Length;
-                    if (j == 2)
+                    if (sizes.Length == 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = "";
                         worksheet.Cells[currentRow, "G"].Value2 = sizes[1];
                         worksheet.Cells[currentRow, "I"].Formula = string.Format("=E{0} * E{1} * G{2} * {3} * 3.141592653 / ( 1000000 * 4 )", currentRow, currentRow, currentRow, GetDensity(obj));
                     }
-                    else if (j > 2)
+                    else if (sizes.Length > 2)
                     {
                         worksheet.Cells[currentRow, "E"].Value2 = sizes[0];
                         worksheet.Cells[currentRow, "F"].Value2 = sizes[1];
@@ -347,7 +345,7 @@ namespace OBRELIN.BOM.BOM
                     index++;
                     if (index >= CountPerPage)
                     {
-                        slideIndex++;
+                        pageIndex++;
                         index = 0;
                     }
                 }

@@ -83,9 +83,9 @@ namespace OBRELIN.BOM.BOM
                     }
                     // The copied template is truncated, so no trailing bytes of it stay behind a
                     // shorter workbook.
-                    using (var fileStream2 = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
+                    using (var outputStream = new FileStream(path, FileMode.Create, FileAccess.ReadWrite))
                     {
-                        workbook.Write(fileStream2);
+                        workbook.Write(outputStream);
                     }
                     workbook.Close();
                     System.Diagnostics.Process.Start(path);
@@ -110,8 +110,7 @@ namespace OBRELIN.BOM.BOM
                 saveFileDialog.FileName = filePath;
                 if (saveFileDialog.ShowDialog() == DialogResult.OK)
                 {
-                    filePath = saveFileDialog.FileName;
-                    return filePath;
+                    return saveFileDialog.FileName;
                 }
                 return "";
             }
@@ -122,15 +121,15 @@ namespace OBRELIN.BOM.BOM
         /// to (0+1)*26+1 = 27. Lowercase letters and any other length are not handled, and longer
         /// strings return 0.
         /// </summary>
-        private int GetCommentIndex(string s)
+        private int GetColumnIndex(string s)
         {
             char[] chars = s.ToCharArray();
             switch (chars.Length)
             {
                 case 1:
-                    return (int)(chars[0] - 'A');
+                    return chars[0] - 'A';
                 case 2:
-                    return ((int)(chars[0] - 'A') + 1) * 26 + (int)chars[1] - 65;
+                    return (chars[0] - 'A' + 1) * 26 + (int)chars[1] - 65;
                 default:
                     return 0;
             }
@@ -237,16 +236,16 @@ namespace OBRELIN.BOM.BOM
         private void SetCellValue(ISheet sheet, string referenc, string value)
         {
             var cellReference = new CellReference(referenc);
-            var index0 = sheet.GetRow(cellReference.Row) ?? sheet.CreateRow(cellReference.Row);
-            var index1 = (index0.GetCell(cellReference.Col)) ?? index0.CreateCell(cellReference.Col);
+            var row = sheet.GetRow(cellReference.Row) ?? sheet.CreateRow(cellReference.Row);
+            var cell = row.GetCell(cellReference.Col) ?? row.CreateCell(cellReference.Col);
             // A leading '=' makes the cell a formula without the '='. Everything else is stored as
             // text.
             if (value.StartsWith("="))
             {
-                index1.CellFormula = value.Substring(1);
+                cell.CellFormula = value.Substring(1);
                 return;
             }
-            index1.SetCellValue(value);
+            cell.SetCellValue(value);
         }
     }
 
@@ -272,12 +271,12 @@ namespace OBRELIN.BOM.BOM
                 y = new T[0];
             }
 
-            int num = x.Length - y.Length;
-            if (num > 0)
+            int difference = x.Length - y.Length;
+            if (difference > 0)
             {
                 return 1;
             }
-            if (num < 0)
+            if (difference < 0)
             {
                 return -1;
             }
